@@ -1,0 +1,12 @@
+namespace G7101A
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    class IRPAirPumpTest
+    {
+        public IRPAirPumpTest()
+        {
+        }
+    }
+}
