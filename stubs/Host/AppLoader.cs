@@ -1,0 +1,74 @@
+// Stand-in for the host program: finds the app screens in the parts' assemblies and creates
+// and shows them as the host does.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Agilent.InstrDiag.Common;
+using Agilent.InstrDiag.Ctrl;
+
+namespace Host
+{
+    public static class AppLoader
+    {
+        /// <summary>Every IAppScreen class in the assemblies beside the Host.</summary>
+        public static List<Type> AppScreenTypes()
+        {
+            List<Type> found = new List<Type>();
+            foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                Type[] types;
+                try { types = Assembly.LoadFrom(dll).GetTypes(); }
+                catch (Exception) { continue; }
+                found.AddRange(types.Where(t => typeof(IAppScreen).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null));
+            }
+            return found;
+        }
+
+        /// <summary>The app screen class with this class name (short or full) or AppName.</summary>
+        public static Type Find(string name)
+        {
+            foreach (Type t in AppScreenTypes())
+            {
+                if (t.Name == name || t.FullName == name)
+                    return t;
+            }
+            foreach (Type t in AppScreenTypes())
+            {
+                if (((IAppScreen)Activator.CreateInstance(t)).AppName == name)
+                    return t;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Creates the screen as the host does: empty constructor, DataStoragePath set,
+        /// CheckPrerequisites with the loaded add-ons, then Init. Null when its prerequisites fail.
+        /// </summary>
+        public static IAppScreen Create(Type type)
+        {
+            IAppScreen screen = (IAppScreen)Activator.CreateInstance(type);
+            string dataPath = AppSet.GetAppPath();
+            Directory.CreateDirectory(dataPath);
+            screen.DataStoragePath = dataPath;
+            FileController.Instance.LoadTypeAddons();
+            if (!screen.CheckPrerequisites(LabAddons.InstrumentAddons))
+                return null;
+            screen.Init();
+            return screen;
+        }
+
+        /// <summary>A window showing the screen docked; closing it calls Release.</summary>
+        public static Form Open(IAppScreen screen)
+        {
+            Form window = new Form { Text = screen.AppName, Width = 1024, Height = 768 };
+            Control control = (Control)screen;
+            control.Dock = DockStyle.Fill;
+            window.Controls.Add(control);
+            window.FormClosed += (s, e) => screen.Release();
+            return window;
+        }
+    }
+}

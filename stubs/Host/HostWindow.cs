@@ -1,0 +1,45 @@
+// Stand-in for the host program's main window: lists the app screens; picking one opens it.
+using System;
+using System.Windows.Forms;
+using Agilent.InstrDiag.Common;
+
+namespace Host
+{
+    public class HostWindow : Form
+    {
+        private readonly ListBox list = new ListBox { Dock = DockStyle.Fill };
+        private readonly Label status = new Label { Dock = DockStyle.Bottom, Height = 24 };
+
+        public HostWindow()
+        {
+            Text = "Host";
+            Width = 640;
+            Height = 480;
+            foreach (Type t in AppLoader.AppScreenTypes())
+                list.Items.Add(t);
+            if (list.Items.Count == 0)
+                status.Text = "No app screen is loaded yet.";
+            list.DoubleClick += (s, e) => OpenSelected();
+            list.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) OpenSelected(); };
+            Controls.Add(list);
+            Controls.Add(status);
+        }
+
+        public ListBox Items { get { return list; } }
+
+        /// <summary>Opens the app screen that is picked in the list.</summary>
+        public void OpenSelected()
+        {
+            Type type = list.SelectedItem as Type;
+            if (type == null)
+                return;
+            IAppScreen screen = AppLoader.Create(type);
+            if (screen == null)
+            {
+                status.Text = type.Name + ": its prerequisites are not met.";
+                return;
+            }
+            AppLoader.Open(screen).Show(this);
+        }
+    }
+}
