@@ -165,7 +165,7 @@ namespace Agilent.JALTERIX.Utilities.Csv
             data = new double[values.Length];
             for (int i = 0; i < values.Length; i++)
             {
-                if (!double.TryParse(values[i], NumberStyles.Number, CultureInfo.InvariantCulture, out data[i]))
+                if (!double.TryParse(values[i], NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out data[i]))
                 {
                     errorMessage = "File Handler: '" + path + "': " + (i + 1) + ".Value in line=" + lineNumber.ToString() + " is no double.";
                     return false;
