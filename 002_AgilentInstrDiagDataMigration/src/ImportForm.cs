@@ -46,17 +46,22 @@ namespace Agilent.InstrDiag.DataMigration
         }
 
         /// <summary>
-        /// Runs on every activation. Until a path is set, it looks for the archive in the common
-        /// application data folder each time the form gains focus.
+        /// Runs on every activation. Until the archive is found, it looks for it in the folder
+        /// given by /PATH:, else in the common application data folder, each time the form gains
+        /// focus.
         /// </summary>
         protected override void OnActivated(EventArgs e)
         {
             base.OnActivated(e);
-            if (String.IsNullOrEmpty(mArchivePath))
+            if (String.IsNullOrEmpty(mArchivePath) || Directory.Exists(mArchivePath))
             {
-                string archivePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                archivePath = Path.Combine(archivePath, "Agilent");
-                archivePath = Path.Combine(archivePath, "Lab Monitor");
+                string archivePath = mArchivePath;
+                if (String.IsNullOrEmpty(archivePath))
+                {
+                    archivePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                    archivePath = Path.Combine(archivePath, "Agilent");
+                    archivePath = Path.Combine(archivePath, "Lab Monitor");
+                }
                 archivePath = Path.Combine(archivePath, "LMDArchive.zip");
                 if (File.Exists(archivePath))
                 {
@@ -235,6 +240,9 @@ namespace Agilent.InstrDiag.DataMigration
         private int CountResults(DirectoryInfo dirInfo)
         {
             int count = 0;
+            // A missing folder counts as having no results, as in SearchDirForLRS.
+            if (!dirInfo.Exists)
+                return count;
             // Folder names containing "%3A" are device folders. Only their files are counted, and
             // their subfolders are not searched.
             if (dirInfo.Name.Contains("%3A"))
@@ -439,7 +447,7 @@ namespace Agilent.InstrDiag.DataMigration
                 devStoreName += ".xml";
                 devStoreName = Path.Combine(AppSet.Settings.AppDataPath, devStoreName);
 
-                using (FileStream file = new FileStream(devStoreName, FileMode.OpenOrCreate))
+                using (FileStream file = new FileStream(devStoreName, FileMode.Create))
                 {
                     byte[] bytes = new byte[labDevStream.Length];
                     labDevStream.Read(bytes, 0, (int)bytes.Length);

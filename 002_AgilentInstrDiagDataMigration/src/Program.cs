@@ -41,7 +41,8 @@ namespace Agilent.InstrDiag.DataMigration
 
         /// <summary>
         /// Returns the first "/PATH:" argument that names an existing directory, or an empty
-        /// string. An empty string makes the form look for the archive in its default location.
+        /// string. The form looks for the archive in that directory, or, given an empty string,
+        /// in its default location.
         /// </summary>
         private static string ParseCmdArgs(string[] args)
         {
@@ -51,7 +52,7 @@ namespace Agilent.InstrDiag.DataMigration
                 {
                     if (arg.Contains("/PATH:"))
                     {
-                        string archivePath = arg.TrimStart("/PATH:".ToCharArray());
+                        string archivePath = arg.Substring(arg.IndexOf("/PATH:") + "/PATH:".Length);
                         if (System.IO.Directory.Exists(archivePath))
                         {
                             return archivePath;
