@@ -725,7 +725,7 @@ namespace Agilent.InstrDiag.UIControls
                     text.Cursor = Cursors.Default;
                     text.BorderStyle = BorderStyle.None;
                     text.BackColor = this.BackColor;
-                    text.Margin = new Padding(text.Margin.Left, 2, text.Margin.Right, text.Bottom);
+                    text.Margin = new Padding(text.Margin.Left, 2, text.Margin.Right, text.Margin.Bottom);
 
                     // add event handler so that if user clicks on the textbox it's the same
                     // as if they clicked on the checkbox

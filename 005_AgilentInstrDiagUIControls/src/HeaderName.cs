@@ -41,6 +41,8 @@ namespace Agilent.InstrDiag.UIControls
             }
             set
             {
+                // The old source's bindings go first, so a second source can bind the label again.
+                dataBinder.ClearBindings();
                 // The image is set before binding, so it reflects the new source immediately.
                 dataSource = value;
                 SetTypeImg();

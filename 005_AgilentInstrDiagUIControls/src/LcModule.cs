@@ -88,6 +88,8 @@ namespace Agilent.InstrDiag.UIControls
             // These box heights are only starting values; OnPaint sets them to Height again on
             // every paint, so later height changes still reach both boxes.
             infoSectionBox.Height = Height;
+            // Lays out the image box and the info section for the standard view.
+            SmallView = smallView;
 		}
 
         /// <summary>
