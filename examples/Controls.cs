@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Agilent.InstrDiag.Common;
 using Agilent.InstrDiag.UIControls;
@@ -21,10 +22,28 @@ namespace Examples
         }
     }
 
+    /// <summary>
+    /// Mono's data binding follows a "&lt;property&gt;Changed" event, not PropertyChanged: the
+    /// example's classes declare one for each bound property, raised on each PropertyChanged.
+    /// </summary>
+    public static class ChangedEvents
+    {
+        public static void Raise(object source, PropertyChangedEventArgs e)
+        {
+            FieldInfo changed = source.GetType().GetField(e.PropertyName + "Changed", BindingFlags.NonPublic | BindingFlags.Instance);
+            (changed?.GetValue(source) as EventHandler)?.Invoke(source, EventArgs.Empty);
+        }
+    }
+
     /// <summary>Raises PropertyChanged for the properties that its subclasses set.</summary>
     public abstract class Notifier : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected Notifier()
+        {
+            PropertyChanged += (s, e) => ChangedEvents.Raise(this, e);
+        }
 
         protected void Set<T>(ref T field, T value, string name)
         {
@@ -37,6 +56,7 @@ namespace Examples
     {
         private string type, serial, name, fwRevision;
         private Image deviceImage;
+        public event EventHandler TypeChanged, SerialChanged, NameChanged, FwRevisionChanged;
         public string Type { get { return type; } set { Set(ref type, value, "Type"); } }
         public string Serial { get { return serial; } set { Set(ref serial, value, "Serial"); } }
         public string Name { get { return name; } set { Set(ref name, value, "Name"); } }
@@ -48,6 +68,7 @@ namespace Examples
     {
         private string instrName;
         private Image instrumentImage;
+        public event EventHandler InstrNameChanged;
         public string InstrName { get { return instrName; } set { Set(ref instrName, value, "InstrName"); } }
         public ILabInstrumentControl Control { get { return this; } }
         /// <summary>The picture of the instrument's type: a new one is told as an "InstrTypeStr" change.</summary>
@@ -57,6 +78,7 @@ namespace Examples
     public class LabSystem : Notifier, ILabSystem
     {
         private string sysName;
+        public event EventHandler SysNameChanged;
         public string SysName { get { return sysName; } set { Set(ref sysName, value, "SysName"); } }
         public IList<ILabInstrument> SysInstruments { get; } = new List<ILabInstrument>();
     }
@@ -65,6 +87,13 @@ namespace Examples
     public class ModuleItem : EditableItemList.Item
     {
         private string serial = string.Empty;
+        public event EventHandler SelectedChanged, TextChanged, ForeColorChanged, SerialChanged;
+
+        public ModuleItem()
+        {
+            PropertyChanged += (s, e) => ChangedEvents.Raise(this, e);
+        }
+
         public string Serial { get { return serial; } set { serial = value; RaisePropertyChanged("Serial"); } }
     }
 
