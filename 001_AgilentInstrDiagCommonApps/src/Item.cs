@@ -1,5 +1,7 @@
 namespace Agilent.InstrDiag.CommonApps
 {
+    public enum ItemType { Wall, Box, Goal, Sokoban }
+
     /// <summary>
     /// Grid piece whose start position is kept so that Restart can reset the level without
     /// reparsing it.
