@@ -37,10 +37,19 @@ namespace Host
             }
             foreach (Type t in AppScreenTypes())
             {
-                if (((IAppScreen)Activator.CreateInstance(t)).AppName == name)
+                if (AppName(t) == name)
                     return t;
             }
             return null;
+        }
+
+        /// <summary>The AppName of an app screen class, read from a fresh instance.</summary>
+        public static string AppName(Type type)
+        {
+            IAppScreen screen = (IAppScreen)Activator.CreateInstance(type);
+            string name = screen.AppName;
+            (screen as IDisposable)?.Dispose();
+            return name;
         }
 
         /// <summary>

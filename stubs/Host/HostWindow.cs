@@ -19,6 +19,8 @@ namespace Host
                 list.Items.Add(t);
             if (list.Items.Count == 0)
                 status.Text = "No app screen is loaded yet.";
+            list.FormattingEnabled = true;
+            list.Format += (s, e) => { if (e.ListItem is Type t && typeof(IAppScreen).IsAssignableFrom(t)) e.Value = AppLoader.AppName(t); };
             list.DoubleClick += (s, e) => OpenSelected();
             list.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) OpenSelected(); };
             Controls.Add(list);
