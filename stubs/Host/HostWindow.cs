@@ -1,5 +1,6 @@
 // Stand-in for the host program's main window: lists the app screens; picking one opens it.
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using Agilent.InstrDiag.Common;
 
@@ -9,6 +10,7 @@ namespace Host
     {
         private readonly ListBox list = new ListBox { Dock = DockStyle.Fill };
         private readonly Label status = new Label { Dock = DockStyle.Bottom, Height = 24 };
+        private readonly Dictionary<Type, string> names = new Dictionary<Type, string>();
 
         public HostWindow()
         {
@@ -16,11 +18,14 @@ namespace Host
             Width = 640;
             Height = 480;
             foreach (Type t in AppLoader.AppScreenTypes())
+            {
+                names[t] = AppLoader.AppName(t);
                 list.Items.Add(t);
+            }
             if (list.Items.Count == 0)
                 status.Text = "No app screen is loaded yet.";
             list.FormattingEnabled = true;
-            list.Format += (s, e) => { if (e.ListItem is Type t && typeof(IAppScreen).IsAssignableFrom(t)) e.Value = AppLoader.AppName(t); };
+            list.Format += (s, e) => { if (e.ListItem is Type t && names.ContainsKey(t)) e.Value = names[t]; };
             list.DoubleClick += (s, e) => OpenSelected();
             list.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) OpenSelected(); };
             Controls.Add(list);
