@@ -417,12 +417,13 @@ namespace Agilent.InstrDiag.DiagInfoApp
                 string strGroupName = string.Empty;
                 // strGroupName starts empty, so the first item with a group title always opens a
                 // sub-header. After that, a new sub-header appears only when the title changes,
-                // which relies on the sort above keeping each group together.
+                // which relies on the sort above keeping each group together. An item without a
+                // group counts as the empty title.
                 foreach (ModuleListItem mod in alphaSorting)
                 {
-                    if (!strGroupName.Equals(mod.Group))
+                    if (!strGroupName.Equals(mod.Group ?? string.Empty))
                     {
-                        strGroupName = mod.Group;
+                        strGroupName = mod.Group ?? string.Empty;
                         result.Add(new ModuleListItem(ModuleListItem.ItemTypes.Button, strGroupName, ModuleListItem.DrawTypes.SubHeader));
                     }
                     result.Add(mod);
