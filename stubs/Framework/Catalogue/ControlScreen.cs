@@ -1,6 +1,6 @@
 // Stand-in for the instrument control screen library: its configuration of buttons, commands,
 // actuals, state machines and signals per module, read from a plain XML file with a schema
-// (see README, "The control-screen configuration"). The current configuration is the file
+// (see README, "Stand-ins"). The current configuration is the file
 // ControlScreenConfig.xml in the host's data folder; the schema is embedded in this assembly.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the instrument toolkit's LC device driver lookups: module families, series, part
 // numbers, labels, images and maintenance counters, read from the module catalogue file
-// ModuleCatalogue.txt in the host's data folder (see README, "The module catalogue").
+// ModuleCatalogue.txt in the host's data folder (see README, "Stand-ins").
 using System;
 using System.Collections.Generic;
 using System.Drawing;
