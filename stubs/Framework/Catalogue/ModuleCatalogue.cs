@@ -99,7 +99,8 @@ namespace Agilent.LabDeviceToolkit.IO
             if (!File.Exists(path))
                 return null;
             using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(path)))
-                return new Bitmap(Image.FromStream(stream));
+            using (Image image = Image.FromStream(stream))
+                return new Bitmap(image);
         }
     }
 
