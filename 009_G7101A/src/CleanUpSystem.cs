@@ -8,10 +8,8 @@ using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.IO.AgilentLC;
 using Agilent.LabDeviceToolkit.Analysis;
 using Agilent.LabDeviceToolkit.LC;
-using Agilent.LabDeviceToolkit.Utility;
 
 namespace G7101A
 {
@@ -69,7 +67,7 @@ namespace G7101A
             }
             else
             {
-                TestAutomation.Abort(TESTSTATUS.eSyserror);
+                TestAutomation.Abort(TESTSTATUS.ERROR);
             }
             
             if (Automation.GetGlobalInformation("DetectorModule") != null)
@@ -78,7 +76,7 @@ namespace G7101A
             }
             else
             {
-                TestAutomation.Abort(TESTSTATUS.eSyserror);
+                TestAutomation.Abort(TESTSTATUS.ERROR);
             }
         }
 
@@ -115,7 +113,7 @@ namespace G7101A
                     Instrument.SendCommand(CEModule, "PRSC 1");
                     // The test passes as soon as the three commands are sent. Nothing checks the
                     // replies here.
-                    TestAutomation.Finish(TESTSTATUS.ePassed);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                     break;
                 default:
                     break;

@@ -151,14 +151,14 @@ namespace G7101A
                             // Abort runs whenever the elapsed time falls outside the
                             // MaxTimeReachStartCond range. The deviation check below still runs in
                             // the same call.
-                            AbortTest(Strings.TimeoutStartingCoolingTest, TESTSTATUS.ERRORED);
+                            AbortTest(Strings.TimeoutStartingCoolingTest, TESTSTATUS.ERROR);
                         }
 
                         //Check if Deviation between actual and set Peltier hot/cold side Temp is exceeded
                         if(Limits.GetLimitRange("PeltHotColdDev").CompareTo(MaxDeviation) == 0)
                         {
                             SetTestInformation(Strings.StartConditionCoolingTestReached);
-                            TestAutomation.Finish(TESTSTATUS.COMPLETED);
+                            TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
 
                         break;
@@ -240,7 +240,7 @@ namespace G7101A
                     // never finish, so the test is terminated.
                     if (Instrument.OpenChannel(CEModule, "RDSIGMON") == false)
                     {
-                        AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.TERMINATED);
+                        AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.ABORTED);
                         return;
                     }
 

@@ -3,13 +3,11 @@ using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.Common;
 using Agilent.LabDeviceToolkit.Xml;
-using Agilent.LabDeviceToolkit.Xml.ComponentGlobalResources;
 using Agilent.LabDeviceToolkit.Automation;
-using Agilent.LabDeviceToolkit.LC.Common;
 using Agilent.LabDeviceToolkit.Analysis;
 using System.Windows.Forms;
 using System.Drawing;
-using Agilent.LabDeviceToolkit.Xml.TestProcedure;
+using static Agilent.LabDeviceToolkit.Xml.TestProcedure;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using Math=System.Math;
 using Analysis=Agilent.LabDeviceToolkit.Analysis.Math;
@@ -142,7 +140,7 @@ namespace G7101A
 					if (abortTest)
 					{
 						System.Diagnostics.Debug.WriteLine("Aborting test because detector did not become ready in time!");
-						AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS._CONTROLLED_INTERRUPT);
+						AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS.ABORTED);
 					}
 					return false;
 				}
@@ -169,7 +167,7 @@ namespace G7101A
 
 					if (!this.Instrument.OpenChannel(this.DetectorModule, "RDSIGMON"))
 					{
-						AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS._CONTROLLED_INTERRUPT);
+						AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.ABORTED);
 					}
 					else
 					{
@@ -217,7 +215,7 @@ namespace G7101A
 						}
 						else
 						{
-							AbortTest(Resources.Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, TESTSTATUS._ABORTED);
+							AbortTest(Resources.Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, TESTSTATUS.ABORTED);
 							break;
 						}
 					}
@@ -229,14 +227,14 @@ namespace G7101A
 					  // The No answer to "any problems?" is the pass path.
 					  if (DialogResult.No == ShowMessageBox(Resources.Strings.AnyProblemsDuringCassetteInstallation,
 																UIMessageDialog.Icons.Information,
-																UIMessageDialog.Buttons.NoYes))
+																UIMessageDialog.Buttons.YES_NO))
 					  {
 						  SetTestInformation(Resources.Strings.NoiseDriftCassetteInstallationOK);
 						  this.Procedure.PerformNextStep();
 					  }
 					  else
 					  {
-						  AbortTest(Resources.Strings.NoiseDriftCassetteInstallationNotOK, TESTSTATUS._TEST_ERROR);
+						  AbortTest(Resources.Strings.NoiseDriftCassetteInstallationNotOK, TESTSTATUS.ERROR);
 					  }
 					}
 					  else
@@ -252,7 +250,7 @@ namespace G7101A
 					Boolean res = CheckForTimeout(this.SendWaitEvent(this.DetectorModule, "prep", 30000, "00109"));
 					if(res)
 					{
-						AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS._CONTROLLED_INTERRUPT);
+						AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS.ABORTED);
 						return;
 					}
 
@@ -287,7 +285,7 @@ namespace G7101A
 					LCReplyData result = this.SendWaitEvent(this.CEModule, "strs " + eventNoCosyList.ToString(), 1000 * averageTime, "00300," + eventNoCosyList);
 					if(CheckForTimeout(result))
 					{
-						AbortTest(Resources.Strings.TimeoutWhileRunningCosylist, TESTSTATUS._CONTROLLED_INTERRUPT);
+						AbortTest(Resources.Strings.TimeoutWhileRunningCosylist, TESTSTATUS.ABORTED);
 						this.Instrument.SendCommand(this.CEModule, "abrt");
 						return;
 					}
@@ -297,7 +295,7 @@ namespace G7101A
 						// treated as a failure to start.
 						if((result.CodeDescription.Contains("Analysis already in progress")) || !result.IsAcceptedCommand)
 						{
-							AbortTest(result.CodeDescriptionLocalized, TESTSTATUS._CONTROLLED_INTERRUPT);
+							AbortTest(result.CodeDescriptionLocalized, TESTSTATUS.ABORTED);
 						}
 						else
 						{
@@ -313,12 +311,12 @@ namespace G7101A
 							{
 								this.AddNamedValue(Resources.Strings.MeasuredBaselineDeflection, ConvertDoubleToString(maxValue), Resources.Strings.MAU, true, "BaseLineDeflectionMechShock", Limits.GetLimitRange("MaxBaselineDeflection"));
 								SetTestInformation(Resources.Strings.BaselineDeflectionMechShockOK);
-								TestAutomation.Finish(TESTSTATUS._PASSED);
+								TestAutomation.Finish(TESTSTATUS.PASSED);
 							}
 							else
 							{
 								this.AddNamedValue(Resources.Strings.MeasuredBaselineDeflection, ConvertDoubleToString(maxValue), Resources.Strings.MAU, false, "BaseLineDeflectionMechShock", Limits.GetLimitRange("MaxBaselineDeflection"));
-								AbortTest(Resources.Strings.BaselineDeflectionMechShockNotOK, TESTSTATUS._TEST_ERROR);
+								AbortTest(Resources.Strings.BaselineDeflectionMechShockNotOK, TESTSTATUS.ERROR);
 							}
 						}
 					}

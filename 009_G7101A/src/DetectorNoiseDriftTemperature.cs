@@ -196,7 +196,7 @@ namespace G7101A
                 // Reaching the prepare-run stop means the warm-up wait ran out before the signals
                 // were stable.
                 case _PreRunStopParamNo:
-                    AbortTest(Strings.TimeoutWaitForStableNoiseDrift, TESTSTATUS.TS_ERROR);
+                    AbortTest(Strings.TimeoutWaitForStableNoiseDrift, TESTSTATUS.ERROR);
                     break;
 
                 case _TestRunStartParamNo:
@@ -310,10 +310,10 @@ namespace G7101A
         void TestAutomation_Finished(object sender, TestFinishEventArgs e)
         {
             //Restore pre test procedure signalmonitor 
-            Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:SIGMON 0");
-            Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:CSIGMON:REM");
-            Instrument.CloseChannel(G7101AFinalTestBaseClass.DetectorModule, "RDSIGMON");
-            Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, string.Format("PKWD {0}", _peakWidthBeforeTestExecution));
+            Instrument.SendCommand(DetectorModule, "RAWD:SIGMON 0");
+            Instrument.SendCommand(DetectorModule, "RAWD:CSIGMON:REM");
+            Instrument.CloseChannel(DetectorModule, "RDSIGMON");
+            Instrument.SendCommand(DetectorModule, string.Format("PKWD {0}", _peakWidthBeforeTestExecution));
             
             CalculateAndSetTestProgress(true);
         }
@@ -384,59 +384,59 @@ namespace G7101A
                         }
                         else
                         {
-                            AbortTest(Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, TESTSTATUS.TS_ABORTED_BY_USER);
+                            AbortTest(Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, TESTSTATUS.ABORTED);
                             // Leaves the step without setting up channels or timetables once the
                             // user cancels.
                             break;
                         }
                     }
 
-                    if (!Instrument.OpenChannel(G7101AFinalTestBaseClass.DetectorModule, "RDSIGMON"))
+                    if (!Instrument.OpenChannel(DetectorModule, "RDSIGMON"))
                     {
-                        AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.TS_ERROR);
+                        AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.ERROR);
                     }
                     else
                     {
-                        reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:SIGMON 0");
-                        reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:CSIGMON:SET 0,1,11");
-                        reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:SIGMON:TIME 10");
-                        reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "RAWD:SIGMON 1");
+                        reply = Instrument.SendCommand(DetectorModule, "RAWD:SIGMON 0");
+                        reply = Instrument.SendCommand(DetectorModule, "RAWD:CSIGMON:SET 0,1,11");
+                        reply = Instrument.SendCommand(DetectorModule, "RAWD:SIGMON:TIME 10");
+                        reply = Instrument.SendCommand(DetectorModule, "RAWD:SIGMON 1");
                     }
 
                     // The limit is given in minutes and COSY:WAIT takes seconds, so an upper limit
                     // of 30 gives a 1800 s wait.
                     double warmupTime = Limits.GetLimitRange("InitializeTestTimeout").UPPERLIMIT * 60;
-                    reply = reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "PKWD?");
+                    reply = reply = Instrument.SendCommand(DetectorModule, "PKWD?");
                     // The current peak width is saved so that the finish handler can restore it.
                     // If the query fails, the default of 4 is kept.
                     if (reply.IsAcceptedCommand)
                     {
                         _peakWidthBeforeTestExecution = Convert.ToInt32(reply.Reply);
                     }
-                    Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, string.Format("PKWD {0}", Values["DetectorPeakwidthNumber"].VALUEVAL));
+                    Instrument.SendCommand(DetectorModule, string.Format("PKWD {0}", Values["DetectorPeakwidthNumber"].VALUEVAL));
                     
                     // The timetable is deleted and then recreated, so no steps are left over from
                     // an earlier run.
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "COSY:DEL 2801");
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "COSY:NEW 2801");
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "cosy:iseq 2801," + _Signal1.GetCommandString());
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "cosy:iseq 2801," + _Signal2.GetCommandString());
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "cosy:iseq 2801,\"PREP\"");
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "cosy:evnt 2801,"+_PreRunStartParamNo);
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "COSY:WAIT 2801," + ConvertDoubleToString(warmupTime));
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "cosy:evnt 2801," + _PreRunStopParamNo);
-                    Instrument.SendCommand(G7101AFinalTestBaseClass.CEModule, "CassetteTemperatureEnableAnalysis 1");
+                    reply = Instrument.SendCommand(DetectorModule, "COSY:DEL 2801");
+                    reply = Instrument.SendCommand(DetectorModule, "COSY:NEW 2801");
+                    reply = Instrument.SendCommand(DetectorModule, "cosy:iseq 2801," + _Signal1.GetCommandString());
+                    reply = Instrument.SendCommand(DetectorModule, "cosy:iseq 2801," + _Signal2.GetCommandString());
+                    reply = Instrument.SendCommand(DetectorModule, "cosy:iseq 2801,\"PREP\"");
+                    reply = Instrument.SendCommand(DetectorModule, "cosy:evnt 2801,"+_PreRunStartParamNo);
+                    reply = Instrument.SendCommand(DetectorModule, "COSY:WAIT 2801," + ConvertDoubleToString(warmupTime));
+                    reply = Instrument.SendCommand(DetectorModule, "cosy:evnt 2801," + _PreRunStopParamNo);
+                    Instrument.SendCommand(CEModule, "CassetteTemperatureEnableAnalysis 1");
 
-                    List<Agilent.LabDeviceToolkit.IO.LCEventData> lst = Instrument.GetStateMachineList(G7101AFinalTestBaseClass.DetectorModule);
+                    List<Agilent.LabDeviceToolkit.IO.LCEventData> lst = Instrument.GetStateMachineList(DetectorModule);
 
 
-                    Agilent.LabDeviceToolkit.IO.LCEventData data = Instrument.LookupStateMachine(G7101AFinalTestBaseClass.DetectorModule, "Start");
+                    Agilent.LabDeviceToolkit.IO.LCEventData data = Instrument.LookupStateMachine(DetectorModule, "Start");
                     // 00129 is the state the code waits for before sending strs; if it is not
                     // there yet, it waits up to 10 s for it.
                     if (data.Code != "00129")		// Wait For Ready State 
                     {
                         Debug.WriteLine("Detector not ready for start...");
-                        Instrument.WaitForEvent(G7101AFinalTestBaseClass.DetectorModule, 10000, true, "00129");
+                        Instrument.WaitForEvent(DetectorModule, 10000, true, "00129");
                     }
 
                     Debug.WriteLine("Detector start");
@@ -445,7 +445,7 @@ namespace G7101A
 
                     if (!reply.IsAcceptedCommand)
                     {
-                        AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.TS_ERROR);
+                        AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.ERROR);
                     }
 
                     break;
@@ -484,14 +484,14 @@ namespace G7101A
                     reply = Instrument.SendCommand(DetectorModule, "cosy:evnt 2802," + _TestRunStartParamNo);
                     reply = Instrument.SendCommand(DetectorModule, "COSY:WAIT 2802," + ConvertDoubleToString(testTime));
                     reply = Instrument.SendCommand(DetectorModule, "cosy:evnt 2802," + _TestRunStopParamNo);
-                    Instrument.SendCommand(G7101AFinalTestBaseClass.CEModule, "CassetteTemperatureEnableAnalysis 1");
-                    reply = Instrument.SendCommand(G7101AFinalTestBaseClass.DetectorModule, "strs 2802");
+                    Instrument.SendCommand(CEModule, "CassetteTemperatureEnableAnalysis 1");
+                    reply = Instrument.SendCommand(DetectorModule, "strs 2802");
 
                     // A start the module refuses, including one made while an analysis is still
                     // running, aborts the test.
                     if (reply.CodeDescription.Contains("Analysis already in progress") || !reply.IsAcceptedCommand)
                     {
-                        AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.TS_ERROR);
+                        AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.ERROR);
                     }
 
                     break;
@@ -543,9 +543,9 @@ namespace G7101A
             {
                 // The prepare run has to be stopped and must report 00129 within 15 s before the
                 // test run can start. If it times out, the test is aborted without moving on.
-                if (CheckForTimeout(SendWaitEvent(G7101AFinalTestBaseClass.DetectorModule, "STOP", 15000, "00129")))
+                if (CheckForTimeout(SendWaitEvent(DetectorModule, "STOP", 15000, "00129")))
                 {
-                    AbortTest(Strings.TimeoutWhileStoppingPrepareRun, TESTSTATUS.TS_ERROR);
+                    AbortTest(Strings.TimeoutWhileStoppingPrepareRun, TESTSTATUS.ERROR);
                     return;
                 }
                 _EvaluateSignal = false;
@@ -577,27 +577,27 @@ namespace G7101A
                 if (Limits.GetLimitRange("MaxDriftSig1").CompareTo(_ASTMSignalA.CurrentDrift) != 0)
                 {
                     _valueDrift1.SET_ISVALID = false;
-                    AbortTest(Strings.DriftSig1NotOK, TESTSTATUS.TS_FAILED);
+                    AbortTest(Strings.DriftSig1NotOK, TESTSTATUS.FAILED);
                 }
                 else if (Limits.GetLimitRange("MaxNoiseSig1").CompareTo(_ASTMSignalA.CurrentNoise) != 0)
                 {
                     _valueNoise1.SET_ISVALID = false;
-                    AbortTest(Strings.NoiseSig1NotOK, TESTSTATUS.TS_FAILED);
+                    AbortTest(Strings.NoiseSig1NotOK, TESTSTATUS.FAILED);
                 }
                 else if (Limits.GetLimitRange("MaxDriftSig2").CompareTo(_ASTMSignalB.CurrentDrift) != 0)
                 {
                     _valueDrift2.SET_ISVALID = false;
-                    AbortTest(Strings.DriftSig2NotOK, TESTSTATUS.TS_FAILED);
+                    AbortTest(Strings.DriftSig2NotOK, TESTSTATUS.FAILED);
                 }
                 else if (Limits.GetLimitRange("MaxNoiseSig2").CompareTo(_ASTMSignalB.CurrentNoise) != 0)
                 {
                     _valueNoise2.SET_ISVALID = false;
-                    AbortTest(Strings.NoiseSig2NotOK, TESTSTATUS.TS_FAILED);
+                    AbortTest(Strings.NoiseSig2NotOK, TESTSTATUS.FAILED);
                 }
                 else
                 {
                     SetTestInformation(Strings.NoiseDriftTempStabOK);
-                    TestAutomation.Finish(TESTSTATUS.TS_PASSED);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                 }
             }
         }

@@ -413,7 +413,7 @@ namespace G7101A
                             break;
                         }
 
-                        if (ShowMessageBox(useCassetteWithGreenInterface ? Resources.Strings.PleaseInstallNoiseDriftCassetteGreen : Resources.Strings.PleaseInstallNoiseDriftCassette, UIMessageDialog.Icons.INFORMATION, UIMessageDialog.Buttons.OK) != DialogResult.OK)
+                        if (ShowMessageBox(useCassetteWithGreenInterface ? Resources.Strings.PleaseInstallNoiseDriftCassetteGreen : Resources.Strings.PleaseInstallNoiseDriftCassette, UIMessageDialog.Icons.Information, UIMessageDialog.Buttons.OK) != DialogResult.OK)
                         {
                             AbortTest(Resources.Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, TESTSTATUS.ABORTED);
                             break;
@@ -633,32 +633,32 @@ namespace G7101A
                 if (Limits.GetLimitRange("MaxDriftSig1").CompareTo(_ASTMSignalA.CurrentDrift) != 0)
                 {
                     _valueDrift1.SET_ISVALID = false;
-                    AbortTest(Resources.Strings.DriftSig1NotOK, TESTSTATUS.COMPLETEDWITHERRORS);
+                    AbortTest(Resources.Strings.DriftSig1NotOK, TESTSTATUS.FAILED);
                     return;
                 }
                 else if (Limits.GetLimitRange("MaxNoiseSig1").CompareTo(_ASTMSignalA.CurrentNoise) != 0)
                 {
                     _valueNoise1.SET_ISVALID = false;
-                    AbortTest(Resources.Strings.NoiseSig1NotOK, TESTSTATUS.COMPLETEDWITHERRORS);
+                    AbortTest(Resources.Strings.NoiseSig1NotOK, TESTSTATUS.FAILED);
                     return;
                 }
                 else if (Limits.GetLimitRange("MaxDriftSig2").CompareTo(_ASTMSignalB.CurrentDrift) != 0)
                 {
                     _valueDrift2.SET_ISVALID = false;
-                    AbortTest(Resources.Strings.DriftSig2NotOK, TESTSTATUS.COMPLETEDWITHERRORS);
+                    AbortTest(Resources.Strings.DriftSig2NotOK, TESTSTATUS.FAILED);
                     return;
                 }
                 else if (Limits.GetLimitRange("MaxNoiseSig2").CompareTo(_ASTMSignalB.CurrentNoise) != 0)
                 {
                     _valueNoise2.SET_ISVALID = false;
-                    AbortTest(Resources.Strings.NoiseSig2NotOK, TESTSTATUS.COMPLETEDWITHERRORS);
+                    AbortTest(Resources.Strings.NoiseSig2NotOK, TESTSTATUS.FAILED);
                     return;
                 }
                 else
                 {
                     SetTestInformation(Resources.Strings.NoiseDriftTempStabOK);
 
-                    TestAutomation.Finish(TESTSTATUS.COMPLETEDSUCCESSFULLY);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                 }
             }
         }

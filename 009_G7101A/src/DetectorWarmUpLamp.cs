@@ -1,11 +1,10 @@
 using System;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.Common;
 using Agilent.LabDeviceToolkit.Analysis;
 using Math=System.Math;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using Agilent.LabDeviceToolkit.Xml;
-using Agilent.LabDeviceToolkit.Xml.TestProcedure;
+using static Agilent.LabDeviceToolkit.Xml.TestProcedure;
 using Agilent.LabDeviceToolkit;
 
 namespace G7101A
@@ -57,7 +56,7 @@ namespace G7101A
 				{
 					SetTestInformation(Resources.Strings.D2LampHeatedUp);
 					this.AddNamedValue(Resources.Strings.ElapsedD2WarmupTime, this.ConvertDoubleToString(time), Resources.Strings.Seconds, true);
-					this.TestAutomation.Finish(TESTSTATUS._PASSED);
+					this.TestAutomation.Finish(TESTSTATUS.PASSED);
 				}
 				else
 				{
@@ -114,7 +113,7 @@ namespace G7101A
 						}
 						else
 						{
-							AbortTest(Resources.Strings.FailedSwitchOnD2, TESTSTATUS._CONTROLLED_INTERRUPT);
+							AbortTest(Resources.Strings.FailedSwitchOnD2, TESTSTATUS.ABORTED);
 						}
 						break;
 					}
@@ -123,7 +122,7 @@ namespace G7101A
 					{
 						if (!this.Instrument.OpenChannel(DetectorModule, "MO"))
 						{
-							AbortTest(Resources.Strings.UnableOpenMonitorChannel, TESTSTATUS._CONTROLLED_INTERRUPT);
+							AbortTest(Resources.Strings.UnableOpenMonitorChannel, TESTSTATUS.ABORTED);
 						}
 						else
 						{
@@ -133,7 +132,7 @@ namespace G7101A
                             LCReplyData monitorStarted = this.Instrument.SendCommand(DetectorModule, @"moni:strt 5,""ACT:CNT? ""D_ON""""");
 							if (!monitorStarted.IsAcceptedCommand)
 							{
-								AbortTest(Resources.Strings.UnableStartMonitoring, TESTSTATUS._CONTROLLED_INTERRUPT);
+								AbortTest(Resources.Strings.UnableStartMonitoring, TESTSTATUS.ABORTED);
 							}
 						}
                         break;

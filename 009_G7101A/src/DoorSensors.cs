@@ -1,18 +1,13 @@
 using System;
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.Common;
 using Agilent.LabDeviceToolkit.Analysis;
 using System.Windows.Forms;
 using Agilent.LabDeviceToolkit.Automation;
 using System.Threading;
-using Agilent.LabDeviceToolkit.Xml.TestProcedure;
-using Agilent.LabDeviceToolkit.Xml.ComponentGlobalResources;
+using static Agilent.LabDeviceToolkit.Xml.TestProcedure;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.Windows.Forms;
-using Agilent.LabDeviceToolkit.Automation.ServiceAutomation;
-using Agilent.LabDeviceToolkit.Automation.ServiceAutomation.ServiceProcedures;
-using Agilent.LabDeviceToolkit.Automation.ServiceAutomation.ServiceProcedures.Leakage;
 
 namespace G7101A
 {							   
@@ -92,7 +87,7 @@ namespace G7101A
 						{
 							if (DialogResult.Cancel == this.ShowMessageBox(Resources.Strings.PleaseCloseTopCover, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.RetryCancel))
 							{
-								this.AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS._ABORTED);
+								this.AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS.ABORTED);
 								break;
 							}
 							reply = this.Instrument.SendCommand(this.CEModule, "act:nrdy?");
@@ -111,7 +106,7 @@ namespace G7101A
 						{
 							if (DialogResult.Cancel == this.ShowMessageBox(Resources.Strings.PleaseCloseTrayDoor, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.RetryCancel))
 							{
-								this.AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS._ABORTED);
+								this.AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS.ABORTED);
 								break;
 							}
 							reply = this.Instrument.SendCommand(this.CEModule, "act:nrdy?");
@@ -127,10 +122,10 @@ namespace G7101A
 					if (TestSafetySensors())
 					{
 						SetTestInformation(Resources.Strings.TopCoverAndTraySensorOK);
-						TestAutomation.Finish(TESTSTATUS._PASSED);
+						TestAutomation.Finish(TESTSTATUS.PASSED);
 					}
 					else
-						AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS._ABORTED);
+						AbortTest(Resources.Strings.AbortedByUserWhileDoorSensorTest, TESTSTATUS.ABORTED);
 					break;
 			}
 		}

@@ -44,9 +44,9 @@ namespace G7101A
         internal void AlignmentFinished(bool promptToReinstallFrontCover)
         {
 			if (promptToReinstallFrontCover)
-			    ShowMessageBox("Please make sure the front cover is installed and press OK!", Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.INFO, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.OK);
+			    ShowMessageBox("Please make sure the front cover is installed and press OK!", Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.Information, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.OK);
             if (TestAutomation.IsRunning)
-                TestAutomation.Finish(TESTSTATUS.PASS);
+                TestAutomation.Finish(TESTSTATUS.PASSED);
         }
         public UserControl CustomUI {
 		    get { return _UI; }

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Agilent.LabDeviceToolkit.LC;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.LCBase;
+using static Agilent.LabDeviceToolkit.LC.LCBase;
 
 namespace G7101A
 {

@@ -1,7 +1,7 @@
 using System;
 using Agilent.LabDeviceToolkit.Common;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.LCBase;
+using static Agilent.LabDeviceToolkit.LC.LCBase;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using G7101A.Resources;
@@ -83,7 +83,7 @@ namespace G7101A
 
                     if(Instrument.LookupStateMachine(CEModule, "VialHandler").Code != "15091")
                     {
-                        AbortTest(Strings.TimeoutInitVialhandler, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutInitVialhandler, TESTSTATUS.ERROR);
                         break;
                     }
                     
@@ -243,9 +243,9 @@ namespace G7101A
                             while ((Mask & (int)Math.Pow(2, 9)) > 0)
                             {
                                 if (System.Windows.Forms.DialogResult.OK !=
-                                    ShowMessageBox(Strings.PleaseCloseTrayDoorShort, UIMessageDialog.Icons.Question, UIMessageDialog.Buttons.Ok))
+                                    ShowMessageBox(Strings.PleaseCloseTrayDoorShort, UIMessageDialog.Icons.Question, UIMessageDialog.Buttons.OK))
                                 {
-                                    AbortTest(Strings.AbortedByUserWhileFillingTray, TESTSTATUS.Abort);
+                                    AbortTest(Strings.AbortedByUserWhileFillingTray, TESTSTATUS.ABORTED);
                                     return;
                                 }
                                 rep = Instrument.SendCommand(CEModule, "act:nrdy?");
@@ -290,9 +290,9 @@ namespace G7101A
                             if (EmptyVialsFound)
                             {
                                 if (System.Windows.Forms.DialogResult.OK !=
-                                    ShowMessageBox(Strings.FillTrayAccToTable + Border1 + str, UIMessageDialog.Icons.Exclamation, UIMessageDialog.Buttons.Ok, VialMWidth, VialMHeight))
+                                    ShowMessageBox(Strings.FillTrayAccToTable + Border1 + str, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.OK, VialMWidth, VialMHeight))
                                 {
-                                    AbortTest(Strings.AbortedByUserWhileFillingTray, TESTSTATUS.Abort);
+                                    AbortTest(Strings.AbortedByUserWhileFillingTray, TESTSTATUS.ABORTED);
                                     return;
                                 }
                             }
@@ -305,7 +305,7 @@ namespace G7101A
 
                     SetTestInformation(Strings.FillingOfTrayCompleted);
 
-                    TestAutomation.Finish(TESTSTATUS.Pass);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                     break;
             }
         }

@@ -3,12 +3,9 @@ using System;
 using Agilent.LabDeviceToolkit;
 
 using Agilent.LabDeviceToolkit.Xml;
-using Agilent.LabDeviceToolkit.Xml.Schema;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.LC;
-using Agilent.LabDeviceToolkit.LC.LCBase;
-using Agilent.LabDeviceToolkit.LC.LCUnits;
-using Agilent.LabDeviceToolkit.LC.LCInstrumentComponent;
+using static Agilent.LabDeviceToolkit.LC.LCBase;
 
 namespace G7101A
 {
@@ -222,7 +219,7 @@ namespace G7101A
                                 else
                                 {
                                     AddNamedValue(Resources.Strings.ReferencePinPositionDeviation, ConvertDoubleToString(myStepDiff), Resources.Strings.EncoderSteps, false, "TrayBeltSlipClockwiseStepDeviation", Limits.GetLimitRange("MaxRefPinCenterDeviation"));
-                                    AbortTest(Resources.Strings.RefPinPosDevClockwNotOK, TESTSTATUS.TESTSTATUS_FAILED);
+                                    AbortTest(Resources.Strings.RefPinPosDevClockwNotOK, TESTSTATUS.FAILED);
                                     return;
                                 }
 
@@ -309,12 +306,12 @@ namespace G7101A
                                     AddNamedValue(Resources.Strings.ReferencePinPositionDeviation, ConvertDoubleToString(myStepDiff), Resources.Strings.EncoderSteps, true, "TrayBeltSlipCounterClockwiseStepDeviation", Limits.GetLimitRange("MaxRefPinCenterDeviation"));
                                     // This is the last check, so passing it ends the whole test as
                                     // passed.
-                                    TestAutomation.Finish(TESTSTATUS.TESTSTATUS_PASSED);
+                                    TestAutomation.Finish(TESTSTATUS.PASSED);
                                 }
                                 else
                                 {
                                     AddNamedValue(Resources.Strings.ReferencePinPositionDeviation, ConvertDoubleToString(myStepDiff), Resources.Strings.EncoderSteps, false, "TrayBeltSlipCounterClockwiseStepDeviation", Limits.GetLimitRange("MaxRefPinCenterDeviation"));
-                                    AbortTest(Resources.Strings.RefPinPosDevCounterClockwNotOK, TESTSTATUS.TESTSTATUS_FAILED);
+                                    AbortTest(Resources.Strings.RefPinPosDevCounterClockwNotOK, TESTSTATUS.FAILED);
                                 }
                             }
                         }
@@ -342,7 +339,7 @@ namespace G7101A
                     // would ever arrive and the steps would never advance.
                     if (!Instrument.OpenChannel(CEModule, "TR"))
                     {
-                        AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.ABORTED);
                     }
                     else
                     {
@@ -355,7 +352,7 @@ namespace G7101A
                         else
                         {
                             // Operator did not empty the tray
-                            AbortTest(Resources.Strings.EmptyTrayCancelled, TESTSTATUS.TESTSTATUS_CANCELED);
+                            AbortTest(Resources.Strings.EmptyTrayCancelled, TESTSTATUS.ABORTED);
                         }
                     }
                     break;
@@ -364,7 +361,7 @@ namespace G7101A
                     // test aborts instead of moving from an unknown position.
                     if (CheckForTimeout(SendWaitEvent(CEModule, "tray:movevial 5,2", 15000, "15510")))
                     {
-                        AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ABORTED);
                         return;
                     }
 
@@ -399,7 +396,7 @@ namespace G7101A
 
                     if (CheckForTimeout(SendWaitEvent(CEModule, "tray:movevial 5,49", 15000, "15510")))
                     {
-                        AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ABORTED);
                         return;
                     }
 
@@ -440,7 +437,7 @@ namespace G7101A
                 {
                     if (iCnt++ > 0)
                     {
-                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ABORTED);
                         return false;
                     }
                 }
@@ -510,7 +507,7 @@ namespace G7101A
                     LCReplyData replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetInlt\"");
                     if (CheckForTimeout(replyData))
                     {
-                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.ABORTED);
                         return;
                     }
                     LCDiagData diagData = replyData.AdditionalLabDeviceData as LCDiagData;
@@ -521,7 +518,7 @@ namespace G7101A
                     replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetOutl\"");
                     if (CheckForTimeout(replyData))
                     {
-                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.ABORTED);
                         return;
                     }
                     diagData = replyData.AdditionalLabDeviceData as LCDiagData;
@@ -530,7 +527,7 @@ namespace G7101A
                     replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetRepl\"");
                     if (CheckForTimeout(replyData))
                     {
-                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.ABORTED);
                         return;
                     }
                     diagData = replyData.AdditionalLabDeviceData as LCDiagData;
@@ -544,12 +541,12 @@ namespace G7101A
                     {
                         SetTestInformation(Resources.Strings.LiftFingerClearanceOK);
                         AddNamedValue(Resources.Strings.LiftFingerClearance, ConvertDoubleToString(myTrayClearanceOffset), Resources.Strings.EncoderSteps, true, "LiftFingerMeanClearance", Limits.GetLimitRange("LiftFingerTrayClearance"));
-                        TestAutomation.Finish(TESTSTATUS.TESTSTATUS_PASSED);
+                        TestAutomation.Finish(TESTSTATUS.PASSED);
                     }
                     else
                     {
                         AddNamedValue(Resources.Strings.LiftFingerClearance, ConvertDoubleToString(myTrayClearanceOffset), Resources.Strings.EncoderSteps, false, "LiftFingerMeanClearance", Limits.GetLimitRange("LiftFingerTrayClearance"));
-                        AbortTest(Resources.Strings.LiftFingerClearanceNotOK, TESTSTATUS.TESTSTATUS_FAILED);
+                        AbortTest(Resources.Strings.LiftFingerClearanceNotOK, TESTSTATUS.FAILED);
                     }
                     break;
             }
@@ -706,7 +703,7 @@ namespace G7101A
                 if (Limits.GetLimitRange("AllowedStepsLowCurrent").CompareTo(myMovedSteps) != 0)
                 {
                     AddNamedValue(Resources.Strings.MovedEncoderSteps, ConvertDoubleToString(myMovedSteps), Resources.Strings.EncoderSteps, false, "MovedStepsLowCurrent", Limits.GetLimitRange("AllowedStepsLowCurrent"));
-                    AbortTest(Resources.Strings.LowCurrentMoveNotOK, TESTSTATUS.TESTSTATUS_FAILED);
+                    AbortTest(Resources.Strings.LowCurrentMoveNotOK, TESTSTATUS.FAILED);
                 }
                 else
                 {
@@ -733,7 +730,7 @@ namespace G7101A
                 else
                 {
                     AddNamedValue(Resources.Strings.EncoderStepDeviation, ConvertDoubleToString(myStepDeviation), Resources.Strings.EncoderSteps, false, "StepDeviationHighCurrent", Limits.GetLimitRange("AllowedStepDeviationHighCurrent"));
-                    AbortTest(Resources.Strings.HighCurrentMoveNotOK, TESTSTATUS.TESTSTATUS_FAILED);
+                    AbortTest(Resources.Strings.HighCurrentMoveNotOK, TESTSTATUS.FAILED);
                 }
             }
         }
@@ -747,7 +744,7 @@ namespace G7101A
                 case (int)ProcedureSteps.Initialize:
                     if (!Instrument.OpenChannel(CEModule, "TR"))
                     {
-                        AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.TESTSTATUS_ABORTED);
+                        AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.ABORTED);
                     }
                     else
                     {
@@ -768,7 +765,7 @@ namespace G7101A
 
                         if (eventData.Code != "15091")
                         {
-                            AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.TESTSTATUS_ABORTED);
+                            AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ABORTED);
                         }
 
                         Procedure.PerformNextStep();

@@ -118,7 +118,7 @@ namespace G7101A
                             this.Automation.AddGlobalInformation("AmbientTemperature", externalAmbTempCelsius);
 
                             //Go to the next step
-                            this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_PASS);
+                            this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
                         }
                         else
                         {
@@ -126,7 +126,7 @@ namespace G7101A
                             this.AddNamedValue(Resources.Strings.MeasuredAmbientTemperature, ConvertDoubleToString(externalAmbTempCelsius), Resources.Strings.DegreeCelsius, false, "ActAmbientTemp", this.Limits.GetLimitRange("AllowedAmbientTempRange"));
                             // The failing value is recorded before aborting so the report keeps
                             // the out-of-range reading.
-                            AbortTest(Resources.Strings.AmbientTempOutsideLimit, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                            AbortTest(Resources.Strings.AmbientTempOutsideLimit, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                         }
                         break;
                     }
@@ -162,7 +162,7 @@ namespace G7101A
             catch (Exception)
             {
                 //In case the remote system is having trouble serving the request!
-                AbortTest(Resources.Strings.FailedGetAmbientFromExternalSensor, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_ERROR);
+                AbortTest(Resources.Strings.FailedGetAmbientFromExternalSensor, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ERROR);
                 // -1 marks failure to the caller, which has already seen AbortTest called; a real
                 // reading of exactly -1 °C would be mistaken for this failure.
                 return -1;
@@ -317,7 +317,7 @@ namespace G7101A
                     {
                         if (data.MinValue < SensorDefectValue && data.MaxValue < SensorDefectValue)
                         {
-                            AbortTest(Resources.Strings.TempSensorCassetteNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                            AbortTest(Resources.Strings.TempSensorCassetteNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                         }
                         else
                         {
@@ -330,7 +330,7 @@ namespace G7101A
                     {
                         if (data.MinValue < SensorDefectValue && data.MaxValue < SensorDefectValue)
                         {
-                            AbortTest(Resources.Strings.TempSensorPeltierColdNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                            AbortTest(Resources.Strings.TempSensorPeltierColdNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                         }
                         else
                         {
@@ -343,7 +343,7 @@ namespace G7101A
                     {
                         if (data.MinValue < SensorDefectValue && data.MaxValue < SensorDefectValue)
                         {
-                            AbortTest(Resources.Strings.TempSensorPeltierHotNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                            AbortTest(Resources.Strings.TempSensorPeltierHotNotOK, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                         }
                         else
                         {
@@ -364,7 +364,7 @@ namespace G7101A
                 // right after the sensor check.
                 if (this.IsModuleTest)
                 {
-                    this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_PASS);
+                    this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
                 }
                 else
                 {
@@ -391,7 +391,7 @@ namespace G7101A
                     // Open the channel
                     if (!this.Instrument.OpenChannel(CEModule, "RDSIGMON"))
                     {
-                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_ERROR);
+                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ERROR);
                     }
                     else
                     {
@@ -428,7 +428,7 @@ namespace G7101A
 
                             if (this.ShowMessageBox(Resources.Strings.PleaseInstallTheTestCassetteWithCapillary, UIMessageDialog.Icons.Information, UIMessageDialog.Buttons.OKCancel) != System.Windows.Forms.DialogResult.OK)
                             {
-                                AbortTest(Resources.Strings.AbortedByUserInstallCassetteWithCapillary, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_CANCEL);
+                                AbortTest(Resources.Strings.AbortedByUserInstallCassetteWithCapillary, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ABORTED);
                                 break;
                             }
                             else
@@ -452,7 +452,7 @@ namespace G7101A
 
                             if (this.ShowMessageBox(Resources.Strings.PleaseInstallNoiseDriftCassette, UIMessageDialog.Icons.Information, UIMessageDialog.Buttons.OKCancel) != System.Windows.Forms.DialogResult.OK)
                             {
-                                AbortTest(Resources.Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_CANCEL);
+                                AbortTest(Resources.Strings.AbortedByUserWhileNoiseDriftCassetteInstallation, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ABORTED);
                                 break;
                             }
                             else
@@ -464,7 +464,7 @@ namespace G7101A
                     }
 
                     // Test Cassette installed... finish the test
-                    this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_PASS);
+                    this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
 
                     break;
                 }
@@ -596,7 +596,7 @@ namespace G7101A
                                 this.AddNamedValue(Resources.Strings.CassetteTemperatureDrop, ConvertDoubleToString(_AmbientTemp - _SigColCoolDown.SIGNALS[0].GetSignalDataY()[iLast]),
                                                     Resources.Strings.DegreeCelsius, false, "CoolingCoolDownTemp", this.Limits.GetLimitRange("CoolDownDeltaTemp"));
 
-                                AbortTest(Resources.Strings.TimeoutCoolingDownCassette, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                                AbortTest(Resources.Strings.TimeoutCoolingDownCassette, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                                 break;
                             }
 
@@ -611,7 +611,7 @@ namespace G7101A
                                                     Resources.Strings.DegreeCelsius, true, "CoolingCoolDownTemp", this.Limits.GetLimitRange("CoolDownDeltaTemp"));
 
                                 SetTestInformation(Resources.Strings.CassetteTempCoolDownValueOK);
-                                this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_PASS);
+                                this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
                                 break;
                             }
                         }
@@ -661,7 +661,7 @@ namespace G7101A
                         // Open the channel
                         if (!this.Instrument.OpenChannel(CEModule, "RDSIGMON"))
                         {
-                            AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_ERROR);
+                            AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ERROR);
                         }
                         else
                         {
@@ -808,7 +808,7 @@ namespace G7101A
                                 this.AddNamedValue(Resources.Strings.CassetteTemperatureRise, ConvertDoubleToString(_SigColHeatUp.SIGNALS[0].GetSignalDataY()[iLast]),
                                                     Resources.Strings.DegreeCelsius, false, "CoolingHeatUpTemp", this.Limits.GetLimitRange("HeatUpTargetTemp"));
 
-                                AbortTest(Resources.Strings.TimeoutHeatingUpCassette, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_FAIL);
+                                AbortTest(Resources.Strings.TimeoutHeatingUpCassette, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                                 break;
                             }
 
@@ -823,7 +823,7 @@ namespace G7101A
                                                     Resources.Strings.DegreeCelsius, true, "CoolingHeatUpTemp", this.Limits.GetLimitRange("HeatUpTargetTemp"));
 
                                 SetTestInformation(Resources.Strings.CassetteTempHeatUpValueOK);
-                                this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_PASS);
+                                this.TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
                                 break;
                             }
                         }
@@ -872,7 +872,7 @@ namespace G7101A
                     // Open the channel
                     if (!this.Instrument.OpenChannel(CEModule, "RDSIGMON"))
                     {
-                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.TEST_ERROR);
+                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.ERROR);
                     }
                     else
                     {

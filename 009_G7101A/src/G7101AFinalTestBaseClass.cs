@@ -424,7 +424,7 @@ namespace G7101A
 					    // wait till initialisation is complete
 					    if (!WaitEvent(CEModule, 100000, new string[]{ "15091", "15092","15093", "15094", "15096" }))
 					    {
-						    AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.TESTERROR);
+						    AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ERROR);
 						    return;
 					    }
                     }
@@ -439,7 +439,7 @@ namespace G7101A
                     // wait till initialisation is complete
                     if (!WaitEvent(CEModule, 100000, new string[] { "15091", "15092", "15093", "15094"}))
                     {
-                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.TESTERROR);
+                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ERROR);
                         return;
                     }
                 }
@@ -459,7 +459,7 @@ namespace G7101A
 						AddLogLine(Resources.Strings.UnknownVialInTray, LOG_CATEGORY.Error);
 						if (ShowMessageBox(Resources.Strings.RemoveUnknownVial, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.OKCancel) == DialogResult.Cancel)
 						{
-	                        AbortTest(Resources.Strings.TestAbortedByUser, TESTSTATUS.TESTABORTED);
+	                        AbortTest(Resources.Strings.TestAbortedByUser, TESTSTATUS.ABORTED);
 		                    return;
 	                    }
 
@@ -476,7 +476,7 @@ namespace G7101A
 	                        // wait till initialisation is complete
 	                         if (!WaitEvent(CEModule, 100000, new string[] { "15091", "15092", "15093", "15094"}))
 	                        {
-		                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.TESTERROR);
+		                        AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ERROR);
 		                        return;
 	                        }
                         }
@@ -499,7 +499,7 @@ namespace G7101A
                     // Abort timeout is in seconds, so 40 becomes a 40000 ms wait for event 00129.
                     if (!WaitEvent(CEModule, _AbortTimeOut * 1000, new string[] { "00129" }))
                     {
-                        AbortTest(Resources.Strings.TimeoutOccuredWhileAbortingAnalysis, TESTSTATUS.TESTERROR);
+                        AbortTest(Resources.Strings.TimeoutOccuredWhileAbortingAnalysis, TESTSTATUS.ERROR);
                         return;
                     }
                 }
@@ -524,7 +524,7 @@ namespace G7101A
                             CultureInfo.CurrentCulture, 
                             Resources.Strings.CouldNotReachReadyState, 
                             Reply.Reply),
-                            TESTSTATUS.TESTERROR);
+                            TESTSTATUS.ERROR);
                         return;
                     }
                 }
@@ -604,7 +604,7 @@ namespace G7101A
             AddLogLine(ActualStatus, LOG_CATEGORY.Info);
         }
 
-        protected void SetTroubleShootingInfo(string[] SourceOfError)
+        protected void SetTroubleShootingInfo(params string[] SourceOfError)
         {
             if (!TestAutomation.IsRunning)
                 return;
@@ -646,7 +646,7 @@ namespace G7101A
                 {
                     if (ShowMessageBox(Resources.Strings.MakeSureTheTrayDoorIsClosed, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.OKCancel) != System.Windows.Forms.DialogResult.OK)
                     {
-                        AbortTest(Resources.Strings.TrayDoorIsOpen, TESTSTATUS.TESTERROR);
+                        AbortTest(Resources.Strings.TrayDoorIsOpen, TESTSTATUS.ERROR);
                         return false;
                     }
                 }
@@ -672,7 +672,7 @@ namespace G7101A
                     if (ShowMessageBox(Resources.Strings.MakeSureTheTopCoverIsClosed, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.OKCancel) != System.Windows.Forms.DialogResult.OK)
                     {
                         AddLogLine("Top cover is open", LOG_CATEGORY.Failed);
-                        AbortTest(Resources.Strings.TopCoverIsOpen, TESTSTATUS.TESTERROR);
+                        AbortTest(Resources.Strings.TopCoverIsOpen, TESTSTATUS.ERROR);
                         return false;
                     }
                 }
@@ -687,7 +687,7 @@ namespace G7101A
         /// to empty the positions and close the door before checking again. An empty array returns
         /// true at once.
         /// </summary>
-        protected bool EmptyTrayPositions(int[] pos)
+        protected bool EmptyTrayPositions(params int[] pos)
         {
             int iUnkVialRetrys = 15;
             while (true)
@@ -875,7 +875,7 @@ namespace G7101A
             else
             {
                 // conversion from string to double failed. No command sent to module and test is aborted
-                this.AbortTest("The string: \"" + StringToParse + "\" could not be converted to a double value.", TESTSTATUS.TESTERROR);
+                this.AbortTest("The string: \"" + StringToParse + "\" could not be converted to a double value.", TESTSTATUS.ERROR);
                 // Throws after aborting, so callers never get a value back when parsing fails.
                 throw new Exception("The string: \"" + StringToParse + "\" could not be converted to an double value.");
             }
@@ -892,7 +892,7 @@ namespace G7101A
             else
             {
                 // conversion from string to integer failed. No command sent to module
-                this.AbortTest("The string: \"" + StringToParse + "\" could not be converted to an integer value.", TESTSTATUS.TESTERROR);
+                this.AbortTest("The string: \"" + StringToParse + "\" could not be converted to an integer value.", TESTSTATUS.ERROR);
                 throw new Exception("The string: \"" + StringToParse + "\" could not be converted to an integer value.");
             }
         }
@@ -1108,7 +1108,7 @@ namespace G7101A
                                               _VialHandlerCommandTimeOut * 1000,
                                               "15550")))//timeout
                 {
-                    AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.TESTERROR);
+                    AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.ERROR);
                     return false;
                 }
             }
@@ -1119,7 +1119,7 @@ namespace G7101A
                                               _VialHandlerCommandTimeOut * 1000,
                                               "15550")))//timeout
                 {
-                    AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.TESTERROR);
+                    AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.ERROR);
                     return false;
                 }
             }
@@ -1130,7 +1130,7 @@ namespace G7101A
                                               _VialHandlerCommandTimeOut * 1000,
                                               "15550")))//timeout
                 {
-                    AbortTest(Resources.Strings.TimeoutOccuredWhileRemovingTheVialFromTheReplenishLifter, TESTSTATUS.TESTERROR);
+                    AbortTest(Resources.Strings.TimeoutOccuredWhileRemovingTheVialFromTheReplenishLifter, TESTSTATUS.ERROR);
                     return false;
                 }
             }
@@ -1400,7 +1400,7 @@ namespace G7101A
 			}
             if (!ExtendedInfoFound)
             {
-                this.AbortTest("The Value that contains the following CSV-header designator could not be found.: '" + ValueVal + "'", TESTSTATUS.TESTERROR);
+                this.AbortTest("The Value that contains the following CSV-header designator could not be found.: '" + ValueVal + "'", TESTSTATUS.ERROR);
                 return null;
             }
 

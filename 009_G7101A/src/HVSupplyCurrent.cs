@@ -4,9 +4,7 @@ using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.Common;
-using Agilent.LabDeviceToolkit.IO.AgilentLC;
 using Agilent.LabDeviceToolkit.Windows.Forms;
-using Agilent.LabDeviceToolkit.LC.Common;
 using System.Diagnostics;
 using System.Drawing;
 
@@ -121,7 +119,7 @@ namespace G7101A
                         if (!UnloadAllLifters()) return;
                         if (ShowMessageBox(Resources.Strings.PleaseInsertHighVoltageCassette,
                                            UIMessageDialog.Icons.Information,
-                                           UIMessageDialog.Buttons.OkCancel) != DialogResult.OK)
+                                           UIMessageDialog.Buttons.OKCancel) != DialogResult.OK)
                         {
                             AbortTest(Resources.Strings.AbortedByUserInstallationHighVoltageCassette, TESTSTATUS.ABORTED);
                             break;
@@ -164,7 +162,7 @@ namespace G7101A
                             if (Values["MultimeterType"].VALUEVAL == "34410A") _Multimeter = new Multimeter34410A(Values["MultimeterPort"].VALUEVAL);
                             else if (Values["MultimeterType"].VALUEVAL == "34401A") _Multimeter = new Multimeter34401A(Values["MultimeterPort"].VALUEVAL);
                             else {
-                                AbortTest("Invalid multimeter type specification in testset XML.", TESTSTATUS.TERMINATED);
+                                AbortTest("Invalid multimeter type specification in testset XML.", TESTSTATUS.ABORTED);
                                 break;
                             }
                             _Multimeter.DataReceivedEvent += new Multimeter.DateReceivedEventHandler(Multimeter_DataReceivedEvent);
@@ -191,10 +189,10 @@ namespace G7101A
                             {
                               if (ShowMessageBox("Please make sure the multimeter is switched on and press OK!",
                                                     UIMessageDialog.Icons.Information,
-                                                    UIMessageDialog.Buttons.OkCancel) == DialogResult.Cancel)
+                                                    UIMessageDialog.Buttons.OKCancel) == DialogResult.Cancel)
                                {
                                     SetTroubleShootingInfo(new string[] { "Check if Multimeter is connected and switched on" });
-                                    AbortTest(Resources.Strings.FailedToOpenChannelToMultimeter, TESTSTATUS.TERMINATED);
+                                    AbortTest(Resources.Strings.FailedToOpenChannelToMultimeter, TESTSTATUS.ABORTED);
                                     return;
                                }
                             }
@@ -211,14 +209,14 @@ namespace G7101A
                             "VOLT:NPLCYCLES 1"}))
                             {
                                 SetTroubleShootingInfo(new string[] { "Check if Multimeter is connected and switched on" });
-                                AbortTest(Resources.Strings.FailedToConfigureTheInstrument, TESTSTATUS.TERMINATED);
+                                AbortTest(Resources.Strings.FailedToConfigureTheInstrument, TESTSTATUS.ABORTED);
                                 break;
                             }
 
                         if (!_Multimeter.StartMeasurement(1000))
                             {
                                 SetTroubleShootingInfo(new string[] { "Check if Multimeter is connected and switched on" });
-                                AbortTest(Resources.Strings.FailedToStartMeasurement, TESTSTATUS.TERMINATED);
+                                AbortTest(Resources.Strings.FailedToStartMeasurement, TESTSTATUS.ABORTED);
                                 break;
                             }
                     }
@@ -243,7 +241,7 @@ namespace G7101A
                     {
                         if (!WaitEvent(CEModule, 100000, new string[] { "00109" }))
                         {
-                            AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS.TERMINATED);
+                            AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS.ABORTED);
                             break;
                         }
                     }
@@ -253,7 +251,7 @@ namespace G7101A
                     if ((RD.CodeDescription.Contains("Analysis already in progress"))
                             || (RD.IsAcceptedCommand != true))
                     {
-                        AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS.TERMINATED);
+                        AbortTest(Resources.Strings.FailedToStartAnalysis, TESTSTATUS.ABORTED);
                     }
                     else { Procedure.PerformNextStep(); }
                     break;
@@ -431,7 +429,7 @@ namespace G7101A
             //check if indexes are found, else abort process
             if ((StartIndexLow == -1) || (StartIndexHigh == -1) || (StopIndexLow == -1) || (StopIndexHigh == -1))
             {
-                AbortTest(Resources.Strings.AtLeastOneIndexCouldNotBeFound, TESTSTATUS.TERMINATED);
+                AbortTest(Resources.Strings.AtLeastOneIndexCouldNotBeFound, TESTSTATUS.ABORTED);
                 return false;
             }
 
@@ -439,7 +437,7 @@ namespace G7101A
             // TimeToTest. For example, a 60 s test at 0.1 s per sample needs at least 480 samples.
             if ((StopIndexHigh - StartIndexLow) < (ConvertStringToDouble(Values["TimeToTest"].VALUEVAL) / SigToEvaluate.X_STEP * 0.8))
             {
-                AbortTest(Resources.Strings.SignalRangeTooShort, TESTSTATUS.TERMINATED);
+                AbortTest(Resources.Strings.SignalRangeTooShort, TESTSTATUS.ABORTED);
                 return false;
             }
 
@@ -558,7 +556,7 @@ namespace G7101A
             //check if indexes are found, else abort process
             if ((StartIndexHigh == -1) || (StopIndexHigh == -1))
             {
-                AbortTest(Resources.Strings.AtLeastOneIndexCouldNotBeFound, TESTSTATUS.TERMINATED);
+                AbortTest(Resources.Strings.AtLeastOneIndexCouldNotBeFound, TESTSTATUS.ABORTED);
                 return false;
             }
 
@@ -566,7 +564,7 @@ namespace G7101A
             // SubArray.
             if (StartIndexHigh >= StopIndexHigh)
             {
-                AbortTest(Resources.Strings.LimitStartGreaterStopIndex, TESTSTATUS.TERMINATED);
+                AbortTest(Resources.Strings.LimitStartGreaterStopIndex, TESTSTATUS.ABORTED);
                 return false;
             }
 

@@ -148,7 +148,7 @@ namespace G7101A
                                 return;
                             if (ShowMessageBox(Strings.PleaseInsertHighVoltageCassette, UIMessageDialog.Icons.Warning, UIMessageDialog.Buttons.OKCancel) != DialogResult.OK)
                             {
-                                AbortTest(Strings.AbortedByUserInstallationHighVoltageCassette,TESTSTATUS.USER_ABORT);
+                                AbortTest(Strings.AbortedByUserInstallationHighVoltageCassette,TESTSTATUS.ABORTED);
                                 break;
                             }
                             SetInsertedCassette(AvailableCassettes.HVTestCassette);
@@ -454,7 +454,7 @@ namespace G7101A
             if (Limits.GetLimitRange("MaxSwitchOnTime").CompareTo(RiseTime) != 0)
             {
                 AddNamedValue(Strings.CalculatedRiseTime, ConvertDoubleToString(RiseTime), Strings.Seconds, false);
-                AbortTest(Strings.RiseTimeOutOfLimit, TESTSTATUS.OUT_OF_LIMIT);
+                AbortTest(Strings.RiseTimeOutOfLimit, TESTSTATUS.FAILED);
                 return false;
             }
             AddNamedValue(Strings.CalculatedRiseTime, ConvertDoubleToString(RiseTime), Strings.Seconds, true);
@@ -462,7 +462,7 @@ namespace G7101A
             if (Limits.GetLimitRange("MaxSwitchOffTime").CompareTo(FallTime) != 0)
             {
                 AddNamedValue(Strings.CalculatedFallTime, ConvertDoubleToString(FallTime), Strings.Seconds, false);
-                AbortTest(Strings.FallTimeOutOfLimit, TESTSTATUS.OUT_OF_LIMIT);
+                AbortTest(Strings.FallTimeOutOfLimit, TESTSTATUS.FAILED);
                 return false;
             }
             AddNamedValue(Strings.CalculatedFallTime, ConvertDoubleToString(FallTime), Strings.Seconds, true);
@@ -493,7 +493,7 @@ namespace G7101A
                 SetTestInformation(Strings.PowerInLimits);
                 return true;
             }
-            AbortTest(Strings.PowerOutOfLimits, TESTSTATUS.OUT_OF_LIMIT);
+            AbortTest(Strings.PowerOutOfLimits, TESTSTATUS.FAILED);
             return false;
         }
 
@@ -576,10 +576,10 @@ namespace G7101A
             // limit.
             if (System.Math.Abs(Min) > ArcingThreshold || System.Math.Abs(Max) > ArcingThreshold)
             {
-                AbortTest(Strings.ArcingDetected, TESTSTATUS.OUT_OF_LIMIT);
+                AbortTest(Strings.ArcingDetected, TESTSTATUS.FAILED);
                 return false;
             }
-            AbortTest(Strings.LeakCurrentIsOutOfLimit, TESTSTATUS.OUT_OF_LIMIT);
+            AbortTest(Strings.LeakCurrentIsOutOfLimit, TESTSTATUS.FAILED);
             return false;
         }
 

@@ -101,7 +101,7 @@ namespace G7101A
             // other than 0 aborts the whole test.
             if ((int)Limits.GetLimitRange("AllowedTimeWaitForStableSystem").CompareTo((Double)(_DataCounter * (Double)_SigPressure.X_STEP)) != 0)
             {
-                AbortTest("Timeout waiting for stable pressure.", TESTSTATUS.STATUS_ERROR);
+                AbortTest("Timeout waiting for stable pressure.", TESTSTATUS.ERROR);
             }
             else
             {
@@ -164,7 +164,7 @@ namespace G7101A
                             else
                             {
                                 AddNamedValue("Block tightness leak rate", ConvertDoubleToString(range / ((Double)_EvalSignal.Count * (Double)_SigPressure.X_STEP)), "mbar/s", false);
-                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.STATUS_ERROR);
+                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ERROR);
                             }
                         }
                         break;
@@ -198,7 +198,7 @@ namespace G7101A
                             else
                             {
                                 AddNamedValue("Valve to chamber leak rate", ConvertDoubleToString(range / ((Double)_EvalSignal.Count * (Double)_SigPressure.X_STEP)), "mbar/s", false);
-                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.STATUS_ERROR);
+                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ERROR);
                             }
                         }
                         break;
@@ -220,7 +220,7 @@ namespace G7101A
                             else
                             {
                                 AddNamedValue("Fall valve pressure ramp", ConvertDoubleToString(range / ((Double)_EvalSignal.Count * (Double)_SigPressure.X_STEP)), "mbar/s", false);
-                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.STATUS_ERROR);
+                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ERROR);
                             }
                         }
                         break;
@@ -252,7 +252,7 @@ namespace G7101A
                             else
                             {
                                 AddNamedValue("Rise valve pressure ramp", ConvertDoubleToString(range / ((Double)_EvalSignal.Count * (Double)_SigPressure.X_STEP)), "mbar/s", false);
-                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.STATUS_ERROR);
+                                AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ERROR);
                             }
                         }
                         break;

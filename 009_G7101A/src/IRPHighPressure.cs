@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Threading;
 
 using Agilent.LabDeviceToolkit;
-using Agilent.LabDeviceToolkit.LC.LCBase;
+using static Agilent.LabDeviceToolkit.LC.LCBase;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.Common;
 using Agilent.LabDeviceToolkit.Xml;
@@ -131,7 +131,7 @@ namespace G7101A
 							}
 							else
 							{
-								base.AbortTest(Resources.Strings.UserCanceledRequestForExternalPressure, TESTSTATUS.STATUS_ABORTED);
+								base.AbortTest(Resources.Strings.UserCanceledRequestForExternalPressure, TESTSTATUS.ABORTED);
 							}
 						}
 						
@@ -204,7 +204,7 @@ namespace G7101A
 									//abort test
 									this.AddNamedValue(Strings.ElapsedTimeWaitForStableExtPress, ConvertDoubleToString(measuredElapsedTestTime), Strings.Seconds, false);
 									_EvaluateSignal = false;
-									AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.STATUS_FAILURE);
+									AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.FAILED);
 									return;
 								}
 
@@ -223,7 +223,7 @@ namespace G7101A
 									{
 										//pressure deviation to big
 										this.AddNamedValue(Strings.DevMeasureCalculatePress, ConvertDoubleToString(expectedPressure - measuredPressure), Strings.Mbar, false, "CheckRestrDeviation", base.Limits.GetLimitRange("RestrCheckSensDev"));
-										AbortTest(Strings.DevCalcMeasurePressNotOK, TESTSTATUS.STATUS_FAILURE);
+										AbortTest(Strings.DevCalcMeasurePressNotOK, TESTSTATUS.FAILED);
 									}
 									else
 									{
@@ -254,7 +254,7 @@ namespace G7101A
 					this.AddNamedValue(Strings.ElapsedTimeWaitForStableExtPress, ConvertDoubleToString(measuredElapsedTestTime), Strings.Seconds, false);
 					_EvaluateSignal = false;
 					
-					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.STATUS_FAILURE);
+					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.FAILED);
 				}
 
 				// Stability is checked with window arguments 15 and 100 from _LowerBoundIndex. The
@@ -293,7 +293,7 @@ namespace G7101A
 					{
 						this.AddNamedValue(Strings.ActualExternalPressure, ConvertDoubleToString(measuredP), "mbar", false);
 						_EvaluateSignal = false;
-						AbortTest(Strings.ActualExtPressNotWithinLimit, TESTSTATUS.STATUS_FAILURE);
+						AbortTest(Strings.ActualExtPressNotWithinLimit, TESTSTATUS.FAILED);
 					}
 				}
 			}
@@ -327,7 +327,7 @@ namespace G7101A
 					// The reported value is a rate, drop divided by elapsed time, but the
 					// pass/fail decision above used the absolute drop against the scaled limit.
 					this.AddNamedValue(Strings.ExtPressLeakRate, ConvertDoubleToString(diff / measuredElapsedTestTime), Strings.MbarPerSecond, false, limitsName, LeakRate);
-					AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.STATUS_FAILURE);
+					AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.FAILED);
 
 
 				}
@@ -362,7 +362,7 @@ namespace G7101A
 					this.AddNamedValue(Strings.ElapsedTimeWaitForStableExtPress, ConvertDoubleToString(measuredElapsedTestTime), Strings.Seconds, false);
 					_EvaluateSignal = false;
 					//abort test
-					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.STATUS_FAILURE);
+					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.FAILED);
 
 				}
 
@@ -425,7 +425,7 @@ namespace G7101A
 					{
 						//pressure drop not stable within limits
                         this.AddNamedValue(base.Procedure.CurrentStep.STEPNAME + Strings.ExternalPressureDropRate, ConvertDoubleToString(diff / measuredElapsedTestTime), Strings.MbarPerSecond, false, limitsName, base.Limits.GetLimitRange("AllowedPressureDropRate"));
-						AbortTest(Strings.ExtPressReachedSwitchOffNotWithinLimit, TESTSTATUS.STATUS_FAILURE);
+						AbortTest(Strings.ExtPressReachedSwitchOffNotWithinLimit, TESTSTATUS.FAILED);
 					}
 				}
 				else
@@ -435,7 +435,7 @@ namespace G7101A
                         this.AddNamedValue(base.Procedure.CurrentStep.STEPNAME + Strings.ExternalPressureDropRate, ConvertDoubleToString(diff / measuredElapsedTestTime), Strings.MbarPerSecond, false, limitsName, base.Limits.GetLimitRange("AllowedPressureDropRate"));
 						_EvaluateSignal = false;
 						
-						AbortTest(Strings.ExtPressNotReachedSwitchOffWithinTime, TESTSTATUS.STATUS_FAILURE);
+						AbortTest(Strings.ExtPressNotReachedSwitchOffWithinTime, TESTSTATUS.FAILED);
 					}
 				}
 			}
@@ -500,7 +500,7 @@ namespace G7101A
             //safety for crash from isis app
             if (!DeactivateValves())
             {
-                AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.STATUS_ERROR);
+                AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                 return;
             }
 
@@ -520,7 +520,7 @@ namespace G7101A
                             }
                             else
                             {
-                                AbortTest("Test aborted by user during USB valve connect.", TESTSTATUS.STATUS_ABORTED);
+                                AbortTest("Test aborted by user during USB valve connect.", TESTSTATUS.ABORTED);
                                 return;
                             }
                         }
@@ -549,12 +549,12 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rinl", 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rout", 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -600,7 +600,7 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "Vialhandler:Loadvial 1,3," + _UsedVialsList["VialN"].VialPos.ToString(), 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutSealingInletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutSealingInletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -618,7 +618,7 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "Vialhandler:Loadvial 2,3," + _UsedVialsList["VialO"].VialPos.ToString(), 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutSealingOutletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutSealingOutletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -632,12 +632,12 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "Vialhandler:Loadvial 1,3," + _UsedVialsList["VialN"].VialPos.ToString(), 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutSealingInletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutSealingInletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                         if (CheckForTimeout(SendWaitEvent(CEModule, "Vialhandler:Loadvial 2,3," + _UsedVialsList["VialO"].VialPos.ToString(), 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutSealingOutletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutSealingOutletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -656,7 +656,7 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rinl", 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -676,7 +676,7 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rout", 40000, "15550")))
                         {
-                            AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.STATUS_ERROR);
+                            AbortTest(Resources.Strings.TimeoutRemoveVialFromOutletLifter, TESTSTATUS.ERROR);
                             return;
                         }
                     }
@@ -698,7 +698,7 @@ namespace G7101A
                     SetExternalPressureState(0);
                     // This is the last step: external pressure is switched off and the test is
                     // finished, without reopening the evaluation window.
-                    TestAutomation.Finish(TESTSTATUS.STATUS_NONE);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                     return;
             }
 

@@ -65,11 +65,11 @@ namespace G7101A
             {
                 if (CheckForTimeout( SendWaitEvent(CEModule, "rrpl", 40000, "15550")))
                 {
-                    AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.TEST_STATUS_ERROR);
+                    AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.ERROR);
                 }
             }
 
-            CalculateAndSetTestProgress(TestEnded: true);
+            CalculateAndSetTestProgress(TestFinished: true);
         }
 
         void IRPLevelSensing_OnSignalData(object sender, ComponentDataEventArgs e)
@@ -148,7 +148,7 @@ namespace G7101A
                         if (Limits.GetLimitRange("AllowedTimeRangeForSensing").CompareTo(neededTime) > 0)
                         {
                             AddNamedValue(Strings.NeededTime, ConvertDoubleToString(neededTime), Strings.Seconds, false);
-                            AbortTest(Strings.ReplenishLevelSensorStabilityTimedOut, TESTSTATUS.TEST_STATUS_FAIL);
+                            AbortTest(Strings.ReplenishLevelSensorStabilityTimedOut, TESTSTATUS.FAILED);
                             _EvaluateSignal = false;
                         }
                         else
@@ -182,7 +182,7 @@ namespace G7101A
                                         AddNamedValue(Strings.MeasuredIntensityLevelVacuum, ConvertDoubleToString(vacuum), "mbar", false, "LevelSenseOpenValveVal", Limits.GetLimitRange("AllowedOpenValveVacuum"));
                                         _EvaluateSignal = false;
                                         SetTroubleShootingInfo(new string[] { "50 µm restriction defective or plugged", "blue capillary defective or plugged", "level sensor valve defective or leaky", "tube 1 defective or plugged", "tube 6 defective or plugged", "sensor EMS#3 defecitve" });
-                                        AbortTest(Strings.ReplenishLevelSensorVacuumOutOfLimits, TESTSTATUS.TEST_STATUS_FAIL);
+                                        AbortTest(Strings.ReplenishLevelSensorVacuumOutOfLimits, TESTSTATUS.FAILED);
                                     }
                                 }
                             }
@@ -201,7 +201,7 @@ namespace G7101A
                         {
                             AddNamedValue(Strings.IRPLevelSensingNeededTime, ConvertDoubleToString(neededTime), Strings.Seconds, false);
                             _EvaluateSignal = false;
-                            AbortTest(Strings.ReplenishLevelSensorStabilityTimedOut, TESTSTATUS.TEST_STATUS_FAIL);
+                            AbortTest(Strings.ReplenishLevelSensorStabilityTimedOut, TESTSTATUS.FAILED);
                         }
                         else
                         {
@@ -224,7 +224,7 @@ namespace G7101A
                                         AddNamedValue(Strings.MeasuredIntensityLevelVacuum, ConvertDoubleToString(vacuum), "mbar", false, "LevelSenseClosedValveVal", Limits.GetLimitRange("AllowedClosedValveVacuum"));
                                         _EvaluateSignal = false;
                                         SetTroubleShootingInfo(new string[] { "50 µm restriction defective or plugged", "blue capillary defective or plugged", "level sensor valve defective or plugged", "tube 1 defective or plugged", "tube 6 defective or plugged", "sensor EMS#3 defecitve", "replenish needle B defective or plugged" });
-                                        AbortTest(Strings.ReplenishLevelVacuumActiveOutOfLimits, TESTSTATUS.TEST_STATUS_FAIL);
+                                        AbortTest(Strings.ReplenishLevelVacuumActiveOutOfLimits, TESTSTATUS.FAILED);
 
                                     }
                                 }
@@ -290,7 +290,7 @@ namespace G7101A
                             {
                                 AddNamedValue(Strings.ElapsedTimeWaitForStableSysPress, ConvertDoubleToString(neededTime), Strings.Seconds, false);
                                 _EvaluateSignal = false;
-                                AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.TEST_STATUS_ERROR);
+                                AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.ERROR);
                             }
 
                             // The pressure stability check uses 1 here, where the vacuum checks
@@ -304,7 +304,7 @@ namespace G7101A
                                 // the drop is measured from a settled level.
                                 if (CheckForTimeout( SendWaitEvent(CEModule, "valve:switch 3,1", 5000, "15055")))
                                 {
-                                    AbortTest(Strings.TimeoutActivateFillValve, TESTSTATUS.TEST_STATUS_ERROR);
+                                    AbortTest(Strings.TimeoutActivateFillValve, TESTSTATUS.ERROR);
                                     _EvaluateSignal = false;
                                 }
                                 else
@@ -341,14 +341,14 @@ namespace G7101A
                                     // deactivates the valves.
                                     Instrument.SendCommand(CEModule, "VALVE:SWITCH 3,0");
                                     _EvaluateSignal = false;
-                                    TestAutomation.Finish(TESTSTATUS.TEST_STATUS_PASS);
+                                    TestAutomation.Finish(TESTSTATUS.PASSED);
                                 }
                                 else
                                 {
                                     AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString((pressureDrop / neededTime)), Strings.MbarPerSecond, false);
                                     _EvaluateSignal = false;
                                     SetTroubleShootingInfo(new string[] { "fill valve defective or plugged", "double needle A defective or plugged", "Tube 5 defective or plugged", "tube between pressure reg. valve and electrolyte bottle defective or plugged", "sensor EMS#1 defective" });
-                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropFillNotOK, TESTSTATUS.TEST_STATUS_FAIL);
+                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropFillNotOK, TESTSTATUS.FAILED);
                                 }
 
                             }
@@ -357,7 +357,7 @@ namespace G7101A
                                 AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString((pressureDrop / neededTime)), Strings.MbarPerSecond, false);
                                 _EvaluateSignal = false;
                                 SetTroubleShootingInfo(new string[] { "fill valve defective or plugged", "double needle A plugged", "Tube 5 plugged", "tube between pressure reg. valve and electrolyte bottle plugged", "sensor EMS#1 defective" });
-                                AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.TEST_STATUS_ERROR);
+                                AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.ERROR);
                             }
                         }
 
@@ -372,7 +372,7 @@ namespace G7101A
         /// </summary>
         private void Procedure_NextStep()
         {
-            CalculateAndSetTestProgress(TestEnded: false);
+            CalculateAndSetTestProgress(TestFinished: false);
 
             _StableSystem = false;
 
@@ -397,14 +397,14 @@ namespace G7101A
                             if (CheckForTimeout( SendWaitEvent(CEModule, "vialhandler:loadvial 3,6,"
                                 + _UsedVialsList["VialM"].VialPos.ToString(), 40000, "15550")))
                             {
-                                AbortTest(Strings.TimeoutLoadingReplenishVial, TESTSTATUS.TEST_STATUS_ERROR);
+                                AbortTest(Strings.TimeoutLoadingReplenishVial, TESTSTATUS.ERROR);
                                 return;
                             }
                         }
 
                         if (!DeactivateValves())
                         {
-                            AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.TEST_STATUS_ERROR);                                
+                            AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);                                
                         }
 
                         SetTestInformation(Strings.SystemPressAndVacReady);
@@ -430,7 +430,7 @@ namespace G7101A
                     }
                     else
                     {
-                        AbortTest(rep.Message, TESTSTATUS.TEST_STATUS_ERROR);
+                        AbortTest(rep.Message, TESTSTATUS.ERROR);
                     }
 
                     break;
@@ -450,7 +450,7 @@ namespace G7101A
                     Instrument.SendCommand(CEModule, "PRSC 2");
                     if (!DeactivateValves())
                     {
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.TEST_STATUS_ERROR);                        
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);                        
                     }
                     else if (_SigColSystemPressure == null)
                     {

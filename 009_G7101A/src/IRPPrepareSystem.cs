@@ -1,6 +1,6 @@
 using System;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.LCBase;
+using static Agilent.LabDeviceToolkit.LC.LCBase;
 using Agilent.LabDeviceToolkit.UIControls;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using Agilent.LabDeviceToolkit.Xml;
@@ -162,7 +162,7 @@ namespace G7101A
                             if (System.Windows.Forms.DialogResult.OK !=
                                 ShowMessageBox(Strings.PleaseInstallTheTestCassetteWithCapillary))
                             {
-                                AbortTest(Strings.AbortedByUserInstallCassetteWithCapillary, TESTSTATUS.Abort);
+                                AbortTest(Strings.AbortedByUserInstallCassetteWithCapillary, TESTSTATUS.ABORTED);
                                 break;
                             }
                             SetInsertedCassette(AvailableCassettes.TestCassetteWithCapillary);
@@ -178,18 +178,18 @@ namespace G7101A
                         // Answering No means the bottles still hold liquid; pressure and vacuum
                         // are released first so the bottles can be opened.
                         if (System.Windows.Forms.DialogResult.Yes != ShowMessageBox(Strings.AreWasteAndElectrolyteBottlesEmpty, UIMessageDialog.Icons.Question,
-                                                         UIMessageDialog.Buttons.YesNo))
+                                                         UIMessageDialog.Buttons.YES_NO))
                         {
                             if (!PressVacuumRelease(300))
                             {
-                                AbortTest(Strings.TimeoutReleaseSysPressVac, TESTSTATUS.Error);
+                                AbortTest(Strings.TimeoutReleaseSysPressVac, TESTSTATUS.ERROR);
                                 break;
                             }
 
                             if (System.Windows.Forms.DialogResult.OK !=
                                     ShowMessageBox(Strings.PleaseEmptyWasteAndElectrolyteBottle))
                             {
-                                AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.Abort);
+                                AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.ABORTED);
                                 break;
                             }
                         }
@@ -213,14 +213,14 @@ namespace G7101A
                         if (CheckForTimeout(SendWaitEvent(CEModule, "vialhandler:loadvial 3,2," + _UsedVialsList["VialM"].VialPos,
                                                           40000, "15550")))
                         {
-                            AbortTest(Strings.TimeoutLoadingReplenishVial, TESTSTATUS.Error);
+                            AbortTest(Strings.TimeoutLoadingReplenishVial, TESTSTATUS.ERROR);
                             break;
                         }
                     }
 
                     if (!CleanTubes(30).IsSucceeded)
                     {
-                        AbortTest(Strings.CleaningTubesError, TESTSTATUS.Error);
+                        AbortTest(Strings.CleaningTubesError, TESTSTATUS.ERROR);
                         break;
                     }
 
@@ -230,20 +230,20 @@ namespace G7101A
                     {
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rrpl", 40000, "15550")))
                         {
-                            AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.Error);
+                            AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.ERROR);
                             break;
                         }
                     }
 
                     if (!PressVacuumRelease(300))
                     {
-                        AbortTest(Strings.TimeoutReleaseSysPressVac, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutReleaseSysPressVac, TESTSTATUS.ERROR);
                         break;
                     }
                     
                     SetTestInformation(Strings.AllBottlesEmptyAndWithoutPressVac);
 
-                    TestAutomation.Finish(TESTSTATUS.Pass);
+                    TestAutomation.Finish(TESTSTATUS.PASSED);
                     break;
 
             }

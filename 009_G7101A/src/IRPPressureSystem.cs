@@ -220,7 +220,7 @@ namespace G7101A
                                     AddNamedValue(Strings.SysPressValueAfterPressRelease, ConvertDoubleToString(actualPressure), Strings.Mbar, false);
                                     AddNamedValue(Strings.NeededTime, ConvertDoubleToString(curTimeIndex), Strings.Seconds, false);
                                     SetTroubleShootingInfo(new string[] { "tube 1 plugged", "air valve block internally plugged", "flush bypass valve plugged or defective", "ambient valve plugged or defective" });
-                                    AbortTest(Strings.TimeoutSysPressRelease, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.TimeoutSysPressRelease, TESTSTATUS.ABORTED);
                                     return;
                                 }
                             }
@@ -232,7 +232,7 @@ namespace G7101A
                             {
                                 AddNamedValue(Strings.MaximumMeasuredSystemPressure, ConvertDoubleToString(maxVal), Strings.Mbar, false);
                                 SetTroubleShootingInfo(new string[] {"pressure reg valve leaky or defective", "tube 1 plugged", "tube between pressure reg valve and electrolyte bottle plugged" });
-                                AbortTest(Strings.ActSysPressHigherThanLimit, TESTSTATUS.Aborted);
+                                AbortTest(Strings.ActSysPressHigherThanLimit, TESTSTATUS.ABORTED);
                                 return;
                             }
                             else
@@ -258,7 +258,7 @@ namespace G7101A
                                     SetTroubleShootingInfo(new string[] { "air pump defective", "tube C plugged", "pressure reg valve defective or not responding",
                                         "tube between pressure reg valve and electrolyte bottle leaky", "elektrolyte bottle open or leaky", "tube 5 leaky",
                                         "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky" });
-                                    AbortTest(Strings.SysPressNotCreatedWithinTime, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressNotCreatedWithinTime, TESTSTATUS.ABORTED);
                                     return;
                                 }
                             }
@@ -275,7 +275,7 @@ namespace G7101A
                                     _EvaluateSignal = false;
                                     SetTroubleShootingInfo(new string[] { "tube between pressure reg valve and electrolyte bottle leaky", "elektrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky" });
-                                    AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.ABORTED);
 
                                 }
                                 // The stability check is run on every packet until it succeeds.
@@ -295,7 +295,7 @@ namespace G7101A
                                         AddNamedValue(Strings.SysPressStartTightnessTest, ConvertDoubleToString(dataY[_LowerBoundIndex - 1]), Strings.Mbar, false);
                                         SetTroubleShootingInfo(new string[] {"pressure reg valve leaky", "tube between pressure reg valve and electrolyte bottle leaky", "elektrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky" });
-                                        AbortTest(Strings.SysPressNotValidForTightnessTest, TESTSTATUS.Aborted);
+                                        AbortTest(Strings.SysPressNotValidForTightnessTest, TESTSTATUS.ABORTED);
                                     }
                                     else
                                     {
@@ -323,7 +323,7 @@ namespace G7101A
                                     AddNamedValue(Strings.PressureLeakRate, ConvertDoubleToString(actualLeak / curTimeIndex), Strings.MbarPerSecond, false, "LeakUpToFlushValve", Limits.GetLimitRange("AllowedPressureLeakRate"));
                                     SetTroubleShootingInfo(new string[] {"pressure reg valve leaky", "tube between pressure reg valve and electrolyte bottle leaky", "elektrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky" });
-                                    AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ABORTED);
                                 }
                                 else if(curTimeIndex >= ConvertStringToDouble(Values["TimeForTightnessTest"].VALUEVAL))
                                 {
@@ -369,7 +369,7 @@ namespace G7101A
                                 {
                                     AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString(pressureDropRate), Strings.MbarPerSecond, false, "PressureDropFlushValve", Limits.GetLimitRange("AllowedPressureDropRate"));
                                     SetTroubleShootingInfo(new string[] { "flush bypass valve defective or plugged", "Air valve block internally plugged", "ambient valve defective or plugged", "sensor EMS#1 defective" });
-                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropFlushNotOK, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropFlushNotOK, TESTSTATUS.ABORTED);
                                 }
                             }
                             else
@@ -380,7 +380,7 @@ namespace G7101A
                                 {
                                     AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString(actualAbsoluteMinusplusLeakage / curTimeIndex), Strings.MbarPerSecond, false, "PressureDropFlushValve", Limits.GetLimitRange("AllowedPressureDropRate"));
                                     SetTroubleShootingInfo(new string[] { "flush bypass valve defective or plugged", "Air valve block internally plugged", "ambient valve defective or plugged", "sensor EMS#1 defective" });
-                                    AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.ABORTED);
                                 }
                             }
                             break;
@@ -389,7 +389,7 @@ namespace G7101A
                             {
                                 AddNamedValue(Strings.MaximumMeasuredSystemPressure, ConvertDoubleToString(maxVal), Strings.Mbar, false);
                                 SetTroubleShootingInfo(new string[] { "pressure reg valve leaky or defective", "tube 1 plugged", "tube between pressure reg valve and electrolyte bottle plugged" });
-                                AbortTest(Strings.ActSysPressHigherThanLimit, TESTSTATUS.Aborted);
+                                AbortTest(Strings.ActSysPressHigherThanLimit, TESTSTATUS.ABORTED);
                                 return;
                             }
                             else
@@ -417,7 +417,7 @@ namespace G7101A
                                         "tube between pressure reg valve and electrolyte bottle leaky", "electrolyte bottle open or leaky", "tube 5 leaky",
                                         "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky",
                                         "ambient valve leaky", "tube 4 leaky", "sensor EMS#4 leaky", "junction valve leaky" });
-                                    AbortTest(Strings.SysPressNotCreatedWithinTime, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressNotCreatedWithinTime, TESTSTATUS.ABORTED);
                                     return;
                                 }
                             }
@@ -432,7 +432,7 @@ namespace G7101A
                                     SetTroubleShootingInfo(new string[] { "pressure reg valve defective or not responding", "tube between pressure reg valve and electrolyte bottle leaky", "electrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky",
                                         "ambient valve leaky", "tube 4 leaky", "sensor EMS#4 leaky", "junction valve leaky" });
-                                    AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.ABORTED);
                                 }
                                 _StableSystem = CheckStableValue(dataY, 1.0, 100);
                                 if (_StableSystem == true)
@@ -444,7 +444,7 @@ namespace G7101A
                                         SetTroubleShootingInfo(new string[] {"pressure reg valve defective or not responding", "tube between pressure reg valve and electrolyte bottle leaky", "electrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky",
                                         "ambient valve leaky", "tube 4 leaky", "sensor EMS#4 leaky", "junction valve leaky" });
-                                        AbortTest(Strings.SysPressNotValidForTightnessTest, TESTSTATUS.Aborted);
+                                        AbortTest(Strings.SysPressNotValidForTightnessTest, TESTSTATUS.ABORTED);
                                     }
                                     else
                                     {
@@ -465,7 +465,7 @@ namespace G7101A
                                     SetTroubleShootingInfo(new string[] {"pressure reg valve defective or not responding", "tube between pressure reg valve and electrolyte bottle leaky", "electrolyte bottle open or leaky",
                                         "tube 5 leaky", "fill valve leaky", "tube 1 leaky", "sensor EMS#1 defective",  "air valve block leaky", "flush bypass valve leaky",
                                         "ambient valve leaky", "tube 4 leaky", "sensor EMS#4 leaky", "junction valve leaky" });
-                                    AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.LeakIsHigherThanTheLimit, TESTSTATUS.ABORTED);
                                 }
                                 else if(curTimeIndex >= ConvertStringToDouble(Values["TimeForTightnessTest"].VALUEVAL))
                                 {
@@ -481,9 +481,9 @@ namespace G7101A
                                      // Both commands wait for the given event code, up to the
                                      // timeout in milliseconds.
                                      if (CheckForTimeout(SendWaitEvent(CEModule, "valve:switch 10,0", 5000, new string[] { "15068" })))
-                                            AbortTest(Strings.TimeoutDeactivateJunctionValve, TESTSTATUS.Error);
+                                            AbortTest(Strings.TimeoutDeactivateJunctionValve, TESTSTATUS.ERROR);
                                      if (CheckForTimeout(SendWaitEvent(CEModule, "rinl", 40000, new string[] { "15550" })))
-                                             AbortTest(Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.Error);
+                                             AbortTest(Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.ERROR);
                                     }
                                     Procedure.PerformNextStep();
                                 }
@@ -508,13 +508,13 @@ namespace G7101A
                                     SetTestInformation(Strings.SysPressReachedSwitchOffPressDropAmbientOK);
                                     // This is the last step. Passing here finishes the whole test
                                     // instead of moving on to another step.
-                                    TestAutomation.Finish(TESTSTATUS.Passed);
+                                    TestAutomation.Finish(TESTSTATUS.PASSED);
                                 }
                                 else
                                 {
                                     AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString(pressureDropRate), Strings.MbarPerSecond, false, "PressureDropAmbientValve", Limits.GetLimitRange("AllowedPressureDropRate"));
                                     SetTroubleShootingInfo(new string[] { "flush bypass valve defective or plugged", "Air valve block internally plugged", "ambient valve defective or plugged", "sensor EMS#1 defective" });
-                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropAmbientNotOK, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressReachedSwitchOffPressDropAmbientNotOK, TESTSTATUS.ABORTED);
                                 }
                             }
                             else
@@ -523,7 +523,7 @@ namespace G7101A
                                 {
                                     AddNamedValue(Strings.PressureDropRate, ConvertDoubleToString(calculatedLeakage / curTimeIndex), Strings.MbarPerSecond, false, "PressureDropAmbientValve", Limits.GetLimitRange("AllowedPressureDropRate"));
                                     SetTroubleShootingInfo(new string[] { "flush bypass valve defective or plugged", "Air valve block internally plugged", "ambient valve defective or plugged", "sensor EMS#1 defective" });
-                                    AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.Aborted);
+                                    AbortTest(Strings.SysPressNotReachedSwitchOffWithinTime, TESTSTATUS.ABORTED);
                                 }
                             }
                             break;
@@ -571,7 +571,7 @@ namespace G7101A
                     // _SigColPressureSystem to exist already, which earlier steps ensure.
                     Instrument.SendCommand(CEModule, "PRSC 2");
                     if (!DeactivateValves())
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     // The window for this step starts at the last sample stored at the time the
                     // step is entered.
                     _LowerBoundIndex = _SigColPressureSystem.SIGNALS[0].GetSignalDataY().Length - 1;
@@ -579,7 +579,7 @@ namespace G7101A
                     break;
                 case (int)ProcedureSteps.FlushValveDropPressure:
                     if (!DeactivateValves())
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     // Valve 8 is switched on after all valves have been released, so that it is
                     // the only valve activated for this drop.
                     Instrument.SendCommand(CEModule, "valve:switch 8,1"); //Switch valve #8 on
@@ -592,7 +592,7 @@ namespace G7101A
                 case (int)ProcedureSteps.TightnessTestSystem:
                     Instrument.SendCommand(CEModule, "PRSC 2");
                     if (!DeactivateValves())
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     // With the option on, a vial is loaded and the junction valve is switched on
                     // before valves 9 and 8. Both commands wait for their confirming events.
                     if (Values["EnableInletLiftTightnessTest"].VALUEVAL.ToUpper() == "YES")
@@ -600,9 +600,9 @@ namespace G7101A
                         // The vial position is read from the "VialN" entry. The entry must exist
                         // in _UsedVialsList for this step to run.
                         if(CheckForTimeout(SendWaitEvent(CEModule, "Vialhandler:Loadvial 1,3," + _UsedVialsList["VialN"].VialPos, 40000, new string[] { "15550" })))
-                            AbortTest(Strings.TimeoutSealingInletLifter, TESTSTATUS.Error);
+                            AbortTest(Strings.TimeoutSealingInletLifter, TESTSTATUS.ERROR);
                         if (CheckForTimeout(SendWaitEvent(CEModule, "valve:switch 10,1", 5000, new string[] { "15069" })))
-                            AbortTest(Strings.TimeoutActivateJunctionValve, TESTSTATUS.Error);
+                            AbortTest(Strings.TimeoutActivateJunctionValve, TESTSTATUS.ERROR);
                     }
                     Instrument.SendCommand(CEModule, "valve:switch 9,1"); //Switch valve #9 on  (Flush valve to atmosphere)
                     Instrument.SendCommand(CEModule, "valve:switch 8,1"); //Switch valve #8 on 
@@ -611,7 +611,7 @@ namespace G7101A
                     break;
                 case (int)ProcedureSteps.AmbientValveDropPressure:
                     if (!DeactivateValves())
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.Error);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     Instrument.SendCommand(CEModule, "valve:switch 8,1"); //Switch valve #8 on 
                     // Valve 9, which was switched on for the system tightness test, is switched
                     // off here. Only valve 8 is switched on for the ambient drop.

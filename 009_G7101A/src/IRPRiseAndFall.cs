@@ -4,10 +4,7 @@ using System.Drawing;
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.Xml;
-using Agilent.LabDeviceToolkit.ComponentInformation;
 using Agilent.LabDeviceToolkit.Analysis;
-using Agilent.LabDeviceToolkit.LC.Common;
-using Agilent.LabDeviceToolkit.IO.AgilentLC;
 
 namespace G7101A
 {
@@ -198,7 +195,7 @@ namespace G7101A
                                 // divided by the slowest allowed slope, plus 10 s. For example, a
                                 // limit of -50, a maximum of 0 and a slope of 5 give 50 / 5 + 10 =
                                 // 20 s.
-                                UpperLimitInjVac = (Math.Abs((Limits.GetLimitRange("InjectionVacuum").UPPERLIMIT - maxP) / Limits.GetLimitRange("AllowedVacuumSlopeRate").LOWERLIMIT)) + 10;
+                                UpperLimitInjVac = (System.Math.Abs((Limits.GetLimitRange("InjectionVacuum").UPPERLIMIT - maxP) / Limits.GetLimitRange("AllowedVacuumSlopeRate").LOWERLIMIT)) + 10;
                                 // A negative comparison fails at once. Zero means the limit is
                                 // reached. Otherwise the code keeps waiting until the time limit
                                 // runs out.
@@ -287,7 +284,7 @@ namespace G7101A
                                 // Same time budget as the vacuum step, measured from the minimum
                                 // towards the lower pressure limit. For example, (50 - 0) / 10 +
                                 // 10 = 15 s.
-                                UpperLimitInjVac = (Math.Abs((Limits.GetLimitRange("InjectionPressure").LOWERLIMIT - minP) / Limits.GetLimitRange("AllowedPressureSlopeRate").LOWERLIMIT)) + 10;
+                                UpperLimitInjVac = (System.Math.Abs((Limits.GetLimitRange("InjectionPressure").LOWERLIMIT - minP) / Limits.GetLimitRange("AllowedPressureSlopeRate").LOWERLIMIT)) + 10;
                                 // A positive comparison of the maximum fails at once. Zero means
                                 // the target is reached, and valve 6 is then closed.
                                 if (Limits.GetLimitRange("InjectionPressure").CompareTo(maxP) > 0)
@@ -427,7 +424,7 @@ namespace G7101A
                                 injVacOrPressure = maxP - minP;
                                 // Time allowed to fall to the switch-off value, using the slowest
                                 // allowed drop rate plus 10 s.
-                                UpperLimitInjVac = (Math.Abs(((ConvertStringToDouble(Values["PressureDropSwitchOffValue"].VALUEVAL) - maxP) / Limits.GetLimitRange("AllowedPressureDropRate").LOWERLIMIT)) + 10);
+                                UpperLimitInjVac = (System.Math.Abs(((ConvertStringToDouble(Values["PressureDropSwitchOffValue"].VALUEVAL) - maxP) / Limits.GetLimitRange("AllowedPressureDropRate").LOWERLIMIT)) + 10);
                                 // Once the minimum reaches the switch-off value, the rate is
                                 // measured between the two threshold crossings, not over the whole
                                 // window.
@@ -445,7 +442,7 @@ namespace G7101A
                                     // The drop rate is the pressure difference between the
                                     // crossings divided by that time. For example, 40 mbar over 3
                                     // s gives 13.3 mbar/s.
-                                    PressureSlopeRate = Math.Abs((_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressUpperLimit] - _SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressLowerLimit]) / avgP);
+                                    PressureSlopeRate = System.Math.Abs((_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressUpperLimit] - _SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressLowerLimit]) / avgP);
                                     if (Limits.GetLimitRange("AllowedPressureDropRate").CompareTo(PressureSlopeRate) == 0)
                                     {
                                         AddNamedValue(Resources.Strings.InjectionPressureDropRate, ConvertDoubleToString(PressureSlopeRate), Resources.Strings.MbarPerSecond, true, "PressureDropInjectionSystem", Limits.GetLimitRange("AllowedPressureDropRate"));
@@ -502,7 +499,7 @@ namespace G7101A
 
                         if (DeactivateValves()==false)
                         {
-                            AbortTest(Resources.Strings.TimeoutDeactivateValves, TESTSTATUS.INCOMPLETE);
+                            AbortTest(Resources.Strings.TimeoutDeactivateValves, TESTSTATUS.ABORTED);
                         }
 
                         // The system pressure must be ready before the signal monitor starts.
@@ -520,7 +517,7 @@ namespace G7101A
                         }
                         else
                         {
-                            AbortTest(ret.Message, TESTSTATUS.INCOMPLETE);
+                            AbortTest(ret.Message, TESTSTATUS.ABORTED);
                         }
                     }
                     // Moves on to building vacuum.
@@ -532,7 +529,7 @@ namespace G7101A
 
                     if (DeactivateValves() == false)
                     {
-                        AbortTest(Resources.Strings.TimeoutDeactivateValves, TESTSTATUS.INCOMPLETE);
+                        AbortTest(Resources.Strings.TimeoutDeactivateValves, TESTSTATUS.ABORTED);
                     }
                     
                     // Valve 9 is switched on for the vacuum step. It is switched off again only in
@@ -563,7 +560,7 @@ namespace G7101A
 					if (!IsModuleTest)
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rinl", 40000, new string[] { "15550" })))
                         {
-                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.INCOMPLETE);
+                            AbortTest(Resources.Strings.TimeoutRemoveVialFromInletLifter, TESTSTATUS.ABORTED);
                         }
                     _LowerBoundIndex = _SigColRiseAndFall.SIGNALS[0].GetSignalDataY().Length - 1;
                     break;

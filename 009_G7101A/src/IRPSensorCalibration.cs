@@ -7,7 +7,6 @@ using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.Analysis;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using SignalData = Agilent.LabDeviceToolkit.IO.LCSignalData;
-using WarningData = Agilent.LabDeviceToolkit.IO.LCWarningData;
 
 namespace G7101A
 {
@@ -137,16 +136,16 @@ namespace G7101A
                 case (int)ProcedureSteps.CalibrateSensors:
                     // Anything but OK, including closing the dialog, aborts as incomplete before
                     // any calibration command is sent.
-                    if (ShowMessageBox(Strings.PleaseOpenTheWasteAndElectrolyteBottle, UIMessageDialog.Icons.Info, UIMessageDialog.Buttons.OKCancel) != DialogResult.OK)
+                    if (ShowMessageBox(Strings.PleaseOpenTheWasteAndElectrolyteBottle, UIMessageDialog.Icons.Information, UIMessageDialog.Buttons.OKCancel) != DialogResult.OK)
                     {
-                        AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.INCOMPLETE_TEST);
+                        AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.ABORTED);
                         return;
                     }
                     //will make initial check of sensors
                     LCReplyData reply = Instrument.SendCommand(CEModule, "POFS");
                     // Only a completed reply starts calibration; any other reply aborts with the
                     // unparsed reply text.
-                    if (reply.Type != LCReplyData.ReplyType.Completed)
+                    if (reply.Type != LCReplyData.ReplyType.AcceptedCommand)
                     {
                         AbortTest("Error starting sensor calibration: " + reply.UnParsed, TESTSTATUS.ERROR);
                         return;
@@ -164,7 +163,7 @@ namespace G7101A
                         return;
                     }
                     // The operator must confirm the bottles are closed again for the test to pass.
-                    if (ShowMessageBox(Strings.PleaseCloseWasteAndElectrolyteBottle, UIMessageDialog.Icons.Info, UIMessageDialog.Buttons.OKCancel) == DialogResult.OK)
+                    if (ShowMessageBox(Strings.PleaseCloseWasteAndElectrolyteBottle, UIMessageDialog.Icons.Information, UIMessageDialog.Buttons.OKCancel) == DialogResult.OK)
                     {
                         SetTestInformation(Strings.SensorCalibrationFinished);
                         // The monitor is stopped before Finish; the finish handler stops it again
@@ -174,7 +173,7 @@ namespace G7101A
                     }
                     else
                     {
-                        AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.INCOMPLETE_TEST);
+                        AbortTest(Strings.AbortedByUserDuringOpeningBottles, TESTSTATUS.ABORTED);
                     }
                     break;
                 default:

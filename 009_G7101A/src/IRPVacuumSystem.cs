@@ -362,7 +362,7 @@ namespace G7101A
                     // pumped and no leak would show.
                     if (!DeactivateValves())
                     {
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.SYSTEM_ERROR);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     }
                     // Requires the collection to exist, so at least one signal packet must arrive
                     // before this step.
@@ -373,11 +373,11 @@ namespace G7101A
                     //remove vial from ReplenishStack 
                     if (!IsModuleTest)
                         if (CheckForTimeout(SendWaitEvent(CEModule, "rrpl", 40000, new string[] { "15550" })))
-                            AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.SYSTEM_ERROR);
+                            AbortTest(Strings.TimeoutRemoveVialFromReplenishLifter, TESTSTATUS.ERROR);
 
                     if (!DeactivateValves())
                     {
-                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.SYSTEM_ERROR);
+                        AbortTest(Strings.TimeoutDeactivateValves, TESTSTATUS.ERROR);
                     }
                     // Opening valve 4 releases the vacuum, and the drop from this sample on is
                     // what the step measures.

@@ -89,7 +89,7 @@ namespace G7101A
 				if (!reply_Detector.Reply.Contains("NO_ANALYSIS"))
                     Instrument.SendCommand(DetectorModule, "ABRT");
 				
-				TestAutomation.Finish(TESTSTATUS.PASS);
+				TestAutomation.Finish(TESTSTATUS.PASSED);
                 break;
                 default:
                 break;

@@ -147,7 +147,7 @@ namespace G7101A
                                 else
                                 {
                                     AddNamedValue(Resources.Strings.EncoderEndStopDeviation, ConvertDoubleToString(endStopDeviation), Resources.Strings.EncoderSteps, false, encSigName, Limits.GetLimitRange("EndStopPosDeviation"));
-                                    AbortTest(Resources.Strings.EncoderDevNotWithinLimit, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAIL);
+                                    AbortTest(Resources.Strings.EncoderDevNotWithinLimit, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
                                 }
                             }
                         }

@@ -1,11 +1,8 @@
 using System;
-using Agilent.LabDeviceToolkit.Control;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.Settings.ControlManagers;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.TMFramework;
 using G7101A.Resources;
-using GlobalResources = Agilent.LabDeviceToolkit.Resources.Strings;
 
 namespace G7101A
 {
@@ -100,7 +97,7 @@ namespace G7101A
                         // aborts and the procedure does not advance.
                         replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetInlt\"");
                         if (CheckForTimeout(replyData))
-                            AbortTest(Strings.TimeoutGetLiftFingerDevInlet, TESTSTATUS.tsABORTED);
+                            AbortTest(Strings.TimeoutGetLiftFingerDevInlet, TESTSTATUS.ABORTED);
                         else
                             EvaluateLiftFingerDeviation(replyData.AdditionalLabDeviceData as LCDiagData);
                         break;
@@ -112,7 +109,7 @@ namespace G7101A
                     {
                         replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetOutl\"");
                         if (CheckForTimeout(replyData))
-                            AbortTest(Strings.TimeoutGetLiftFingerDevOutlet, TESTSTATUS.tsABORTED);
+                            AbortTest(Strings.TimeoutGetLiftFingerDevOutlet, TESTSTATUS.ABORTED);
                         else
                             EvaluateLiftFingerDeviation(replyData.AdditionalLabDeviceData as LCDiagData);
                         break;
@@ -124,7 +121,7 @@ namespace G7101A
                     {
                         replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetRepl\"");
                         if (CheckForTimeout(replyData))
-                            AbortTest(Strings.TimeoutGetLiftFingerDevReplenish, TESTSTATUS.tsABORTED);
+                            AbortTest(Strings.TimeoutGetLiftFingerDevReplenish, TESTSTATUS.ABORTED);
                         else
                             EvaluateLiftFingerDeviation(replyData.AdditionalLabDeviceData as LCDiagData);
                         break;
@@ -172,7 +169,7 @@ namespace G7101A
                 // The out-of-limit value is recorded as failed before the abort, so it still
                 // appears in the results.
                 AddNamedValue(Strings.LiftFingerDeviation, ConvertDoubleToString(value), Strings.EncoderSteps, false, limitName, Limits.GetLimitRange("LiftFingerCenterDeviation"));
-                AbortTest(Strings.LiftFingerDeviationOutOfLimit, TESTSTATUS.tsFAILED);
+                AbortTest(Strings.LiftFingerDeviationOutOfLimit, TESTSTATUS.FAILED);
             }
         }
         #endregion

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.IO.AgilentLC;
 using Agilent.LabDeviceToolkit.Xml;
 using System.Windows.Forms;
 using Agilent.LabDeviceToolkit.Analysis;
@@ -653,11 +652,11 @@ namespace G7101A
 					_EvaluateSignal = false;
 					if (!Instrument.OpenChannel(CEModule, "TR"))
 					{
-						AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.ERR);
+						AbortTest(Resources.Strings.UnableOpenTraceChannel, TESTSTATUS.ERROR);
 					}
 					else if (!Instrument.OpenChannel(CEModule, "RDSIGMON"))
 					{
-						AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.ERR);
+						AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.ERROR);
 					}
 					else
 					{
@@ -686,7 +685,7 @@ namespace G7101A
                         // event 15510 is not seen within 15 s, the test is aborted.
                         if (CheckForTimeout(SendWaitEvent(CEModule, "tray:movevial 1,50", 15000, new String[] { "15510" })))
                         {
-                            AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERR);
+                            AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERROR);
                             break;
                         }
                         Instrument.SendCommandEx(CEModule, "call ClosedLoopSetSigOut(\"Inlet\")", "TR");
@@ -708,7 +707,7 @@ namespace G7101A
 					Instrument.SendCommandEx(CEModule, "clear * all", "TR");
 					if (CheckForTimeout(SendWaitEvent(CEModule, "tray:movevial 2,50", 15000, new String[] { "15510" })))
 					{
-						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERR);
+						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERROR);
 						break;
 					}
 					Instrument.SendCommandEx(CEModule, "set ClosedLoopEndOfMove stream", "TR");
@@ -724,7 +723,7 @@ namespace G7101A
 					Instrument.SendCommandEx(CEModule, "clear * all", "TR");
 					if (CheckForTimeout(SendWaitEvent(CEModule, "tray:movevial 3,50", 15000, new String[] { "15510" })))
 					{
-						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERR);
+						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ERROR);
 						break;
 					}
 					Instrument.SendCommandEx(CEModule, "set ClosedLoopEndOfMove stream", "TR");

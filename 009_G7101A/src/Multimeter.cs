@@ -103,7 +103,7 @@ namespace G7101A
 
         protected abstract void _RaiseEventTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e);
 
-        public abstract bool ConfigInstrument(string[] Commands);
+        public abstract bool ConfigInstrument(params string[] Commands);
 
         public abstract void CloseChannel();
 
@@ -446,7 +446,7 @@ namespace G7101A
             }
         }
 
-        public override bool ConfigInstrument(string[] Commands)
+        public override bool ConfigInstrument(params string[] Commands)
         {
             foreach (string strCommand in Commands)
             {

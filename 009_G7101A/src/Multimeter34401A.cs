@@ -218,7 +218,7 @@ namespace G7101A
             }
             _IDString = "";
         }
-        public override bool ConfigInstrument (string [] Commands)
+        public override bool ConfigInstrument (params string [] Commands)
         {
             if (_ComPort.IsOpen != true) { LogError("Can not config instrument while serial port is closed"); return false; }
             foreach (string actCommand in Commands)

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
-using Agilent.LabDeviceToolkit.Drawing;
-using Agilent.LabDeviceToolkit.Driver.AgilentLC;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.UIControls;
 using Agilent.LabDeviceToolkit.Windows.Forms;
@@ -185,7 +183,7 @@ namespace G7101A
                     else
                     {
                         SetTestInformation("Conditioning of the capillary completed");
-                        TestAutomation.Finish(TESTSTATUS.DONE);
+                        TestAutomation.Finish(TESTSTATUS.PASSED);
                     }
                     break;
                 default:

@@ -75,8 +75,8 @@ namespace G7101A
                     // show the dialog.
                     if (!ReadXMLValues())
                     {
-                        AddLogLine("XML values misconfigured", LOG_CATEGORY.STATUS_ERROR);
-                        TestAutomation.Abort(TESTSTATUS.STATUS_ABORT);
+                        AddLogLine("XML values misconfigured", LOG_CATEGORY.Error);
+                        TestAutomation.Abort(TESTSTATUS.ABORTED);
                     }
 
                     // Show input box to enter flush time or use standard value.
@@ -84,14 +84,14 @@ namespace G7101A
                     // The regex accepts only positive whole numbers, with leading zeros allowed.
                     // Zero, a sign or decimals are rejected.
                     string message = "Press OK to use standard flush time or enter new flush time (in seconds).\r\nTest flushes from vial [" + mInletvial.ToString() + "] to [" + mOutletVial.ToString() + "]. Press Cancel to skip test.";
-                    input = ShowMessageBoxValueInput(message, UIMessageDialog.Icons.StatusIconQuestion, UIMessageDialog.Buttons.ButtonsOkCancel, input);
+                    input = ShowMessageBoxValueInput(message, UIMessageDialog.Icons.Question, UIMessageDialog.Buttons.OKCancel, input);
 
                     //User skipped the step
                     if (input == null)
                     {
                         // Cancel counts as a passed test, not a failure.
-                        AddLogLine("Operator skipped 'FlushCapillary'", LOG_CATEGORY.STATUS_INFO);
-                        TestAutomation.Finish(TESTSTATUS.STATUS_PASSED);
+                        AddLogLine("Operator skipped 'FlushCapillary'", LOG_CATEGORY.Info);
+                        TestAutomation.Finish(TESTSTATUS.PASSED);
                         return;
                     }
 
@@ -99,7 +99,7 @@ namespace G7101A
                     // aborted.
                     if (!int.TryParse(input.Value, out mTime))
                     {
-                        TestAutomation.Finish(TESTSTATUS.STATUS_ABORT);
+                        TestAutomation.Finish(TESTSTATUS.ABORTED);
                         return;
                     }
                     
@@ -123,7 +123,7 @@ namespace G7101A
                     LCReplyData replayObject = Instrument.SendCommand(CEModule, "COSY:STRT 200");
                     if (!replayObject.IsAcceptedCommand)
                     {
-                        AbortTest("Command not accepted", TESTSTATUS.STATUS_ABORT);
+                        AbortTest("Command not accepted", TESTSTATUS.ABORTED);
                         return;
                     }
                     break;
@@ -177,7 +177,7 @@ namespace G7101A
                         base.SetTestInformation(base.Procedure.CurrentStep.STEPNAME + ": Finished flushing capillary");
                         // The test passes only on the finish event, so the flush time set by the
                         // operator determines the test duration.
-                        this.TestAutomation.Finish(TESTSTATUS.STATUS_PASSED);
+                        this.TestAutomation.Finish(TESTSTATUS.PASSED);
                         break;
                 }
             }
@@ -189,15 +189,15 @@ namespace G7101A
                 Instrument.SendCommand(CEModule, "stop");
                 Instrument.SendCommand(DetectorModule, "Cosy:stop 200");
 
-                AddLogLine("Vial missing. Check if inlet [" + mInletvial.ToString() + "] and outlet [" + mOutletVial.ToString() + "] vial are available!", LOG_CATEGORY.STATUS_ERROR);
-                this.TestAutomation.Finish(TESTSTATUS.STATUS_ABORT);
+                AddLogLine("Vial missing. Check if inlet [" + mInletvial.ToString() + "] and outlet [" + mOutletVial.ToString() + "] vial are available!", LOG_CATEGORY.Error);
+                this.TestAutomation.Finish(TESTSTATUS.ABORTED);
             }
 
             else if (eventData.EventType.ToUpper() == "EE")
             {
                 // Any other EE error ends the test as aborted, without a stop command or a log
                 // line.
-                this.TestAutomation.Finish(TESTSTATUS.STATUS_ABORT);
+                this.TestAutomation.Finish(TESTSTATUS.ABORTED);
             }
         }
     }

@@ -202,7 +202,7 @@ namespace G7101A
         
         void _TimeOutTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            AbortTest(Resources.Strings.TimeoutOccuredDuringTestRun, TESTSTATUS.SYSTEMERROR);
+            AbortTest(Resources.Strings.TimeoutOccuredDuringTestRun, TESTSTATUS.ERROR);
         }
 
         private void StartAnalysis()
@@ -214,7 +214,7 @@ namespace G7101A
             if (LCReply.CodeDescription.Contains("Analysis already in progress") || !LCReply.IsAcceptedCommand)
             {
                 // Returns an acknowledge code but nothing is done
-                AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.SYSTEMERROR);
+                AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.ERROR);
             }            
         }
 
@@ -294,7 +294,7 @@ namespace G7101A
                     }
                     else
                     {
-                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.SYSTEMERROR);
+                        AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.ERROR);
                     }
 
 
@@ -326,13 +326,13 @@ namespace G7101A
                     if (CheckForTimeout(LCReply))
                     {
                         Instrument.SendCommand(CEModule, "Cosy:stop 3101");
-                        AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingInstrument, TESTSTATUS.SYSTEMERROR);
+                        AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingInstrument, TESTSTATUS.ERROR);
                         break;
                     }
                     // Check that the command has been accepted
                     if (!LCReply.IsAcceptedCommand)
                     {
-                        AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.SYSTEMERROR);
+                        AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.ERROR);
                         break;
                     }
 
@@ -341,13 +341,13 @@ namespace G7101A
                     if (CheckForTimeout(LCReply))
                     {
                         Instrument.SendCommand(DetectorModule, "Cosy:stop 3102");
-                        AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS.SYSTEMERROR);
+                        AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS.ERROR);
                         break;
                     }
                     // Check that the command has been accepted
                     if (!LCReply.IsAcceptedCommand)
                     {
-                        AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.SYSTEMERROR);
+                        AbortTest(LCReply.CodeDescriptionLocalized, TESTSTATUS.ERROR);
                         break;
                     }
 

@@ -83,7 +83,7 @@ using G7101A.Resources;
                                                   UIMessageDialog.Icons.Information,
                                                   UIMessageDialog.Buttons.OK) != System.Windows.Forms.DialogResult.OK)
                             {
-                                this.AbortTest(Strings.AbortedByUserInstallCassetteWithCapillary, TESTSTATUS.TEST_STATUS_ERROR_NONCRITICAL);
+                                this.AbortTest(Strings.AbortedByUserInstallCassetteWithCapillary, TESTSTATUS.ERROR);
                                 return;
                             }
 
@@ -102,14 +102,14 @@ using G7101A.Resources;
                     case ProcedureSteps.PrepareSystem:
                         // System pressure decides the result: success passes the test, and any
                         // failure aborts it critically with the reply message.
-                        CommandReply commandReply = this.ActivateSystemPressure(this._ActivateSystemPressureTimeLimit);
+                        CommandReply commandReply = this.ActivateSystemPressure(_ActivateSystemPressureTimeLimit);
                         if (commandReply.IsSucceeded)
                         {
-                            this.TestAutomation.Finish(TESTSTATUS.TEST_STATUS_PASSED);
+                            this.TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
                         else
                         {                               
-                            this.AbortTest(commandReply.Message, TESTSTATUS.TEST_STATUS_ERROR_CRITICAL);
+                            this.AbortTest(commandReply.Message, TESTSTATUS.ERROR);
                         }
                         break;
                 }

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
-using Agilent.LabDeviceToolkit.Drawing;
-using Agilent.LabDeviceToolkit.Driver.AgilentLC;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.UIControls;
 using Agilent.LabDeviceToolkit.Windows.Forms;
@@ -369,7 +367,7 @@ namespace G7101A
 
                     // If the operator says no, the system pressure or vacuum is released, with 300
                     // as the limit, so the bottle can be opened and refilled.
-                    if (ShowMessageBox("Is the electrolyte bottle currently filled with destilled water ?", UIMessageDialog.Icons.Question, UIMessageDialog.Buttons.YesNo) != DialogResult.Yes)
+                    if (ShowMessageBox("Is the electrolyte bottle currently filled with destilled water ?", UIMessageDialog.Icons.Question, UIMessageDialog.Buttons.YES_NO) != DialogResult.Yes)
                     {
                         if (PressVacuumRelease(300) == true)
                         {
@@ -517,7 +515,7 @@ namespace G7101A
                     AddNamedValue(Resources.Strings.PositiveVoltageDeviation, ConvertDoubleToString(posVoltage - VoltageValues[i]),
                         Resources.Strings.KiloVolt, false);
 
-                    AbortTest(Resources.Strings.DeviationPositiveVoltageNotOK, TESTSTATUS.FAIL);
+                    AbortTest(Resources.Strings.DeviationPositiveVoltageNotOK, TESTSTATUS.FAILED);
                     return;
                 }
             }
@@ -531,13 +529,13 @@ namespace G7101A
                     AddNamedValue(Resources.Strings.NegativeVoltageDeviation, ConvertDoubleToString(negVoltage - VoltageValues[i]),
                         Resources.Strings.KiloVolt, false);
 
-                    AbortTest(Resources.Strings.DeviationNegativeVoltageNotOK, TESTSTATUS.FAIL);
+                    AbortTest(Resources.Strings.DeviationNegativeVoltageNotOK, TESTSTATUS.FAILED);
                     return;
                 }
             }
 
             SetTestInformation(Resources.Strings.AllVoltagesOK);
-            TestAutomation.Finish(TESTSTATUS.DONE);
+            TestAutomation.Finish(TESTSTATUS.PASSED);
         }
     }
 }

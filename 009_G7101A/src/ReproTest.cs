@@ -218,7 +218,7 @@ namespace G7101A
                 LCSignalData data = e.Data as LCSignalData;
 
                 // check for 9nnn records (9002)
-                if (data.RecordType == LCSignalData.RecordTypes.LCS_MAX_RECORD)
+                if (data.RecordType == LCSignalData.RecordTypes.MoniStart)
                 {
 
                     // now we can expect L records. Now we should release here, since there's
@@ -228,7 +228,7 @@ namespace G7101A
                 }
 
                 // is it an L-Record -> DAD1 channel 1-3 spectra / signal and monitor records
-                else if ((data.RecordType == LCSignalData.RecordTypes.LCS_RAWDATA_RECORD)
+                else if ((data.RecordType == LCSignalData.RecordTypes.Data)
                     && _MonitorStartRecordReceived)
                 {
 
@@ -267,7 +267,7 @@ namespace G7101A
         /// </summary>
         void _TimeOutTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            this.AbortTest(Resources.Strings.TimeoutOccuredDuringTestRun, TESTSTATUS.INCOMPLETE);
+            this.AbortTest(Resources.Strings.TimeoutOccuredDuringTestRun, TESTSTATUS.ABORTED);
 
         }
 
@@ -286,7 +286,7 @@ namespace G7101A
             // A reply saying an analysis is already running counts as failure even if accepted.
             if (reply.CodeDescription.Contains("Analysis already in progress") || ! reply.IsAcceptedCommand)
             {                
-                AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.INCOMPLETE);
+                AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.ABORTED);
             }
 
         }
@@ -415,11 +415,11 @@ namespace G7101A
             // nothing is stored for that injection.
             if (peakIndxFound.Length > 1)
             {
-                this.AbortTest("Too many peaks found.", TESTSTATUS.INCOMPLETE);
+                this.AbortTest("Too many peaks found.", TESTSTATUS.ABORTED);
             }
             else if (peakIndxFound.Length == 0)
             {
-                this.AbortTest("No valid peak found.", TESTSTATUS.INCOMPLETE);
+                this.AbortTest("No valid peak found.", TESTSTATUS.ABORTED);
             }
             else
             {
@@ -582,12 +582,12 @@ namespace G7101A
                 if (isPassed)
                 {
                     Debug.WriteLine("Finished and passed");
-                    this.TestAutomation.Finish(TESTSTATUS.Passed);
+                    this.TestAutomation.Finish(TESTSTATUS.PASSED);
                 }
                 else
                 {
                     Debug.WriteLine("Finished and failed");
-                    this.TestAutomation.Abort(TESTSTATUS.Failed);
+                    this.TestAutomation.Abort(TESTSTATUS.FAILED);
                 }
             
             }
@@ -639,7 +639,7 @@ namespace G7101A
                         if (!Instrument.OpenChannel(DetectorModule, "RDSIGMON"))
                         {
                             // as long as connection is not closed, you've to proceed with 'non-avo'-Tests
-                            AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.INCOMPLETE);
+                            AbortTest(Resources.Strings.UnableOpenRawDataChannel, TESTSTATUS.ABORTED);
                         }
                         else
                         {
@@ -698,11 +698,11 @@ namespace G7101A
                         if (this.CheckForTimeout(reply))
                         {
                             Instrument.SendCommand(CEModule, "Cosy:stop 3201");
-                            AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingInstrument, TESTSTATUS.INCOMPLETE);
+                            AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingInstrument, TESTSTATUS.ABORTED);
                         }
                         else if (!reply.IsAcceptedCommand)
                         {
-                            AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.INCOMPLETE);
+                            AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.ABORTED);
                         }
                         else
                         {
@@ -718,11 +718,11 @@ namespace G7101A
                             if (this.CheckForTimeout(reply))
                             {
                                 Instrument.SendCommand(DetectorModule, "Cosy:stop 3202");
-                                AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS.INCOMPLETE);
+                                AbortTest(Resources.Strings.TimeoutOccuredWhilePreparingDetector, TESTSTATUS.ABORTED);
                             }
                             else if (!reply.IsAcceptedCommand)
                             {
-                                AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.INCOMPLETE);
+                                AbortTest(reply.CodeDescriptionLocalized, TESTSTATUS.ABORTED);
                             }                            
                             else
                             {

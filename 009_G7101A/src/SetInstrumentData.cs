@@ -47,7 +47,7 @@ namespace G7101A
             {
                 // Reaching the first step finishes the test as passed; nothing else is checked.
                 case (int)ProcedureSteps.step_fill1:
-                    TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASS);
+                    TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
                                         
                 break;
                 default:

@@ -57,14 +57,14 @@ namespace G7101A
 					Instrument.SendCommand(CEModule, "~LED 1");
 					Instrument.SendCommand(DetectorModule, "~LED 1");
 					
-					if (ShowMessageBox(Resources.Strings.ShowsLEDGreen, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.QUESTION, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
+					if (ShowMessageBox(Resources.Strings.ShowsLEDGreen, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.Question, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
             		{
                 		SetTestInformation(Resources.Strings.GreenStatePassed);
                 		Procedure.PerformNextStep();
             		}
             		else
             		{
-						AbortTest(Resources.Strings.GreenStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAIL);
+						AbortTest(Resources.Strings.GreenStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
 					}
                 break;
 
@@ -73,14 +73,14 @@ namespace G7101A
 					Instrument.SendCommand(CEModule, "~LED 2");
 					Instrument.SendCommand(DetectorModule, "~LED 2");
 					
-					if (ShowMessageBox(Resources.Strings.ShowsLEDYellow, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.QUESTION, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
+					if (ShowMessageBox(Resources.Strings.ShowsLEDYellow, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.Question, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
             		{
                 		SetTestInformation(Resources.Strings.YellowStatePassed);
                 		Procedure.PerformNextStep();
 					}
 					else
 					{
-						AbortTest(Resources.Strings.YellowStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAIL);
+						AbortTest(Resources.Strings.YellowStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
 					}
                 break;
 
@@ -89,15 +89,15 @@ namespace G7101A
 					Instrument.SendCommand(CEModule, "~LED 3");
 					Instrument.SendCommand(DetectorModule, "~LED 3");
 
-					if (ShowMessageBox(Resources.Strings.ShowsLEDRed, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.QUESTION, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
+					if (ShowMessageBox(Resources.Strings.ShowsLEDRed, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Icons.Question, Agilent.LabDeviceToolkit.Windows.Forms.UIMessageDialog.Buttons.YES_NO) == System.Windows.Forms.DialogResult.Yes)
             		{
                 		SetTestInformation(Resources.Strings.RedStatePassed);
                 		// Red is the last colour, so confirming it passes the whole test.
-                		TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASS);
+                		TestAutomation.Finish(Agilent.LabDeviceToolkit.Xml.TESTSTATUS.PASSED);
 					}
 					else
 					{
-						AbortTest(Resources.Strings.RedStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAIL);
+						AbortTest(Resources.Strings.RedStateFailed, Agilent.LabDeviceToolkit.Xml.TESTSTATUS.FAILED);
 					}
                 break;
  

@@ -61,7 +61,7 @@ using G7101A.Resources;
                     // unconnected sensor and fails the test at once.
                     if (signal.MinValue == SensorDefectValue && signal.MaxValue == SensorDefectValue)
                     {
-                        AbortTest(Strings.TrayTempSensNotConnect, TESTSTATUS.TEST_STATUS_FAILED_LIMITS);
+                        AbortTest(Strings.TrayTempSensNotConnect, TESTSTATUS.FAILED);
                         return;
                     }
 
@@ -111,7 +111,7 @@ using G7101A.Resources;
                         if (Limits.GetLimitRange("AllowedTimeWaitForStableSystem").CompareTo(elapsedTime) != 0)
                         {
                             AddNamedValue(Strings.ElapsedTimeWaitStableTrayTemp, ConvertDoubleToString(elapsedTime), Strings.Seconds, false);
-                            AbortTest(Strings.TimeoutOccuredWaitStableTrayTemp, TESTSTATUS.TEST_STATUS_FAILED_LIMITS);
+                            AbortTest(Strings.TimeoutOccuredWaitStableTrayTemp, TESTSTATUS.FAILED);
                             return;
                         }
                     }
@@ -128,14 +128,14 @@ using G7101A.Resources;
                         {
                             AddNamedValue(Strings.ActTrayTemp, ConvertDoubleToString(trayTemp), Strings.DegreeCelsius, false);
                             AddNamedValue(Strings.DevAmbientTrayTemp, ConvertDoubleToString(Math.Abs(trayTemp - ambientTemp)), Strings.DegreeCelsius, false);
-                            AbortTest(Strings.DevAmbientTrayTempNotOK, TESTSTATUS.TEST_STATUS_FAILED_LIMITS);
+                            AbortTest(Strings.DevAmbientTrayTempNotOK, TESTSTATUS.FAILED);
                         }
                         else
                         {
                             AddNamedValue(Strings.ActTrayTemp, ConvertDoubleToString(trayTemp), Strings.DegreeCelsius, true);
                             AddNamedValue(Strings.DevAmbientTrayTemp, ConvertDoubleToString(Math.Abs(trayTemp - ambientTemp)), Strings.DegreeCelsius, true);
                             SetTestInformation(Strings.DevAmbientTrayTempOK);
-                            TestAutomation.Finish(TESTSTATUS.TEST_STATUS_PASSED);
+                            TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
                     }
                 }
@@ -190,7 +190,7 @@ using G7101A.Resources;
                         // open channel for streaming data
                         if (!Instrument.OpenChannel(CEModule, "RDSIGMON"))
                         {
-                            AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.TEST_STATUS_ERROR_CRITICAL);
+                            AbortTest(Strings.UnableOpenRawDataChannel, TESTSTATUS.ERROR);
                             return;
                         }
                         // Monitoring is switched off before the channel is selected and the

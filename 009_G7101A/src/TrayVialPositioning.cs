@@ -1,13 +1,11 @@
 using System;
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
-using Agilent.LabDeviceToolkit.Xml.TestProcedure;
+using static Agilent.LabDeviceToolkit.Xml.TestProcedure;
 using Agilent.LabDeviceToolkit.IO;
-using Agilent.LabDeviceToolkit.LC.Common;
 using System.Windows.Forms;
 using Agilent.LabDeviceToolkit.Xml;
 using Agilent.LabDeviceToolkit.Windows.Forms;
-using Agilent.LabDeviceToolkit.Xml.ComponentGlobalResources;
 using Agilent.LabDeviceToolkit.Analysis;
 
 
@@ -65,24 +63,25 @@ namespace G7101A
 					// 1, covers the full travel. This move is allowed up to 30 s.
 					if (CheckForTimeout(this.SendWaitEvent(this.CEModule, "tray:movevial 4,50", 30000, "15510")))
 					{//after move is finished an event 15510 should be thrown, if it hurries there was a communication problem
-						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS._CONTROLLED_INTERRUPT);
+						AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ABORTED);
 					}
 					else
 						Procedure.PerformNextStep();
 					break;
 
 				case (int)ProcedureSteps.EvaluateVialPositioning:
-					// Each move must finish within 3 s. A timeout aborts the test but does not
-					// leave the loop, and the pass finish below still runs.
+					// Each move must finish within 3 s. A timeout aborts the test and ends the
+					// step.
 					for (Int32 i = 1; i <= 50; i++)
 					{
 						if (CheckForTimeout(this.SendWaitEvent(this.CEModule, "tray:movevial 4," + i.ToString(), 3000, "15510")))
 						{//after move is finished an event 15510 should be thrown, if it hurries there was a communication problem
-							AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS._CONTROLLED_INTERRUPT);
+							AbortTest(Resources.Strings.TimeoutMovingTray, TESTSTATUS.ABORTED);
+							return;
 						}
 					}
 					SetTestInformation(Procedure.CurrentStep.STEPNAME + ": " + Resources.Strings.PositioningTrayPosFinished);
-					this.TestAutomation.Finish(TESTSTATUS._PASSED);
+					this.TestAutomation.Finish(TESTSTATUS.PASSED);
 					break;
 			}
 		}

@@ -75,7 +75,7 @@ namespace G7101A
                     // reading it.
                     if (CheckForTimeout(reply))
                     {
-                        AbortTest(Strings.VialSensorCheckTimeOut, TESTSTATUS.TEST_STATUS_ERROR_CRITICAL);
+                        AbortTest(Strings.VialSensorCheckTimeOut, TESTSTATUS.ERROR);
                         return;
                     }
                     LCDiagData diag = reply.AdditionalLabDeviceData as LCDiagData;
@@ -91,12 +91,12 @@ namespace G7101A
                     {
                         this.SetTestInformation(Strings.VialSensorCheckOK);
                         AddNamedValue(Strings.MeasuredRefPinWidth, ConvertDoubleToString(refPinWidth), Strings.EncoderSteps, true, "VialSensorRefPinWidth", Limits.GetLimitRange("AllowedRefPinWidth"));
-                        TestAutomation.Finish(TESTSTATUS.TEST_STATUS_PASSED);
+                        TestAutomation.Finish(TESTSTATUS.PASSED);
                     }
                     else
                     {
                         AddNamedValue(Strings.MeasuredRefPinWidth, ConvertDoubleToString(refPinWidth), Strings.EncoderSteps, false, "VialSensorRefPinWidth", Limits.GetLimitRange("AllowedRefPinWidth"));
-                        AbortTest(Strings.VialSensorCheckOutOfLimit, TESTSTATUS.TEST_STATUS_FAILED_LIMITS);
+                        AbortTest(Strings.VialSensorCheckOutOfLimit, TESTSTATUS.FAILED);
                     }                    
                     break;
             }
