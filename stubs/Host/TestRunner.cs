@@ -1,0 +1,144 @@
+// Stand-in for the host program's test runner: finds the test procedures in the parts'
+// assemblies, runs the named ones in order as one run against the simulated instrument of a
+// device file, and prints each one's status, comment, named values, tables and signals.
+//   Host.exe --test <class> [<class> ...] --device <file> [--testset <file>]
+// The test set defaults to the <assembly>.testset.xml beside the first procedure's assembly.
+// The run is unattended: operator questions take the device file's answers.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Agilent.LabDeviceToolkit;
+using Agilent.LabDeviceToolkit.Automation;
+using Agilent.LabDeviceToolkit.IO;
+using Agilent.LabDeviceToolkit.LC;
+using Agilent.LabDeviceToolkit.Windows.Forms;
+using Agilent.LabDeviceToolkit.Xml;
+
+namespace Host
+{
+    public static class TestRunner
+    {
+        /// <summary>Seconds a test may neither end nor move on, unless the device file says otherwise.</summary>
+        public const double DefaultTimeLimit = 60;
+
+        /// <summary>Every test procedure class in the assemblies beside the Host.</summary>
+        public static List<Type> TestTypes()
+        {
+            List<Type> found = new List<Type>();
+            foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                Type[] types;
+                try { types = Assembly.LoadFrom(dll).GetTypes(); }
+                catch (Exception) { continue; }
+                found.AddRange(types.Where(t => typeof(LCBase).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null));
+            }
+            return found;
+        }
+
+        /// <summary>The test procedure class with this class name (short or full), or null.</summary>
+        public static Type Find(string name)
+        {
+            return TestTypes().FirstOrDefault(t => t.Name == name || t.FullName == name);
+        }
+
+        /// <summary>The test set that ships beside the class's assembly.</summary>
+        public static string DefaultTestSet(Type type)
+        {
+            return Path.ChangeExtension(type.Assembly.Location, ".testset.xml");
+        }
+
+        /// <summary>Runs the procedures as one run and prints their results; the tests, in order.</summary>
+        public static List<LCBase> Run(IList<string> classes, string deviceFile, string testSetFile, TextWriter output)
+        {
+            List<Type> types = new List<Type>();
+            foreach (string name in classes)
+            {
+                Type type = Find(name);
+                if (type == null)
+                    throw new ArgumentException("No test procedure named " + name);
+                types.Add(type);
+            }
+            TestSetFile testSet = TestSetFile.Load(testSetFile ?? DefaultTestSet(types[0]));
+            List<TestSetEntry> entries = types.Select(t => testSet.Tests.FirstOrDefault(e => e.Class == t.Name || e.Class == t.FullName)).ToList();
+            for (int i = 0; i < types.Count; i++)
+                if (entries[i] == null)
+                    throw new ArgumentException("The test set " + testSet.Path + " does not define " + types[i].Name);
+
+            DeviceFile device = DeviceFile.Load(deviceFile);
+            OperatorAnswers.Set(device.Rules("answer").Select(r => r.Rest));
+            DeviceRule limit = device.Rules("timeout").LastOrDefault();
+            double seconds = limit == null ? DefaultTimeLimit : double.Parse(limit.Words[0], CultureInfo.InvariantCulture);
+            TestEngine engine = new TestEngine(new InstrumentControl(device), TimeSpan.FromSeconds(seconds));
+            engine.SelectedTests = entries.Select(e => e.Number).ToArray();
+
+            List<LCBase> tests = new List<LCBase>();
+            for (int i = 0; i < types.Count; i++)
+            {
+                LCBase test = (LCBase)Activator.CreateInstance(types[i]);
+                TestEngine.Define(test, entries[i]);
+                engine.Run(test);
+                tests.Add(test);
+                Print(output, entries[i], test);
+            }
+            return tests;
+        }
+
+        /// <summary>Runs from the command line; 0 when every test passed.</summary>
+        public static int RunFromArguments(string[] args)
+        {
+            int at = Array.IndexOf(args, "--test");
+            List<string> classes = args.Skip(at + 1).TakeWhile(a => !a.StartsWith("--")).ToList();
+            string device = Program.Argument(args, "--device");
+            if (classes.Count == 0 || device == null)
+            {
+                Console.Error.WriteLine("Usage: Host.exe --test <class> [<class> ...] --device <file> [--testset <file>]");
+                return 2;
+            }
+            try
+            {
+                List<LCBase> tests = Run(classes, device, Program.Argument(args, "--testset"), Console.Out);
+                return tests.All(t => t.TestResult.STATUS == TESTSTATUS.PASSED) ? 0 : 1;
+            }
+            catch (Exception e) when (e is ArgumentException || e is IOException || e is FormatException || e is System.Xml.XmlException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 2;
+            }
+        }
+
+        private static void Print(TextWriter output, TestSetEntry entry, LCBase test)
+        {
+            TESTRESULT result = test.TestResult;
+            output.WriteLine("== {0} {1} ({2})", entry.Number, entry.Class, entry.Name);
+            output.WriteLine("status: {0}", result.STATUS);
+            if (!string.IsNullOrEmpty(result.COMMENT))
+                output.WriteLine("comment: {0}", result.COMMENT);
+            foreach (LogLine line in test.Log)
+                output.WriteLine("log {0}: {1}", line.Category, line.Text);
+            foreach (NAMEDVALUE v in result.NAMEDVALUES)
+                output.WriteLine("value: {0} = {1} {2} ({3}){4}", v.NAME, v.VALUE, v.UNIT, v.ISVALID ? "valid" : "invalid",
+                    v.LIMITS == null ? "" : " limits " + string.Join(", ", v.LIMITS) + (v.EXTENDED_INFO == null ? "" : " [" + v.EXTENDED_INFO + "]"));
+            foreach (TABLE table in result.TABLES)
+            {
+                output.WriteLine("table: {0}: {1}", table.NAME, string.Join(" | ", table.COLUMNS));
+                foreach (List<string> row in table.ROWS)
+                    output.WriteLine("  {0}", string.Join(" | ", row));
+            }
+            foreach (SIGNAL signal in result.SIGNALS)
+                PrintSignal(output, "", signal);
+            foreach (SIGNALCOLLECTION collection in result.SIGNALCOLLECTIONS)
+                foreach (SIGNAL signal in collection.SIGNALS)
+                    PrintSignal(output, collection.NAME + " / ", signal);
+        }
+
+        private static void PrintSignal(TextWriter output, string prefix, SIGNAL signal)
+        {
+            double[] y = signal.GetSignalDataY() ?? new double[0];
+            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "signal: {0}{1}: {2} points{3}", prefix, signal.NAME, y.Length,
+                y.Length == 0 ? "" : string.Format(CultureInfo.InvariantCulture, ", x step {0}, min {1}, max {2}, last {3}", signal.X_STEP, y.Min(), y.Max(), y[y.Length - 1])));
+        }
+    }
+}
