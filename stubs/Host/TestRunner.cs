@@ -47,7 +47,7 @@ namespace Host
         /// <summary>The test set that ships beside the class's assembly.</summary>
         public static string DefaultTestSet(Type type)
         {
-            return Path.ChangeExtension(type.Assembly.Location, ".testset.xml");
+            return Path.ChangeExtension(new Uri(type.Assembly.CodeBase).LocalPath, ".testset.xml");
         }
 
         /// <summary>Runs the procedures as one run and prints their results; the tests, in order.</summary>

@@ -59,9 +59,17 @@ namespace Agilent.LabDeviceToolkit.Automation
             {
                 TESTSTATUS status = Drive(test);
                 test.TestResult.STATUS = status;
-                test.TestAutomation.Close(status);
-                test.Automation.Raise("Releasing");
-                test.Automation.Raise("Released");
+                try
+                {
+                    test.TestAutomation.Close(status);
+                    Instrument.Drain();
+                    test.Automation.Raise("Releasing");
+                    test.Automation.Raise("Released");
+                }
+                catch (Exception e)
+                {
+                    test.AddLogLine(e.ToString(), LOG_CATEGORY.Error);
+                }
                 return status;
             }
             finally

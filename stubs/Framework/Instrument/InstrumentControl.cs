@@ -91,7 +91,7 @@ namespace Agilent.LabDeviceToolkit.IO
         public LCReplyData SendCommandEx(LC1100Module module, string command, string channel)
         {
             if (module == null)
-                throw new ArgumentNullException("module", "No module to send \"" + command + "\" to");
+                return new LCReplyData { Type = LCReplyData.ReplyType.Error, CodeDescription = "No module to send \"" + command + "\" to" };
             command = command.Trim();
             lock (Sent)
                 Sent.Add(module.ModuleType + ": " + command);
@@ -140,6 +140,8 @@ namespace Agilent.LabDeviceToolkit.IO
         /// </summary>
         public LCEventData WaitForEvent(LC1100Module module, int timeout, bool flag, params string[] eventCodes)
         {
+            if (module == null)
+                return null;
             DateTime end = DateTime.Now.AddMilliseconds(timeout);
             lock (events)
             {
@@ -158,6 +160,16 @@ namespace Agilent.LabDeviceToolkit.IO
                         return null;
                     Monitor.Wait(events, left);
                 }
+            }
+        }
+
+        /// <summary>Waits until the data that commands caused so far is delivered.</summary>
+        internal void Drain()
+        {
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                outbox.Add(done.Set);
+                done.Wait(TimeSpan.FromSeconds(10));
             }
         }
 
@@ -198,6 +210,8 @@ namespace Agilent.LabDeviceToolkit.IO
 
         private DeviceRule State(LC1100Module module, string machine, bool move)
         {
+            if (module == null)
+                return null;
             foreach (KeyValuePair<string, List<DeviceRule>> s in states)
             {
                 List<DeviceRule> list = s.Value;

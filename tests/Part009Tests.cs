@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Agilent.LabDeviceToolkit.LC;
+using Agilent.LabDeviceToolkit.Xml;
+using Host;
+using Xunit;
+
+namespace Tests
+{
+    public class Part009Tests
+    {
+        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "part009");
+
+        /// <summary>Runs InitializeTestset and then the class, as the Host's runner does.</summary>
+        private static List<LCBase> Run(string test, string device, string testSet = null)
+        {
+            return TestRunner.Run(new[] { "InitializeTestset", test }, device, testSet, new StringWriter());
+        }
+
+        /// <summary>The shipped device file with some lines added.</summary>
+        private static string Device(params string[] lines)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Concat(lines));
+            return path;
+        }
+
+        /// <summary>The shipped test set with one test's definition changed.</summary>
+        private static string TestSet(string test, Action<XElement> change)
+        {
+            XDocument doc = XDocument.Load(TestRunner.DefaultTestSet(typeof(G7101A.InitializeTestset)));
+            change(doc.Root.Elements("Test").First(t => (string)t.Attribute("class") == test));
+            string path = Path.GetTempFileName();
+            doc.Save(path);
+            return path;
+        }
+
+        [Theory]
+        [InlineData("CheckAmbientTemp")]
+        [InlineData("StatusLED")]
+        [InlineData("DetectorWarmUpLamp")]
+        [InlineData("VialSensorCheck")]
+        [InlineData("TrayVialPositioning")]
+        [InlineData("SetInstrumentData")]
+        [InlineData("CleanUpSystem")]
+        public void ProcedurePassesOnAnInstrumentThatPasses(string test)
+        {
+            List<LCBase> run = Run(test, Path.Combine(Data, "instrument.device"));
+            Assert.Equal(TESTSTATUS.PASSED, run[0].TestResult.STATUS);
+            Assert.Equal(TESTSTATUS.PASSED, run[1].TestResult.STATUS);
+        }
+
+        [Fact]
+        public void DoorSensorsPassWhenCoverAndDoorOpenAndClose()
+        {
+            Assert.Equal(TESTSTATUS.PASSED, Run("DoorSensors", Path.Combine(Data, "doorsensors.device"))[1].TestResult.STATUS);
+        }
+
+        [Fact]
+        public void InitializeTestsetFailsWhenTheDetectorIsMissing()
+        {
+            string device = Path.GetTempFileName();
+            File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Where(l => !l.StartsWith("module G1315C")));
+            List<LCBase> run = Run("SetInstrumentData", device);
+            Assert.Equal(TESTSTATUS.ERROR, run[0].TestResult.STATUS);
+            Assert.Null(run[1].Automation.GetGlobalInformation("DetectorModule"));
+        }
+
+        [Theory]
+        [InlineData("28", TESTSTATUS.PASSED, true)]
+        [InlineData("28.5", TESTSTATUS.FAILED, false)]
+        [InlineData("17.9", TESTSTATUS.FAILED, false)]
+        public void AmbientTemperatureIsComparedWithItsLimit(string temperature, TESTSTATUS status, bool valid)
+        {
+            string device = Path.GetTempFileName();
+            File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Select(l => l.StartsWith("reply G7150A act:leak?") ? "reply G7150A act:leak? => " + temperature : l));
+            LCBase test = Run("CheckAmbientTemp", device)[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Equal(valid, test.TestResult.NAMEDVALUES.Single().ISVALID);
+        }
+
+        [Fact]
+        public void AmbientTemperatureComesFromTheExternalSensor()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Thread sensor = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadByte();
+                    Send(stream, "ok");
+                    while (stream.ReadByte() != '\n') { }
+                    Send(stream, "\n2026-01-01\t12:00\tS1:24.25C".PadRight(36));
+                    Thread.Sleep(500);
+                }
+            });
+            sensor.Start();
+            string testSet = TestSet("CheckAmbientTemp", t =>
+            {
+                t.Elements("Value").Single(v => (string)v.Attribute("name") == "UseExternalTempSensor").Value = "YES";
+                t.Elements("Value").Single(v => (string)v.Attribute("name") == "ExtTempSensorPort").Value = port.ToString();
+            });
+            LCBase test = Run("CheckAmbientTemp", Path.Combine(Data, "instrument.device"), testSet)[1];
+            sensor.Join();
+            listener.Stop();
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Equal("24.25", test.TestResult.NAMEDVALUES.Last().VALUE);
+            Assert.Equal("0.75", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "ExternalInternaltTempSensorDifference").VALUE);
+        }
+
+        private static void Send(NetworkStream stream, string text)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        [Fact]
+        public void StepsRunInOrderAndAnOperatorNoFailsAtThatStep()
+        {
+            string device = Path.GetTempFileName();
+            File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Where(l => !l.StartsWith("answer")).Concat(new[] { "answer Yes", "answer No" }));
+            LCBase test = Run("StatusLED", device)[1];
+            Assert.Equal(TESTSTATUS.FAILED, test.TestResult.STATUS);
+            Assert.Equal(new[] { "Green state passed", "Yellow state failed. Test aborted" }, test.Log.Skip(1).Select(l => l.Text).ToArray());
+        }
+
+        [Fact]
+        public void RunningPastTheLastStepPasses()
+        {
+            string testSet = TestSet("StatusLED", t => t.Elements("Step").Last().Remove());
+            LCBase test = Run("StatusLED", Path.Combine(Data, "instrument.device"), testSet)[1];
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.DoesNotContain(test.Log, l => l.Text == "Red state passed");
+        }
+
+        [Fact]
+        public void AnAbortedTestTakesNoFurtherStep()
+        {
+            string device = Device("reply G7150A act:nrdy? => 1048576", "answer Cancel");
+            File.WriteAllLines(device, File.ReadAllLines(device).Where(l => !l.StartsWith("answer Yes")));
+            LCBase test = Run("DoorSensors", device)[1];
+            Assert.Equal(TESTSTATUS.ABORTED, test.TestResult.STATUS);
+            Assert.Equal(0, test.Procedure.CurrentStepIndex);
+            Assert.Single(Agilent.LabDeviceToolkit.Windows.Forms.OperatorAnswers.Transcript);
+        }
+
+        [Fact]
+        public void AMoveThatTimesOutEndsTheTrayTestAtOnce()
+        {
+            string device = Path.GetTempFileName();
+            File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Select(l => l.StartsWith("event G7150A tray:movevial") ? "event G7150A tray:movevial 4,50 => EV 15510" : l));
+            Stopwatch watch = Stopwatch.StartNew();
+            LCBase test = Run("TrayVialPositioning", device)[1];
+            Assert.Equal(TESTSTATUS.ABORTED, test.TestResult.STATUS);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+        }
+
+        [Fact]
+        public void AMissingModuleTestValueMeansTheReadinessChecksRun()
+        {
+            string device = Device();
+            File.WriteAllLines(device, File.ReadAllLines(device).Select(l => l == "reply G7150A act:nrdy? => 0" ? "reply G7150A act:nrdy? => 1048576" : l));
+            string without = TestSet("SetInstrumentData", t => t.Elements("Value").Where(v => (string)v.Attribute("name") == "IsModuleTest").Remove());
+            Assert.Equal(TESTSTATUS.ERROR, Run("SetInstrumentData", device, without)[1].TestResult.STATUS);
+            string moduleTest = TestSet("SetInstrumentData", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "IsModuleTest").Value = "YES");
+            Assert.Equal(TESTSTATUS.PASSED, Run("SetInstrumentData", device, moduleTest)[1].TestResult.STATUS);
+        }
+
+        [Fact]
+        public void ATestThatNeitherEndsNorMovesEndsAsAnError()
+        {
+            string device = Device("timeout 1");
+            File.WriteAllLines(device, File.ReadAllLines(device).Select(l => l.StartsWith("actual G1315C") ? "actual G1315C moni:strt * => ACT:CNT \"D_ON\",1,300" : l));
+            LCBase test = Run("DetectorWarmUpLamp", device)[1];
+            Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
+            Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
+        }
+    }
+}
