@@ -1,4 +1,5 @@
-// Stand-in for the host program's main window: lists the app screens; picking one opens it.
+// Stand-in for the host program's main window: lists the app screens and the test procedures;
+// picking one opens it (a test procedure runs with a device file that the user picks).
 using System;
 using System.Windows.Forms;
 using Agilent.InstrDiag.Common;
@@ -17,6 +18,8 @@ namespace Host
             Height = 480;
             foreach (Type t in AppLoader.AppScreenTypes())
                 list.Items.Add(t);
+            foreach (Type t in TestRunner.TestTypes())
+                list.Items.Add(t);
             if (list.Items.Count == 0)
                 status.Text = "No app screen is loaded yet.";
             list.DoubleClick += (s, e) => OpenSelected();
@@ -33,6 +36,11 @@ namespace Host
             Type type = list.SelectedItem as Type;
             if (type == null)
                 return;
+            if (typeof(Agilent.LabDeviceToolkit.LC.LCBase).IsAssignableFrom(type))
+            {
+                TestRunner.RunInWindow(type, this);
+                return;
+            }
             IAppScreen screen = AppLoader.Create(type);
             if (screen == null)
             {

@@ -10,6 +10,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Drawing;
 using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
 using Agilent.LabDeviceToolkit.IO;
@@ -51,7 +54,7 @@ namespace Host
         }
 
         /// <summary>Runs the procedures as one run and prints their results; the tests, in order.</summary>
-        public static List<LCBase> Run(IList<string> classes, string deviceFile, string testSetFile, TextWriter output)
+        public static List<LCBase> Run(IList<string> classes, string deviceFile, string testSetFile, TextWriter output, bool unattended = true)
         {
             List<Type> types = new List<Type>();
             foreach (string name in classes)
@@ -68,7 +71,7 @@ namespace Host
                     throw new ArgumentException("The test set " + testSet.Path + " does not define " + types[i].Name);
 
             DeviceFile device = DeviceFile.Load(deviceFile);
-            OperatorAnswers.Set(device.Rules("answer").Select(r => r.Rest));
+            OperatorAnswers.Set(unattended ? device.Rules("answer").Select(r => r.Rest) : null);
             DeviceRule limit = device.Rules("timeout").LastOrDefault();
             double seconds = limit == null ? DefaultTimeLimit : double.Parse(limit.Words[0], CultureInfo.InvariantCulture);
             TestEngine engine = new TestEngine(new InstrumentControl(device), TimeSpan.FromSeconds(seconds));
@@ -107,6 +110,36 @@ namespace Host
                 Console.Error.WriteLine(e.Message);
                 return 2;
             }
+        }
+
+        /// <summary>
+        /// From the Host's window: asks for a device file and runs InitializeTestset and the
+        /// procedure in a window that shows the results; the operator answers real dialogs.
+        /// </summary>
+        public static void RunInWindow(Type type, IWin32Window owner)
+        {
+            string device;
+            using (OpenFileDialog pick = new OpenFileDialog { Title = "Device file for " + type.Name })
+            {
+                if (pick.ShowDialog(owner) != DialogResult.OK)
+                    return;
+                device = pick.FileName;
+            }
+            TextBox text = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9) };
+            Form window = new Form { Text = type.Name, Width = 800, Height = 600 };
+            window.Controls.Add(text);
+            window.Show(owner);
+            StringWriter output = new StringWriter();
+            List<string> classes = type.Name == "InitializeTestset" ? new List<string> { type.Name } : new List<string> { "InitializeTestset", type.Name };
+            Thread run = new Thread(() =>
+            {
+                try { Run(classes, device, null, output, false); }
+                catch (Exception e) { output.WriteLine(e.Message); }
+                window.BeginInvoke((Action)(() => text.Text = output.ToString()));
+            });
+            run.SetApartmentState(ApartmentState.STA);
+            run.IsBackground = true;
+            run.Start();
         }
 
         private static void Print(TextWriter output, TestSetEntry entry, LCBase test)

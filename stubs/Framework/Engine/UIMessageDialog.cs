@@ -136,15 +136,16 @@ namespace Agilent.LabDeviceToolkit.Windows.Forms
         /// <summary>What was asked and answered, in order.</summary>
         public static List<string> Transcript { get; } = new List<string>();
 
+        /// <summary>Sets the answers of an unattended run; null for a run with real dialogs.</summary>
         public static void Set(IEnumerable<string> list)
         {
             lock (answers)
             {
                 answers.Clear();
-                foreach (string a in list)
+                foreach (string a in list ?? new string[0])
                     answers.Enqueue(a);
                 Transcript.Clear();
-                Unattended = true;
+                Unattended = list != null;
             }
         }
 
