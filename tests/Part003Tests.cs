@@ -37,7 +37,7 @@ namespace Tests
             });
             File.WriteAllText(Path.Combine(data, "Lc.testset.xml"),
                 "<TestSet name='LC'>" +
-                "<Test class='PressureTest' name='PressureTest' title='Pressure Test' type='EMH' level='NO' modules='G7111A' helpFile='LCHelp' helpId='pressure' description='Checks for leaks.'><Step name='a' time='120' /><Step name='b' time='200' /></Test>" +
+                "<Test class='PressureTest' name='PressureTest' title='Pressure Test' type='EMH' level='NO' modules='G7111A' helpFile='LCHelp' helpId='pressure' description='Checks for leaks.'><Step name='a' time='2' /><Step name='b' time='4' /></Test>" +
                 "<Test class='BlockageTest' name='BlockageTest' type='EMH' level='LDT' modules='G7111A' minFirmware='D.07.20' option='HighPressure' />" +
                 "<Test class='LeakCal' name='LeakCal' type='CalH' level='OQ' modules='G7111A' />" +
                 "<Test class='Purge' name='Purge' type='Tool' level='NO' modules='G7111A,G7101A' />" +

@@ -10,7 +10,7 @@ namespace Agilent.LabDeviceToolkit
     public class TestSetStep
     {
         public string Name;
-        /// <summary>Approximate time of the step in seconds.</summary>
+        /// <summary>Approximate time of the step in minutes.</summary>
         public double Time;
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for the host program's main window: lists the app screens; picking one opens it.
+// Stand-in for the host program's main window: lists the app screens and the test procedures;
+// picking one opens it (a test procedure runs with a device file that the user picks).
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -22,6 +23,8 @@ namespace Host
                 names[t] = AppLoader.AppName(t);
                 list.Items.Add(t);
             }
+            foreach (Type t in TestRunner.TestTypes())
+                list.Items.Add(t);
             if (list.Items.Count == 0)
                 status.Text = "No app screen is loaded yet.";
             list.FormattingEnabled = true;
@@ -40,6 +43,11 @@ namespace Host
             Type type = list.SelectedItem as Type;
             if (type == null)
                 return;
+            if (typeof(Agilent.LabDeviceToolkit.LC.LCBase).IsAssignableFrom(type))
+            {
+                TestRunner.RunInWindow(type, this);
+                return;
+            }
             IAppScreen screen = AppLoader.Create(type);
             if (screen == null)
             {

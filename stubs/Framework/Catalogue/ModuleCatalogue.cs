@@ -104,19 +104,14 @@ namespace Agilent.LabDeviceToolkit.IO
         }
     }
 
-    /// <summary>A module of an LC or CE instrument.</summary>
+    /// <summary>A module of an LC or CE instrument: its label and picture from the catalogue.</summary>
     public partial class LC1100Module
     {
-        public LC1100Module(string type, string serial)
+        public LC1100Module(string type, string serial) : this(type, serial, "")
         {
-            ModuleType = type;
-            SerialNumber = serial;
-            ModuleLabelName = "";
         }
 
-        public string ModuleType { get; private set; }
-        public string SerialNumber { get; private set; }
-        public string ModuleLabelName { get; private set; }
+        public string ModuleLabelName { get; private set; } = "";
         public Image ModuleImage { get; private set; }
 
         /// <summary>Takes the module's label and picture from the driver's lookup tables.</summary>

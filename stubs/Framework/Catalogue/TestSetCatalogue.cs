@@ -97,8 +97,8 @@ namespace Agilent.InstrDiag.LcAddon
             entry.Attributes.TryGetValue("helpFile", out helpFile);
             entry.Attributes.TryGetValue("helpId", out helpID);
             entry.Attributes.TryGetValue("description", out description);
-            double seconds = entry.Steps.Sum(s => s.Time);
-            approxTime = seconds > 0 ? Math.Ceiling(seconds / 60).ToString(CultureInfo.CurrentCulture) : "";
+            double minutes = entry.Steps.Sum(s => s.Time);
+            approxTime = minutes > 0 ? Math.Ceiling(minutes).ToString(CultureInfo.CurrentCulture) : "";
             category = entry.Type;
         }
 
