@@ -13,6 +13,7 @@ namespace Examples
             if (args.Length > 1) Array.Copy(args, 1, rest, 0, rest.Length);
             switch (which)
             {
+                case "graph": return Graph.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe controls|graph|utilities [files...]");
                     return 2;

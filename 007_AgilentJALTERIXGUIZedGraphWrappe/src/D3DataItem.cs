@@ -232,7 +232,10 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper {
             byte red, green, blue;
             // This maps gray to d, where 0 and 1 are the ends of the range. Log example: a range
             // of 0.01 to 1 and gray 0.1 give d = log 10 / log 100 = 0.5.
-            if (useLogColorScale)
+            // A flat range (all z equal) would give 0/0; its value takes the low end of the scale.
+            if (gray == grayMin && grayMax == grayMin)
+                d = 0;
+            else if (useLogColorScale)
 			d = Math.Log (gray / grayMin) / Math.Log (grayMax / grayMin);
 		else
 			d = (gray - grayMin) / (grayMax - grayMin);

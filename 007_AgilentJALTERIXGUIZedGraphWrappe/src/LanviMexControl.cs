@@ -698,7 +698,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
             {
                 // In single-axis mode the new axis is visible only when it belongs to the selected
                 // curve.
-                axis.IsVisible = ((pane.CurveList.Count <= _SelectedAxis) ||
+                axis.IsVisible = (_SelectedAxis >= 0) && ((pane.CurveList.Count <= _SelectedAxis) ||
                         (pane.CurveList[_SelectedAxis].Equals(Curve)));
                 if (axis.IsVisible)
                     SetActiveCurve(_SelectedAxis);
@@ -885,8 +885,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
 
         /// <summary>
         /// The new event hides the base ZoomEvent. Handlers attached through this type land in
-        /// zoomEvent, which this class never raises; zoom notifications go out through
-        /// ZoomEventAgilent.
+        /// zoomEvent, which SendZoomEvent raises together with ZoomEventAgilent.
         /// </summary>
         [Bindable(false)]
         [System.ComponentModel.Browsable(false)]
@@ -1007,6 +1006,8 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
 
             if (this.m_zoomEventAgilent != null)
                 this.m_zoomEventAgilent(sender, oldState, newState);
+            if (this.zoomEvent != null)
+                this.zoomEvent(this, oldState, newState);
         }
 
         private void UpdateMagnitudeLabel()

@@ -291,6 +291,9 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
          int count;
          double xVal, yVal;
 
+         // Before SetBounds the view is unset and every raw point is shown, as in Count.
+         if ((mViewFirstIdx < 0) || (mViewLastIdx < 0))
+            return GetRawValRange(double.MinValue, double.MaxValue);
          if (IsEquidistantData)
          {
             // A view holding exactly one point (first == last) returns an empty list here.

@@ -18,8 +18,8 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
       private System.Windows.Forms.Button button2;
       private System.Windows.Forms.GroupBox groupBox1;
       public ComboBox CbxStartVal;
-      private Label label2;
-      private Label label1;
+      private System.Windows.Forms.Label label2;
+      private System.Windows.Forms.Label label1;
       public TextBox EDBRange;
 
       private readonly int mHightListBox = 0;
