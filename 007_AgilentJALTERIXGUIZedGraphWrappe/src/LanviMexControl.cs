@@ -144,7 +144,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
                 CurveItem SelectedCurve = GraphPane.CurveList[axis];
                 foreach (CurveItem iCurve in GraphPane.CurveList)
                 {
-                    iCurve.GetYAxis(GraphPane).IsVisible = SelectedCurve.Equals(iCurve);
+                    iCurve.GetYAxis(GraphPane).IsVisible = SelectedCurve.GetYAxis(GraphPane) == iCurve.GetYAxis(GraphPane);
                 }
             }
         }
@@ -1581,15 +1581,15 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
             // A pan that changed nothing pushes no state and raises no event.
             if (_dragPane != null && _zoomState != null && _zoomState.IsChanged(_dragPane))
             {
-                
+                ZoomState oldState = _zoomState;
                 ZoomStatePush(_dragPane);
                 this.SetXScaleRange(this.GraphPane.XAxis.Scale.Min, this.GraphPane.XAxis.Scale.Max);
 
                 if (axis != null)
-                    this.SendZoomEvent(axis, _zoomState,
+                    this.SendZoomEvent(axis, oldState,
                         new ZoomState(_dragPane, ZoomState.StateType.Pan));
                 else
-                    this.SendZoomEvent(this.GraphPane, _zoomState,
+                    this.SendZoomEvent(this.GraphPane, oldState,
                         new ZoomState(_dragPane, ZoomState.StateType.Pan));
                 this.Refresh();
             }
@@ -1663,10 +1663,11 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
                 }
 
                 // Add a new state to the zoom stack
+                ZoomState oldState = this._zoomState;
                 this.ZoomStatePush(_dragPane);
                 this.SetXScaleRange(this.GraphPane.XAxis.Scale.Min, this.GraphPane.XAxis.Scale.Max);
 
-                this.SendZoomEvent(this.GraphPane, this._zoomState,
+                this.SendZoomEvent(this.GraphPane, oldState,
                                     new ZoomState(_dragPane, ZoomState.StateType.Zoom));
 
                 // Redraw with the new axis scaling
