@@ -16,6 +16,7 @@ namespace Examples
                 case "utilities":
                     return Utilities.Run(rest);
                 case "controls": return Controls.Run(rest);
+                case "graph": return Graph.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe controls|graph|utilities [files...]");
                     return 2;

@@ -144,7 +144,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
                 CurveItem SelectedCurve = GraphPane.CurveList[axis];
                 foreach (CurveItem iCurve in GraphPane.CurveList)
                 {
-                    iCurve.GetYAxis(GraphPane).IsVisible = SelectedCurve.Equals(iCurve);
+                    iCurve.GetYAxis(GraphPane).IsVisible = SelectedCurve.GetYAxis(GraphPane) == iCurve.GetYAxis(GraphPane);
                 }
             }
         }
@@ -698,7 +698,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
             {
                 // In single-axis mode the new axis is visible only when it belongs to the selected
                 // curve.
-                axis.IsVisible = ((pane.CurveList.Count <= _SelectedAxis) ||
+                axis.IsVisible = (_SelectedAxis >= 0) && ((pane.CurveList.Count <= _SelectedAxis) ||
                         (pane.CurveList[_SelectedAxis].Equals(Curve)));
                 if (axis.IsVisible)
                     SetActiveCurve(_SelectedAxis);
@@ -885,8 +885,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
 
         /// <summary>
         /// The new event hides the base ZoomEvent. Handlers attached through this type land in
-        /// zoomEvent, which this class never raises; zoom notifications go out through
-        /// ZoomEventAgilent.
+        /// zoomEvent, which SendZoomEvent raises together with ZoomEventAgilent.
         /// </summary>
         [Bindable(false)]
         [System.ComponentModel.Browsable(false)]
@@ -1007,6 +1006,8 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
 
             if (this.m_zoomEventAgilent != null)
                 this.m_zoomEventAgilent(sender, oldState, newState);
+            if (this.zoomEvent != null)
+                this.zoomEvent(this, oldState, newState);
         }
 
         private void UpdateMagnitudeLabel()
@@ -1580,15 +1581,15 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
             // A pan that changed nothing pushes no state and raises no event.
             if (_dragPane != null && _zoomState != null && _zoomState.IsChanged(_dragPane))
             {
-                
+                ZoomState oldState = _zoomState;
                 ZoomStatePush(_dragPane);
                 this.SetXScaleRange(this.GraphPane.XAxis.Scale.Min, this.GraphPane.XAxis.Scale.Max);
 
                 if (axis != null)
-                    this.SendZoomEvent(axis, _zoomState,
+                    this.SendZoomEvent(axis, oldState,
                         new ZoomState(_dragPane, ZoomState.StateType.Pan));
                 else
-                    this.SendZoomEvent(this.GraphPane, _zoomState,
+                    this.SendZoomEvent(this.GraphPane, oldState,
                         new ZoomState(_dragPane, ZoomState.StateType.Pan));
                 this.Refresh();
             }
@@ -1662,10 +1663,11 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
                 }
 
                 // Add a new state to the zoom stack
+                ZoomState oldState = this._zoomState;
                 this.ZoomStatePush(_dragPane);
                 this.SetXScaleRange(this.GraphPane.XAxis.Scale.Min, this.GraphPane.XAxis.Scale.Max);
 
-                this.SendZoomEvent(this.GraphPane, this._zoomState,
+                this.SendZoomEvent(this.GraphPane, oldState,
                                     new ZoomState(_dragPane, ZoomState.StateType.Zoom));
 
                 // Redraw with the new axis scaling
