@@ -8,10 +8,8 @@ using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.IO.AgilentLC;
 using Agilent.LabDeviceToolkit.Xml;
-using Agilent.LabDeviceToolkit.LC.Common.UIControls;
 using Agilent.LabDeviceToolkit.LC.Data;
 using Agilent.LabDeviceToolkit.Analysis;
-using AG = Agilent.LabDeviceToolkit.LC.Common.UIControls;
 
 namespace Agilent.LabDeviceToolkit.LC.Systems
 {
@@ -381,12 +379,12 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 					//Acceptance Test; to avoid test abort
 					if (DialogResult.Cancel == mDialog.DialogResult)
 					{
-						TestAutomation.Abort(TESTSTATUS.sAborted);
+						TestAutomation.Abort(TESTSTATUS.ABORTED);
 					}
 				}
 				catch
 				{
-					TestAutomation.Abort(TESTSTATUS.sAborted);
+					TestAutomation.Abort(TESTSTATUS.ABORTED);
 				}
 
 				return mDialog.GetDialogResults();
@@ -422,7 +420,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			LCEventData eventData = Instrument.LookupStateMachine(mPump, "Ready");
 			if (null == eventData)
 			{
-				ErrorAction(this, TESTSTATUS.sFailed, "Pump \"ready\" statemachine not available");
+				ErrorAction(this, TESTSTATUS.FAILED, "Pump \"ready\" statemachine not available");
 			}
 			else
 			{
@@ -443,16 +441,16 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 		public void CheckALS()
 		{
 			mALS = SystemCommon.FindModule(Instrument, "G4226A");
-			if (null == mALS) ErrorAction(this, TESTSTATUS.sFailed, "No valid ALS found");
+			if (null == mALS) ErrorAction(this, TESTSTATUS.FAILED, "No valid ALS found");
 
 			LCEventData eventData = Instrument.LookupStateMachine(mALS, "Ready");
 			if (null == eventData)
 			{
-				ErrorAction(this, TESTSTATUS.sFailed, "ALS \"ready\" statemachine not available");
+				ErrorAction(this, TESTSTATUS.FAILED, "ALS \"ready\" statemachine not available");
 			}
 			else if (109 != eventData.CodeNumber) //ALS is not ready
 			{
-				ErrorAction(this, TESTSTATUS.sFailed, "ALS not ready for start");
+				ErrorAction(this, TESTSTATUS.FAILED, "ALS not ready for start");
 			}
 			else
 			{
@@ -565,7 +563,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			// test.
 			if (!mWaitForCondition.WaitOne(300000, false))
 			{
-				TestAutomation.Abort(TESTSTATUS.sFailed);
+				TestAutomation.Abort(TESTSTATUS.FAILED);
 			}
 		}
 
@@ -598,7 +596,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			// test fails.
 			if (!mWaitForCondition.WaitOne(300000, false))
 			{
-				TestAutomation.Abort(TESTSTATUS.sFailed);
+				TestAutomation.Abort(TESTSTATUS.FAILED);
 			}
 		}
 

@@ -437,7 +437,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems {
         }
 
         public void ShowDialogRemoveBlockedSeat() {
-            if (SystemCommon.ShowStandardLDTDialog(Strings.LeakTestALSRemoveBlockedSeatPrompt, UIMessageDialog.Buttons.OK, UIMessageDialog.Icons.Prompt) != DialogResult.OK) {
+            if (SystemCommon.ShowStandardLDTDialog(Strings.LeakTestALSRemoveBlockedSeatPrompt, UIMessageDialog.Buttons.OK, UIMessageDialog.Icons.Information) != DialogResult.OK) {
                 TestAutomation.Abort(TESTSTATUS.ABORTED);
             }
             // This event lets list 7 go past its last SYNC and send BLOF, even after an abort.

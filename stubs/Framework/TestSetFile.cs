@@ -12,6 +12,8 @@ namespace Agilent.LabDeviceToolkit
         public string Name;
         /// <summary>Approximate time of the step in minutes.</summary>
         public double Time;
+        /// <summary>The methods the step calls, in order: the method's name, then its argument (or null).</summary>
+        public List<string[]> Calls = new List<string[]>();
     }
 
     public class TestSetLimit
@@ -70,7 +72,8 @@ namespace Agilent.LabDeviceToolkit
                 if (!string.IsNullOrEmpty(modules))
                     entry.Modules.AddRange(modules.Split(new[] { ',', ' ' }, System.StringSplitOptions.RemoveEmptyEntries));
                 foreach (XElement s in t.Elements("Step"))
-                    entry.Steps.Add(new TestSetStep { Name = (string)s.Attribute("name"), Time = Number(s.Attribute("time")) ?? 0 });
+                    entry.Steps.Add(new TestSetStep { Name = (string)s.Attribute("name"), Time = Number(s.Attribute("time")) ?? 0,
+                        Calls = s.Elements("Call").Select(c => new[] { (string)c.Attribute("method"), (string)c.Attribute("arg") }).ToList() });
                 foreach (XElement l in t.Elements("Limit"))
                     entry.Limits.Add(new TestSetLimit { Name = (string)l.Attribute("name"), Low = Number(l.Attribute("low")), High = Number(l.Attribute("high")), Unit = (string)l.Attribute("unit") });
                 foreach (XElement v in t.Elements("Value"))

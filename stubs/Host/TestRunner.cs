@@ -130,7 +130,7 @@ namespace Host
             window.Controls.Add(text);
             window.Show(owner);
             StringWriter output = new StringWriter();
-            List<string> classes = type.Name == "InitializeTestset" ? new List<string> { type.Name } : new List<string> { "InitializeTestset", type.Name };
+            List<string> classes = type.Name == "InitializeTestset" || type.Assembly.GetType(type.Namespace + ".InitializeTestset") == null ? new List<string> { type.Name } : new List<string> { "InitializeTestset", type.Name };
             Thread run = new Thread(() =>
             {
                 try { Run(classes, device, null, output, false); }

@@ -48,6 +48,7 @@ namespace Agilent.LabDeviceToolkit.Automation
             test.Values.VALUE.Clear();
             foreach (KeyValuePair<string, string> v in definition.Values)
                 test.Values.VALUE.Add(new VALUE { NAME = v.Key, VALUEVAL = v.Value });
+            (test as LC.GenericTestMethods.GenericTestProcedure)?.Define(definition);
         }
 
         /// <summary>Runs one defined test to its end and gives the status it ended with.</summary>

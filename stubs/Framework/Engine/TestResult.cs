@@ -16,6 +16,7 @@ namespace Agilent.LabDeviceToolkit.Xml
         public bool ISVALID { get; private set; }
         public string EXTENDED_INFO { get; set; }
         public LIMITS LIMITS { get; set; }
+        public bool SHOWTOUSER { get; set; } = true;
 
         public string SET_VALUE { set { VALUE = value; } }
         public string SET_UNIT { set { UNIT = value; } }
@@ -113,6 +114,14 @@ namespace Agilent.LabDeviceToolkit.Xml
             SIGNALCOLLECTION collection = new SIGNALCOLLECTION { NAME = name };
             lock (this)
                 base.Add(collection);
+            return collection;
+        }
+
+        public SIGNALCOLLECTION Add(string name, DISPLAYLEVEL level, string xLabel, string yLabel)
+        {
+            SIGNALCOLLECTION collection = Add(name);
+            collection.X_LABEL = xLabel;
+            collection.Y_LABEL = yLabel;
             return collection;
         }
     }

@@ -32,12 +32,13 @@ namespace Agilent.LabDeviceToolkit.IO
         private readonly Dictionary<LC1100Module, int> waitFrom = new Dictionary<LC1100Module, int>();
         private readonly BlockingCollection<Action> outbox = new BlockingCollection<Action>();
         private readonly HashSet<string> channels = new HashSet<string>();
+        private int streams;
 
         public InstrumentControl(DeviceFile file)
         {
             foreach (DeviceRule r in file.Rules("module"))
                 Modules.Add(new LC1100Module(r.Words[0], r.Words.Length > 1 ? r.Words[1] : "", r.Words.Length > 2 ? r.Words[2] : ""));
-            foreach (string keyword in new[] { "reply", "event", "signal", "actual", "trace", "diag" })
+            foreach (string keyword in new[] { "reply", "event", "signal", "stream", "actual", "trace", "diag" })
                 foreach (DeviceRule r in file.Rules(keyword))
                 {
                     int arrow = r.Rest.IndexOf("=>", StringComparison.Ordinal);
@@ -113,6 +114,8 @@ namespace Agilent.LabDeviceToolkit.IO
                     Raise(module, Event(r.Answer));
                 else if (r.Keyword == "signal")
                     Post(module, Signal(r.Answer));
+                else if (r.Keyword == "stream")
+                    Stream(module, Signal(r.Answer));
                 else if (r.Keyword == "actual")
                 {
                     LCActualsData actuals = new LCActualsData();
@@ -163,9 +166,10 @@ namespace Agilent.LabDeviceToolkit.IO
             }
         }
 
-        /// <summary>Waits until the data that commands caused so far is delivered.</summary>
+        /// <summary>Waits until the data that commands caused so far is delivered; running streams stop.</summary>
         internal void Drain()
         {
+            Interlocked.Increment(ref streams);
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
                 outbox.Add(done.Set);
@@ -250,6 +254,24 @@ namespace Agilent.LabDeviceToolkit.IO
                 EventHandler<ComponentDataEventArgs> handler = data is LCSignalData ? OnSignalData : data is LCActualsData ? OnActual : OnTrace;
                 handler?.Invoke(this, new ComponentDataEventArgs(module, data));
             });
+        }
+
+        /// <summary>Sends a signal's points in real time: one point each interval, each as a block of its own.</summary>
+        private void Stream(LC1100Module module, LCSignalData signal)
+        {
+            int started = streams;
+            Thread sender = new Thread(() =>
+            {
+                foreach (double point in signal.DataPoints)
+                {
+                    Thread.Sleep(TimeSpan.FromMilliseconds(signal.Interval));
+                    if (started != Volatile.Read(ref streams))
+                        return;
+                    Post(module, new LCSignalData { SignalID = signal.SignalID, Interval = signal.Interval, Scale = signal.Scale, RecordType = signal.RecordType, DataPoints = new List<double> { point } });
+                }
+            });
+            sender.IsBackground = true;
+            sender.Start();
         }
 
         /// <summary>The next rule of that keyword for the command: rules answer in turn, the last stays.</summary>
