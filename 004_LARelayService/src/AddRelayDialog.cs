@@ -6,7 +6,6 @@ namespace LARelayService {
 
     using Agilent.Licop;
     using Agilent.InstrDiag.Common;
-    using Agilent.InstrDiag.Common.Reporting;
 
     /// <summary>
     /// The Add Relay Dialog

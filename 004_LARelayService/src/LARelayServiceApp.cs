@@ -62,9 +62,9 @@ namespace LARelayService
             InitializeComponent();
 
             mRelayAddresses = new List<string>();
-            // Factory mode applies only at the SpecialService product level. It is passed on to
+            // Factory mode applies only at the Factory product level. It is passed on to
             // every relay control and to the terminal dialog.
-            mFactoryMode = AppSet.Settings.ProductLevel == ProductLevel.SpecialService;
+            mFactoryMode = AppSet.Settings.ProductLevel == ProductLevel.Factory;
             mPrintRelayAddresses = new List<string>();
         }
 
