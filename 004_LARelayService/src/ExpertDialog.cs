@@ -13,11 +13,11 @@ namespace LARelayService
     /// </summary>
     public class ExpertDialog : Form
     {
-        private readonly ComboBox cmbRelay = new ComboBox { Location = new Point(110, 10), Size = new Size(300, 21) };
-        private readonly TextBox txtCommand = new TextBox { Location = new Point(110, 40), Size = new Size(300, 20) };
-        private readonly Button btnSend = new Button { Location = new Point(420, 38), Size = new Size(80, 24) };
-        private readonly TextBox txtReply = new TextBox { Location = new Point(10, 72), Size = new Size(490, 250), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font(FontFamily.GenericMonospace, 9f) };
-        private readonly Button btnClose = new Button { Location = new Point(420, 330), Size = new Size(80, 24), DialogResult = DialogResult.Cancel };
+        private readonly ComboBox cmbRelay = new ComboBox { Name = "cmbRelay", Location = new Point(110, 10), Size = new Size(300, 21) };
+        private readonly TextBox txtCommand = new TextBox { Name = "txtCommand", Location = new Point(110, 40), Size = new Size(300, 20) };
+        private readonly Button btnSend = new Button { Name = "btnSend", Location = new Point(420, 38), Size = new Size(80, 24) };
+        private readonly TextBox txtReply = new TextBox { Name = "txtReply", Location = new Point(10, 72), Size = new Size(490, 250), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font(FontFamily.GenericMonospace, 9f) };
+        private readonly Button btnClose = new Button { Name = "btnClose", Location = new Point(420, 330), Size = new Size(80, 24), DialogResult = DialogResult.Cancel };
 
         public ExpertDialog(string appName, List<string> relayAddresses, bool factoryMode)
         {

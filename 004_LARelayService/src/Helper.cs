@@ -99,11 +99,13 @@ namespace LARelayService
                 // numeric port. Otherwise the whole string is used as the host and port 23 is
                 // kept, so a string with more colons is passed through whole.
                 string[] IPandport = serverAddress.Split(new char[] { ':' });
+                int parsedPort;
                 if (IPandport.Length == 2)
                 {
-                    if (Int32.TryParse(IPandport[1], out port))
+                    if (Int32.TryParse(IPandport[1], out parsedPort))
                     {
                         IP = IPandport[0];
+                        port = parsedPort;
                     }
                 }
                 client.Connect(IP, port);

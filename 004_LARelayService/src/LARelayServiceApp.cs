@@ -148,10 +148,10 @@ namespace LARelayService
                         relaysConfig.Sort();
                         relaysConfig = RemoveDuplicates(relaysConfig);
                         mRelayAddresses.Clear();
-                        // Only the addresses are kept. The panel below is rebuilt from addresses
-                        // alone, not from the merged rows.
+                        // The panel below is rebuilt from the merged rows, so the imported
+                        // mappings are applied with Update.
                         mRelayAddresses.AddRange(ExtractAddresses(relaysConfig));
-                        InitializeUI(null);
+                        InitializeUI(relaysConfig);
                     }
                 }
                 UIController.Instance.RemoveStatusMsg("relayImportExport");
@@ -284,6 +284,11 @@ namespace LARelayService
                         }
                     }
 
+                }
+                // an edited relay address replaces the old one in the list
+                else if (sender is RelayUI && e.AddressOld != null && mRelayAddresses.Contains(e.AddressOld))
+                {
+                    mRelayAddresses[mRelayAddresses.IndexOf(e.AddressOld)] = e.AddressNew;
                 }
 
             }

@@ -296,7 +296,8 @@ namespace LARelayService
 					{
 						if (portToIP.Visible && portToIP.Enabled)
 						{
-							_discoveredDevices.Add(RelayAddress + ":" + portToIP.Port);
+							// the relay's host without its control port, and the listen port
+							_discoveredDevices.Add(Helper.ExtractHostname(RelayAddress, ":") + ":" + portToIP.Port);
 						}
 					}
 				}
@@ -409,6 +410,11 @@ namespace LARelayService
 			else
 			{
 				TalkToServer(true);
+				if (mCommunicationIssue != Helper.CommunicationIssue.None)
+				{
+					UIController.Instance.ShowStatusMsg(Properties.Resources.RelayCannotUpdate + ": " + mstrUserInfo, NotificationSeverity.Critical, 3000, "relayConfigUpdated");
+					return;
+				}
 				UIController.Instance.ShowStatusMsg(String.Format(Properties.Resources.RelayConfigurationUpdated, this.txtRelayAddress.Text), NotificationSeverity.Good, 3000, "relayConfigUpdated");
 				ConfigDirty = false;
 				UpdateConnections();
@@ -572,7 +578,11 @@ namespace LARelayService
 							}
 							else
 							{
-								mRelayServiceConfig.Connection[i].RelayAddress = relayUIPortToIP.DeviceAddress;
+								// the device address carries ":port" for a port other than 9100
+								string[] addressAndPort = relayUIPortToIP.DeviceAddress.Split(':');
+								int relayPort;
+								mRelayServiceConfig.Connection[i].RelayAddress = addressAndPort[0];
+								mRelayServiceConfig.Connection[i].RelayPort = addressAndPort.Length == 2 && Int32.TryParse(addressAndPort[1], out relayPort) ? relayPort : 9100;
 							}
 							break;
 						}

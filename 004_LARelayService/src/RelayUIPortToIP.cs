@@ -17,11 +17,11 @@ namespace LARelayService
         private string mLastDeviceAddress;
         private string mTestConnectionInfo;
 
-        private readonly TextBox txtPort = new TextBox { Location = new Point(60, 6), Size = new Size(80, 20) };
-        private readonly TextBox txtDeviceAddress = new TextBox { Location = new Point(160, 6), Size = new Size(220, 20) };
-        private readonly Label lblActive = new Label { Location = new Point(390, 9), Size = new Size(100, 16) };
-        private readonly Label lblTestResult = new Label { Location = new Point(500, 9), Size = new Size(150, 16) };
-        private readonly Button btnRemove = new Button { Location = new Point(660, 4), Size = new Size(70, 24) };
+        private readonly TextBox txtPort = new TextBox { Name = "txtPort", Location = new Point(60, 6), Size = new Size(80, 20) };
+        private readonly TextBox txtDeviceAddress = new TextBox { Name = "txtDeviceAddress", Location = new Point(160, 6), Size = new Size(220, 20) };
+        private readonly Label lblActive = new Label { Name = "lblActive", Location = new Point(390, 9), Size = new Size(100, 16) };
+        private readonly Label lblTestResult = new Label { Name = "lblTestResult", Location = new Point(500, 9), Size = new Size(150, 16) };
+        private readonly Button btnRemove = new Button { Name = "btnRemove", Location = new Point(660, 4), Size = new Size(70, 24) };
         private readonly ToolTip toolTip = new ToolTip { AutoPopDelay = 30000 };
 
         public event EventHandler<NotificationEventArgs> OnMessage;

@@ -67,6 +67,12 @@ namespace Host
             Control control = (Control)screen;
             control.Dock = DockStyle.Fill;
             window.Controls.Add(control);
+            // the host's status line: the newest status message of the screen
+            Label status = new Label { Dock = DockStyle.Bottom, Height = 24 };
+            window.Controls.Add(status);
+            EventHandler showStatus = (s, e) => { if (window.IsHandleCreated) window.BeginInvoke((Action)(() => status.Text = UIController.Instance.StatusText)); };
+            UIController.Instance.StatusChanged += showStatus;
+            window.FormClosed += (s, e) => UIController.Instance.StatusChanged -= showStatus;
             window.FormClosed += (s, e) => screen.Release();
             return window;
         }

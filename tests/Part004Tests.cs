@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Agilent.InstrDiag.Common;
+using Agilent.InstrDiag.Ctrl;
+using Agilent.LabDeviceToolkit;
+using LARelayService;
+using RelayService;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The relay service screen as the Host opens it, against the relay service stand-in and the
+    /// simulated instrument started here on loopback ports.
+    /// </summary>
+    public class Part004Tests : IDisposable
+    {
+        private readonly InstrumentServer instrument;
+        private readonly RelayServer relay;
+        private readonly string data;
+        private Form window;
+
+        public Part004Tests()
+        {
+            instrument = new InstrumentServer(DeviceFile.Parse(new[] { "module G1311A DEAB001 B.07.01", "module G1315D DEAC002" }));
+            instrument.Start(0);
+            relay = new RelayServer("relayhost");
+            relay.Start(0);
+            data = Path.Combine(Path.GetTempPath(), "part004-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            File.WriteAllLines(Path.Combine(data, "LARelayServiceApp.txt"), new[] { RelayAddress });
+        }
+
+        public void Dispose()
+        {
+            if (window != null && !window.IsDisposed)
+                window.Close();
+            relay.Stop();
+            instrument.Stop();
+            Directory.Delete(data, true);
+        }
+
+        private string RelayAddress { get { return "localhost:" + relay.ControlPort; } }
+        private string InstrumentAddress { get { return "localhost:" + instrument.Port; } }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Creates the screen as the Host does, shows it and waits for its relays to be read.</summary>
+        private LARelayServiceApp Open()
+        {
+            AppSet.AppPath = data;
+            LARelayServiceApp screen = (LARelayServiceApp)Host.AppLoader.Create(Host.AppLoader.Find("LARelayServiceApp"));
+            window = Host.AppLoader.Open(screen);
+            window.Show();
+            Until(() => Relays(screen).All(Loaded));
+            return screen;
+        }
+
+        /// <summary>True once the relay control shows what it read from its relay.</summary>
+        private static bool Loaded(RelayUI relayUI)
+        {
+            return Find<Button>(relayUI, "btnTestAll").Enabled;
+        }
+
+        private static List<RelayUI> Relays(LARelayServiceApp screen)
+        {
+            return Find<Panel>(screen, "panelRelays").Controls.OfType<RelayUI>().Where(r => r.Visible).ToList();
+        }
+
+        private static List<RelayUIPortToIP> Rows(RelayUI relayUI)
+        {
+            return Find<Panel>(relayUI, "panelPorts").Controls.OfType<RelayUIPortToIP>().Where(r => r.Visible).OrderBy(r => r.Port).ToList();
+        }
+
+        private static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        private static void Click(Control parent, string name)
+        {
+            Find<Button>(parent, name).PerformClick();
+            Application.DoEvents();
+        }
+
+        private static void Until(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Answers the modal dialog of type T that the action opens: step runs on each timer tick
+        /// while it is open until it returns true; after 20 s the dialog is closed anyway.
+        /// </summary>
+        private static void Answer<T>(Action open, Func<T, bool> step) where T : Form
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            bool timedOut = false;
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                    if (dialog == null)
+                        return;
+                    timer.Stop();
+                    if (DateTime.Now > end)
+                    {
+                        timedOut = true;
+                        dialog.Close();
+                    }
+                    else if (!step(dialog))
+                        timer.Start();
+                };
+                timer.Start();
+                open();
+            }
+            Assert.False(timedOut, typeof(T).Name + " was not answered");
+        }
+
+        /// <summary>A server that greets every client with this line and nothing else.</summary>
+        private static TcpListener Greeter(string greeting)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = listener.AcceptTcpClient();
+                        byte[] bytes = Encoding.ASCII.GetBytes(greeting + "\r\n>");
+                        client.GetStream().Write(bytes, 0, bytes.Length);
+                    }
+                }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ScreenShowsEachSavedRelayWithItsMappingsHostnameAndStatus()
+        {
+            relay.SetMappings("9350>" + InstrumentAddress + ";9351>instrument2");
+            RelayUI relayUI = Relays(Open()).Single();
+            Assert.Equal(RelayAddress, relayUI.RelayAddress);
+            Assert.Equal("relayhost", relayUI.RelayConfiguration.HostName);
+            Assert.Equal("Relay service connected", relayUI.RelayStatus);
+            Assert.Equal(new[] { "9350", "9351" }, Rows(relayUI).Select(r => r.Port));
+            Assert.Equal(new[] { InstrumentAddress, "instrument2" }, Rows(relayUI).Select(r => r.DeviceAddress));
+        }
+
+        [Fact]
+        public void AddRelayConnectsAndOkAddsTheAddress()
+        {
+            LARelayServiceApp screen = Open();
+            RelayServer second = new RelayServer("second");
+            second.Start(0);
+            string info = null;
+            Answer<AddRelayDialog>(() => Click(screen, "btnAddRelay"), dialog =>
+            {
+                Find<TextBox>(dialog, "txtRelayAddress").Text = "localhost:" + second.ControlPort;
+                Click(dialog, "btnConnect");
+                info = Find<TextBox>(dialog, "txtInfo").Text;
+                Click(dialog, "btnOK");
+                return true;
+            });
+            Until(() => Relays(screen).Count == 2 && Relays(screen).All(Loaded));
+            Assert.Equal("Relay service connected", info);
+            Assert.Contains(Relays(screen), r => r.RelayConfiguration.HostName == "second");
+            window.Close();
+            Assert.Contains("localhost:" + second.ControlPort, File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")));
+            second.Stop();
+        }
+
+        [Theory]
+        [InlineData("Welcome to some other service", "No relay service answers at this address")]
+        [InlineData("Agilent Lab Advisor Relay Service A.02.00", "The relay service has a wrong revision")]
+        public void ConnectReportsAServiceThatIsNoRelayOrOfAWrongRevision(string greeting, string expected)
+        {
+            TcpListener greeter = Greeter(greeting);
+            using (AddRelayDialog dialog = new AddRelayDialog(new List<string>()))
+            {
+                dialog.Show();
+                Find<TextBox>(dialog, "txtRelayAddress").Text = "localhost:" + ((IPEndPoint)greeter.LocalEndpoint).Port;
+                Click(dialog, "btnConnect");
+                Assert.Equal(expected, Find<TextBox>(dialog, "txtInfo").Text);
+            }
+            greeter.Stop();
+        }
+
+        [Fact]
+        public void ConnectReportsNoHostAndNoPort()
+        {
+            using (AddRelayDialog dialog = new AddRelayDialog(new List<string>()))
+            {
+                dialog.Show();
+                Find<TextBox>(dialog, "txtRelayAddress").Text = "nohost.invalid";
+                Click(dialog, "btnConnect");
+                Assert.Equal("No host answers at the relay address", Find<TextBox>(dialog, "txtInfo").Text);
+                Find<TextBox>(dialog, "txtRelayAddress").Text = "localhost:" + FreePort();
+                Click(dialog, "btnConnect");
+                Assert.Equal("The relay port is not open", Find<TextBox>(dialog, "txtInfo").Text);
+            }
+        }
+
+        [Fact]
+        public void MappingsAreAddedEditedSentUndoneAndTheRelayDeleted()
+        {
+            LARelayServiceApp screen = Open();
+            RelayUI relayUI = Relays(screen).Single();
+            Click(relayUI, "btnAddConnection");
+            RelayUIPortToIP row = Rows(relayUI).Single();
+            Assert.Equal("9100", row.Port);
+            int port = FreePort();
+            Find<TextBox>(row, "txtPort").Text = port.ToString();
+            Find<TextBox>(row, "txtDeviceAddress").Text = InstrumentAddress;
+            Click(relayUI, "btnUpdate");
+            Assert.Contains("Relay " + RelayAddress + " updated", UIController.Instance.StatusText);
+            Assert.Contains("Port " + port + " to " + InstrumentAddress, relay.Answer("/"));
+            row = Rows(relayUI).Single();
+            Assert.Equal(InstrumentAddress, row.DeviceAddress);
+
+            Click(relayUI, "btnAddConnection");
+            Assert.Equal(new[] { port.ToString(), (port + 1).ToString() }, Rows(relayUI).Select(r => r.Port).OrderBy(p => p));
+            Find<TextBox>(Rows(relayUI).First(r => r.Port == port.ToString()), "txtDeviceAddress").Text = "elsewhere";
+            Click(relayUI, "btnUndo");
+            Assert.Equal(new[] { InstrumentAddress }, Rows(relayUI).Select(r => r.DeviceAddress));
+
+            Click(relayUI, "btnDelete");
+            window.Close();
+            Assert.Empty(File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")));
+        }
+
+        [Theory]
+        [InlineData("80", "80", "A port is not a number from 1024 to 65535")]
+        [InlineData("9400", "9400", "A port is used more than once")]
+        public void UpdateRefusesAnInvalidOrDuplicatePort(string port1, string port2, string expected)
+        {
+            LARelayServiceApp screen = Open();
+            RelayUI relayUI = Relays(screen).Single();
+            Click(relayUI, "btnAddConnection");
+            Click(relayUI, "btnAddConnection");
+            List<RelayUIPortToIP> rows = Rows(relayUI);
+            Find<TextBox>(rows[0], "txtPort").Text = port1;
+            Find<TextBox>(rows[1], "txtPort").Text = port2;
+            rows.ForEach(r => Find<TextBox>(r, "txtDeviceAddress").Text = InstrumentAddress);
+            Click(relayUI, "btnUpdate");
+            Assert.Contains(expected, UIController.Instance.StatusText);
+            Assert.DoesNotContain("Port ", relay.Answer("/").Replace("Port " + relay.ControlPort, ""));
+            Click(relayUI, "btnDelete");
+        }
+
+        [Fact]
+        public void TestAllPassesWithTheInstrumentsModulesAndFailsWithoutAnInstrument()
+        {
+            int passing = FreePort(), failing = FreePort();
+            relay.SetMappings(passing + ">" + InstrumentAddress + ";" + failing + ">localhost:" + FreePort());
+            LARelayServiceApp screen = Open();
+            RelayUI relayUI = Relays(screen).Single();
+            string details = null;
+            Answer<TestConnectionDialog>(() => Click(relayUI, "btnTestAll"), dialog =>
+            {
+                if (dialog.ConnectionInfo.Any(c => !c.Tested))
+                {
+                    if (Find<Button>(dialog, "btnTestConnect").Enabled)
+                        Click(dialog, "btnTestConnect");
+                    return false;
+                }
+                if (!Find<Button>(dialog, "btnClose").Enabled)
+                    return false;
+                details = Find<TextBox>(dialog, "txtInfo").Text;
+                Click(dialog, "btnClose");
+                return true;
+            });
+            Assert.True(details.Contains("G1311A:DEAB001"), details);
+            Assert.Contains("G1315D:DEAC002", details);
+            Dictionary<string, string> results = Rows(relayUI).ToDictionary(r => r.Port, r => r.TestConnectionInfo);
+            Assert.Equal("passed", results[passing.ToString()]);
+            Assert.Equal("failed", results[failing.ToString()]);
+        }
+    }
+}
