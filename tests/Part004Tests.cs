@@ -109,10 +109,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers the modal dialog of type T that the action opens: step runs on each timer tick
-        /// while it is open until it returns true; after 20 s the dialog is closed anyway.
+        /// Answers the modal dialogs that the action opens: step runs on each timer tick with the
+        /// dialog open on top until it returns true; after 20 s the dialogs are closed anyway.
         /// </summary>
-        private static void Answer<T>(Action open, Func<T, bool> step) where T : Form
+        private static void Answer(Action open, Func<Form, bool> step)
         {
             DateTime end = DateTime.Now.AddSeconds(20);
             bool timedOut = false;
@@ -120,7 +120,7 @@ namespace Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
                     if (dialog == null)
                         return;
                     timer.Stop();
@@ -128,6 +128,7 @@ namespace Tests
                     {
                         timedOut = true;
                         dialog.Close();
+                        timer.Start();
                     }
                     else if (!step(dialog))
                         timer.Start();
@@ -135,7 +136,16 @@ namespace Tests
                 timer.Start();
                 open();
             }
-            Assert.False(timedOut, typeof(T).Name + " was not answered");
+            Assert.False(timedOut, "a dialog was not answered");
+        }
+
+        /// <summary>Types the path into an open or save file dialog and presses its Open/Save button.</summary>
+        private static void ChooseFile(Form dialog, string path)
+        {
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            object fileDialog = dialog.GetType().GetField("owner", flags).GetValue(dialog);
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(fileDialog)).Text = path;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(fileDialog)).PerformClick();
         }
 
         /// <summary>A server that greets every client with this line and nothing else.</summary>
@@ -178,7 +188,7 @@ namespace Tests
             RelayServer second = new RelayServer("second");
             second.Start(0);
             string info = null;
-            Answer<AddRelayDialog>(() => Click(screen, "btnAddRelay"), dialog =>
+            Answer(() => Click(screen, "btnAddRelay"), dialog =>
             {
                 Find<TextBox>(dialog, "txtRelayAddress").Text = "localhost:" + second.ControlPort;
                 Click(dialog, "btnConnect");
@@ -280,8 +290,9 @@ namespace Tests
             LARelayServiceApp screen = Open();
             RelayUI relayUI = Relays(screen).Single();
             string details = null;
-            Answer<TestConnectionDialog>(() => Click(relayUI, "btnTestAll"), dialog =>
+            Answer(() => Click(relayUI, "btnTestAll"), form =>
             {
+                TestConnectionDialog dialog = (TestConnectionDialog)form;
                 if (dialog.ConnectionInfo.Any(c => !c.Tested))
                 {
                     if (Find<Button>(dialog, "btnTestConnect").Enabled)
@@ -299,6 +310,123 @@ namespace Tests
             Dictionary<string, string> results = Rows(relayUI).ToDictionary(r => r.Port, r => r.TestConnectionInfo);
             Assert.Equal("passed", results[passing.ToString()]);
             Assert.Equal("failed", results[failing.ToString()]);
+        }
+    
+        [Fact]
+        public void CsvExportWritesTheMappingsAndImportAppliesImportedOnes()
+        {
+            relay.SetMappings("9360>" + InstrumentAddress);
+            RelayServer second = new RelayServer("second");
+            second.Start(0);
+            LARelayServiceApp screen = Open();
+            string csv = Path.Combine(data, "relays.csv");
+            Answer(() => Click(screen, "btnExportCSV"), dialog => { ChooseFile(dialog, csv); return true; });
+            Assert.Equal(RelayAddress + ",relayhost,9360," + InstrumentAddress + "\r\n", File.ReadAllText(csv));
+
+            File.AppendAllText(csv, "localhost:" + second.ControlPort + ",second,9361," + InstrumentAddress + "\r\n");
+            Answer(() => Click(screen, "btnImportCSV"), dialog => { ChooseFile(dialog, csv); return true; });
+            Assert.Contains("Relays imported", UIController.Instance.StatusText);
+            RelayUI imported = Relays(screen).Single(r => r.RelayAddress == "localhost:" + second.ControlPort);
+            Assert.Equal(new[] { "9361" }, Rows(imported).Select(r => r.Port));
+            Relays(screen).ForEach(r => Click(r, "btnUpdate"));
+            Assert.Contains("Port 9361 to " + InstrumentAddress, second.Answer("/"));
+            window.Close();
+            Assert.Equal(new[] { RelayAddress, "localhost:" + second.ControlPort }.OrderBy(a => a), File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")).OrderBy(a => a));
+            second.Stop();
+        }
+
+        /// <summary>The message of a message box that Mono's printing shows, closing it.</summary>
+        private static string CloseMessageBox(Form dialog)
+        {
+            string text = (string)dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialog);
+            dialog.Close();
+            return text;
+        }
+
+        [Fact]
+        public void PrintPreviewRendersTheRelayDetailsAndPrintWithoutPrinterShowsTheMessage()
+        {
+            relay.SetMappings("9370>" + InstrumentAddress);
+            LARelayServiceApp screen = Open();
+            System.Drawing.Printing.PrintDocument document = null;
+            List<string> messages = new List<string>();
+            Answer(() => Click(screen, "btnPrint"), dialog =>
+            {
+                if (dialog is PrintRelaysDialog)
+                {
+                    Find<CheckBox>(dialog, "chkPrintConnections").Checked = true;
+                    Click(dialog, "btnPreview");
+                    return false;
+                }
+                if (dialog is PrintPreviewDialog)
+                {
+                    document = ((PrintPreviewDialog)dialog).Document;
+                    dialog.Close();
+                    return true;
+                }
+                messages.Add(CloseMessageBox(dialog));
+                return false;
+            });
+            // Mono's preview needs an installed printer: the screen's pages are rendered here instead
+            Assert.Equal(new[] { "No printers are installed." }, messages);
+            using (System.Drawing.Bitmap page = new System.Drawing.Bitmap(850, 1100))
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(page))
+            {
+                System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnBeginPrint", flags).Invoke(document, new object[] { new System.Drawing.Printing.PrintEventArgs() });
+                System.Drawing.Printing.PrintPageEventArgs args = new System.Drawing.Printing.PrintPageEventArgs(graphics, new System.Drawing.Rectangle(100, 100, 650, 900), new System.Drawing.Rectangle(0, 0, 850, 1100), null);
+                typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnPrintPage", flags).Invoke(document, new object[] { args });
+                Assert.False(args.HasMorePages);
+                Assert.Equal(System.Drawing.Color.LightGray.ToArgb(), page.GetPixel(110, 110).ToArgb());
+            }
+
+            Answer(() => Click(screen, "btnPrint"), dialog =>
+            {
+                if (dialog is PrintRelaysDialog)
+                {
+                    Click(dialog, "btnPrint");
+                    return false;
+                }
+                dialog.DialogResult = DialogResult.OK;
+                return true;
+            });
+            Assert.Contains("An error occurred: No printers are installed.", UIController.Instance.StatusText);
+        }
+
+        [Fact]
+        public void TerminalSendsACommandToTheRelayAndShowsTheReply()
+        {
+            relay.SetMappings("9380>" + InstrumentAddress);
+            LARelayServiceApp screen = Open();
+            string reply = null;
+            Answer(() => Click(screen, "btnTerminal"), dialog =>
+            {
+                Find<TextBox>(dialog, "txtCommand").Text = "/";
+                Click(dialog, "btnSend");
+                reply = Find<TextBox>(dialog, "txtReply").Text;
+                Click(dialog, "btnClose");
+                return true;
+            });
+            Assert.Contains("Port 9380 to " + InstrumentAddress, reply);
+        }
+
+        [Fact]
+        public void AnEditedRelayAddressIsSaved()
+        {
+            LARelayServiceApp screen = Open();
+            RelayServer second = new RelayServer("second");
+            second.Start(0);
+            RelayUI relayUI = Relays(screen).Single();
+            TextBox address = Find<TextBox>(relayUI, "txtRelayAddress");
+            window.Activate();
+            address.Focus();
+            address.Text = "localhost:" + second.ControlPort;
+            Find<Button>(screen, "btnAddRelay").Focus();
+            Application.DoEvents();
+            Assert.Equal("second", relayUI.RelayConfiguration.HostName);
+            window.Close();
+            Assert.Equal(new[] { "localhost:" + second.ControlPort }, File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")));
+            second.Stop();
         }
     }
 }
