@@ -16,13 +16,19 @@ namespace Host
         /// <summary>Every IAppScreen class in the assemblies beside the Host.</summary>
         public static List<Type> AppScreenTypes()
         {
+            return TypesBesideHost(typeof(IAppScreen));
+        }
+
+        /// <summary>Every class with an empty constructor, beside the Host, that is a baseType.</summary>
+        public static List<Type> TypesBesideHost(Type baseType)
+        {
             List<Type> found = new List<Type>();
             foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
             {
                 Type[] types;
                 try { types = Assembly.LoadFrom(dll).GetTypes(); }
                 catch (Exception) { continue; }
-                found.AddRange(types.Where(t => typeof(IAppScreen).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null));
+                found.AddRange(types.Where(t => baseType.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null));
             }
             return found;
         }

@@ -30,15 +30,7 @@ namespace Host
         /// <summary>Every test procedure class in the assemblies beside the Host.</summary>
         public static List<Type> TestTypes()
         {
-            List<Type> found = new List<Type>();
-            foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
-            {
-                Type[] types;
-                try { types = Assembly.LoadFrom(dll).GetTypes(); }
-                catch (Exception) { continue; }
-                found.AddRange(types.Where(t => typeof(LCBase).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null));
-            }
-            return found;
+            return AppLoader.TypesBesideHost(typeof(LCBase));
         }
 
         /// <summary>The test procedure class with this class name (short or full), or null.</summary>
