@@ -136,7 +136,10 @@ namespace Examples
             List.AddItem(new ModuleItem { Text = "Detector", Serial = "DEAC000002", Mandatory = true });
             List.AddItemClicked += (s, e) => { List.AddItem(new ModuleItem { Text = "New module", Serial = "DEAD" + List.Items.Length.ToString("000000") }); Show("AddItemClicked"); };
             List.RemoveItemClicked += (s, e) => { List.RemoveItem(e.Item); Show("RemoveItemClicked: " + e.Item.Text); };
-            Controls.Add(Group("EditableItemList", 10, 10, 470, 250, List));
+            GroupBox listGroup = Group("EditableItemList", 10, 10, 470, 250, List);
+            listGroup.Controls.Add(Button("Clear list", 0, 0, List.ClearItems));
+            listGroup.Controls[1].Dock = DockStyle.Bottom;
+            Controls.Add(listGroup);
 
             // 2. FilterPanel (it sets its parent's height), HeaderPanel, GradPanel, TransparentLabel
             Filter.ExpandedHeight = 150;

@@ -104,7 +104,7 @@ namespace Tests
             Assert.Equal(2, list.Items.Length);
             Assert.Equal("AddItemClicked", form.Status.Text);
 
-            list.ClearItems();
+            All<Button>(form).Single(b => b.Text == "Clear list").PerformClick();
             Assert.Contains(All<Label>(list), l => l.Text == "No modules");
             Assert.Empty(uiErrors);
         }
