@@ -69,9 +69,10 @@ namespace Tests
         {
             string device = Path.GetTempFileName();
             File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Where(l => !l.StartsWith("module G1315C")));
-            List<LCBase> run = Run("SetInstrumentData", device);
+            List<LCBase> run = Run("CleanUpSystem", device);
             Assert.Equal(TESTSTATUS.ERROR, run[0].TestResult.STATUS);
             Assert.Null(run[1].Automation.GetGlobalInformation("DetectorModule"));
+            Assert.Equal(TESTSTATUS.ERROR, run[1].TestResult.STATUS);
         }
 
         [Theory]
@@ -105,6 +106,7 @@ namespace Tests
                     Thread.Sleep(500);
                 }
             });
+            sensor.IsBackground = true;
             sensor.Start();
             string testSet = TestSet("CheckAmbientTemp", t =>
             {
@@ -112,7 +114,7 @@ namespace Tests
                 t.Elements("Value").Single(v => (string)v.Attribute("name") == "ExtTempSensorPort").Value = port.ToString();
             });
             LCBase test = Run("CheckAmbientTemp", Path.Combine(Data, "instrument.device"), testSet)[1];
-            sensor.Join();
+            sensor.Join(TimeSpan.FromSeconds(10));
             listener.Stop();
             Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
             Assert.Equal("24.25", test.TestResult.NAMEDVALUES.Last().VALUE);
@@ -175,6 +177,14 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, Run("SetInstrumentData", device, without)[1].TestResult.STATUS);
             string moduleTest = TestSet("SetInstrumentData", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "IsModuleTest").Value = "YES");
             Assert.Equal(TESTSTATUS.PASSED, Run("SetInstrumentData", device, moduleTest)[1].TestResult.STATUS);
+        }
+
+        [Fact]
+        public void MonitorValuesAfterTheEndAreIgnored()
+        {
+            LCBase test = Run("DetectorWarmUpLamp", Device("actual G1315C moni:strt * => ACT:CNT \"D_ON\",1,700"))[1];
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Equal("650.00", test.TestResult.NAMEDVALUES.Single().VALUE);
         }
 
         [Fact]

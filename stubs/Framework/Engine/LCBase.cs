@@ -86,7 +86,8 @@ namespace Agilent.LabDeviceToolkit
     }
 
     /// <summary>
-    /// The test's own run: it starts it, and Finish or Abort ends it once; later calls are ignored.
+    /// The test's own run: it starts it, and Finish or Abort ends it once (it is no longer running);
+    /// later calls are ignored.
     /// </summary>
     public class TestAutomationControl
     {
@@ -124,6 +125,7 @@ namespace Agilent.LabDeviceToolkit
                 if (!IsRunning || ended.HasValue)
                     return;
                 ended = status;
+                IsRunning = false;
             }
             Ended.Set();
         }
