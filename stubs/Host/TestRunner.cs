@@ -134,10 +134,18 @@ namespace Host
             run.Start();
         }
 
+        /// <summary>The text of the test's name key in its part's TestsetStrings, else the key.</summary>
+        private static string DisplayName(Type type, string key)
+        {
+            Type strings = type.Assembly.GetTypes().FirstOrDefault(t => t.Name == "TestsetStrings");
+            PropertyInfo property = strings == null || key == null ? null : strings.GetProperty(key, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            return property == null ? key : (string)property.GetValue(null, null);
+        }
+
         private static void Print(TextWriter output, TestSetEntry entry, LCBase test)
         {
             TESTRESULT result = test.TestResult;
-            output.WriteLine("== {0} {1} ({2})", entry.Number, entry.Class, entry.Name);
+            output.WriteLine("== {0} {1} ({2})", entry.Number, entry.Class, DisplayName(test.GetType(), entry.Name));
             output.WriteLine("status: {0}", result.STATUS);
             if (!string.IsNullOrEmpty(result.COMMENT))
                 output.WriteLine("comment: {0}", result.COMMENT);
