@@ -167,7 +167,8 @@ namespace Tests
             using (ShowCurves(out c))
             {
                 List<ZoomState.StateType> seen = new List<ZoomState.StateType>();
-                c.ZoomEventAgilent += (s, oldState, newState) => { Assert.NotNull(oldState); seen.Add(newState.Type); };
+                List<bool> changed = new List<bool>();
+                c.ZoomEventAgilent += (s, oldState, newState) => { changed.Add(oldState.IsChanged(c.GraphPane)); seen.Add(newState.Type); };
                 RectangleF chart = c.GraphPane.Chart.Rect;
                 double width = c.GraphPane.XAxis.Scale.Max - c.GraphPane.XAxis.Scale.Min;
 
@@ -187,6 +188,7 @@ namespace Tests
                 Assert.Equal(zoomed, c.GraphPane.XAxis.Scale.Max - c.GraphPane.XAxis.Scale.Min, 6);
                 Assert.Equal(new[] { ZoomState.StateType.Zoom, ZoomState.StateType.WheelZoom }, seen.Take(2).ToArray());
                 Assert.Equal(ZoomState.StateType.Zoom, seen.Last());
+                Assert.DoesNotContain(false, changed);   // each event's old state is the one before it
                 Assert.Equal(LanviMexControl.YAxisScaleMode.AutoScaleOff, c.GetYAutoScaleMode());
             }
         }

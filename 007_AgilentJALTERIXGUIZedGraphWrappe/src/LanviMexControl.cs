@@ -1497,11 +1497,11 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
             else
             {
                 // unzoom the pane
+                ZoomState oldState = new ZoomState(this.GraphPane, ZoomState.StateType.Zoom);
                 ZoomOut(this.GraphPane);
                 this.SetXScaleRange(this.GraphPane.XAxis.Scale.Min, this.GraphPane.XAxis.Scale.Max);
 
-                SendZoomEvent(this.GraphPane,
-                                            new ZoomState(this.GraphPane, ZoomState.StateType.Zoom),
+                SendZoomEvent(this.GraphPane, oldState,
                                             new ZoomState(this.GraphPane, ZoomState.StateType.Zoom));
                 this.Refresh();
             }
