@@ -18,6 +18,12 @@ namespace Examples
         {
             string[] names, xyzNames;
             List<double[]> rows, xyz;
+            foreach (string file in args)
+                if (!File.Exists(file))
+                {
+                    Console.Error.WriteLine("No such file: " + file);
+                    return 2;
+                }
             if (args.Length > 0)
                 ReadCsv(args[0], out names, out rows);
             else
