@@ -193,7 +193,7 @@ namespace Tests
             string file = Directory.GetFiles(desktop, "DiagnosticCatalogComplete*.txt").Except(before).Single();
             desktopFiles.Add(file);
             string[] lines = File.ReadAllLines(file);
-            Assert.Equal("Product level:: Lite", lines[1]);
+            Assert.Equal("Product level: Lite", lines[1]);
             Assert.Contains("G7111A, Pressure Test", lines);
             Assert.Contains("G7111A, Prime", lines);
             Assert.Contains("G7101A, Purge", lines);

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using Agilent.InstrDiag.Common;
 using Agilent.LabDeviceToolkit;
 
@@ -131,11 +133,36 @@ namespace Agilent.InstrDiag.LcAddon
                 foreach (string dir in new[] { folder, AppDomain.CurrentDomain.BaseDirectory }.Where(Directory.Exists).Distinct())
                 {
                     foreach (string path in Directory.GetFiles(dir, "*.testset.xml"))
-                        files.Add(TestSetFile.Load(path));
+                        files.Add(Localize(TestSetFile.Load(path)));
                 }
                 loadedFrom = folder;
             }
             return base.Entries();
+        }
+
+        /// <summary>
+        /// A test's name is a key of the TestsetStrings of the part's assembly beside the file
+        /// (&lt;part&gt;.testset.xml, &lt;part&gt;.dll): its text is the title, and the text of the key
+        /// with _Desc for _Name the description, where the test gives none.
+        /// </summary>
+        private static TestSetFile Localize(TestSetFile file)
+        {
+            string dll = file.Path.Substring(0, file.Path.Length - ".testset.xml".Length) + ".dll";
+            Assembly assembly = File.Exists(dll) ? Assembly.LoadFrom(dll) : null;
+            string resource = assembly == null ? null : assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(".TestsetStrings.resources"));
+            if (resource == null)
+                return file;
+            ResourceManager strings = new ResourceManager(resource.Substring(0, resource.Length - ".resources".Length), assembly);
+            foreach (TestSetEntry entry in file.Tests.Where(e => e.Name != null))
+            {
+                string text = strings.GetString(entry.Name);
+                if (text != null && !entry.Attributes.ContainsKey("title"))
+                    entry.Attributes["title"] = text;
+                text = entry.Name.EndsWith("_Name") ? strings.GetString(entry.Name.Substring(0, entry.Name.Length - 5) + "_Desc") : null;
+                if (text != null && !entry.Attributes.ContainsKey("description"))
+                    entry.Attributes["description"] = text;
+            }
+            return file;
         }
     }
 }
