@@ -50,13 +50,20 @@ namespace Tests
         private string RelayAddress { get { return "localhost:" + relay.ControlPort; } }
         private string InstrumentAddress { get { return "localhost:" + instrument.Port; } }
 
+        private static readonly HashSet<int> handedOut = new HashSet<int>();
+
+        /// <summary>A port that no listener holds now and that no other call has handed out.</summary>
         private static int FreePort()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                if (handedOut.Add(port))
+                    return port;
+            }
         }
 
         /// <summary>Creates the screen as the Host does, shows it and waits for its relays to be read.</summary>
@@ -172,13 +179,15 @@ namespace Tests
         [Fact]
         public void ScreenShowsEachSavedRelayWithItsMappingsHostnameAndStatus()
         {
-            relay.SetMappings("9350>" + InstrumentAddress + ";9351>instrument2");
+            string[] ports = new[] { FreePort().ToString(), FreePort().ToString() }.OrderBy(p => p).ToArray();
+            relay.SetMappings(ports[0] + ">" + InstrumentAddress + ";" + ports[1] + ">instrument2");
             RelayUI relayUI = Relays(Open()).Single();
             Assert.Equal(RelayAddress, relayUI.RelayAddress);
             Assert.Equal("relayhost", relayUI.RelayConfiguration.HostName);
             Assert.Equal("Relay service connected", relayUI.RelayStatus);
-            Assert.Equal(new[] { "9350", "9351" }, Rows(relayUI).Select(r => r.Port));
+            Assert.Equal(ports, Rows(relayUI).Select(r => r.Port));
             Assert.Equal(new[] { InstrumentAddress, "instrument2" }, Rows(relayUI).Select(r => r.DeviceAddress));
+            Assert.All(Rows(relayUI), r => Assert.True(r.Top >= 0, "a row lies outside its relay's panel"));
         }
 
         [Fact]
@@ -315,21 +324,23 @@ namespace Tests
         [Fact]
         public void CsvExportWritesTheMappingsAndImportAppliesImportedOnes()
         {
-            relay.SetMappings("9360>" + InstrumentAddress);
+            int port = FreePort(), importedPort = FreePort();
+            relay.SetMappings(port + ">" + InstrumentAddress);
             RelayServer second = new RelayServer("second");
             second.Start(0);
             LARelayServiceApp screen = Open();
             string csv = Path.Combine(data, "relays.csv");
             Answer(() => Click(screen, "btnExportCSV"), dialog => { ChooseFile(dialog, csv); return true; });
-            Assert.Equal(RelayAddress + ",relayhost,9360," + InstrumentAddress + "\r\n", File.ReadAllText(csv));
+            Assert.Equal(RelayAddress + ",relayhost," + port + "," + InstrumentAddress + "\r\n", File.ReadAllText(csv));
 
-            File.AppendAllText(csv, "localhost:" + second.ControlPort + ",second,9361," + InstrumentAddress + "\r\n");
+            // the second relay as exported without mappings, and a mapping for it
+            File.AppendAllText(csv, "localhost:" + second.ControlPort + ",second,,\r\nlocalhost:" + second.ControlPort + ",second," + importedPort + "," + InstrumentAddress + "\r\n");
             Answer(() => Click(screen, "btnImportCSV"), dialog => { ChooseFile(dialog, csv); return true; });
             Assert.Contains("Relays imported", UIController.Instance.StatusText);
             RelayUI imported = Relays(screen).Single(r => r.RelayAddress == "localhost:" + second.ControlPort);
-            Assert.Equal(new[] { "9361" }, Rows(imported).Select(r => r.Port));
+            Assert.Equal(new[] { importedPort.ToString() }, Rows(imported).Select(r => r.Port));
             Relays(screen).ForEach(r => Click(r, "btnUpdate"));
-            Assert.Contains("Port 9361 to " + InstrumentAddress, second.Answer("/"));
+            Assert.Contains("Port " + importedPort + " to " + InstrumentAddress, second.Answer("/"));
             window.Close();
             Assert.Equal(new[] { RelayAddress, "localhost:" + second.ControlPort }.OrderBy(a => a), File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")).OrderBy(a => a));
             second.Stop();
@@ -346,7 +357,7 @@ namespace Tests
         [Fact]
         public void PrintPreviewRendersTheRelayDetailsAndPrintWithoutPrinterShowsTheMessage()
         {
-            relay.SetMappings("9370>" + InstrumentAddress);
+            relay.SetMappings(FreePort() + ">" + InstrumentAddress);
             LARelayServiceApp screen = Open();
             System.Drawing.Printing.PrintDocument document = null;
             List<string> messages = new List<string>();
@@ -396,7 +407,8 @@ namespace Tests
         [Fact]
         public void TerminalSendsACommandToTheRelayAndShowsTheReply()
         {
-            relay.SetMappings("9380>" + InstrumentAddress);
+            int port = FreePort();
+            relay.SetMappings(port + ">" + InstrumentAddress);
             LARelayServiceApp screen = Open();
             string reply = null;
             Answer(() => Click(screen, "btnTerminal"), dialog =>
@@ -407,7 +419,7 @@ namespace Tests
                 Click(dialog, "btnClose");
                 return true;
             });
-            Assert.Contains("Port 9380 to " + InstrumentAddress, reply);
+            Assert.Contains("Port " + port + " to " + InstrumentAddress, reply);
         }
 
         [Fact]

@@ -62,17 +62,24 @@ namespace LARelayService
 						{
 							this.txtRelayAddress.Text = this.mstrRelayAddress = parameters[0];
 							this.mstrRelayMachineName = parameters[1];
-							this.AddPortToIPPanel(parameters[2], parameters[3], null);
+							// a relay without mappings is exported as one row with an empty port
+							if (parameters[2].Trim().Length > 0)
+								this.AddPortToIPPanel(parameters[2], parameters[3], null);
 							length++;
 						}
 					}
 					mDirty = true;
+					// the rows count once the control is shown
+					this.HandleCreated += delegate { UpdateControlHeight(); };
 				}
 				else
 				{
 					// no relays or port to ip conversions found
 					Thread thread = new Thread(new ThreadStart(UpdateUIFromRelay));
-					thread.Start();
+					// read once the control has its handle, so that the rows are added on the UI thread
+					EventHandler start = null;
+					start = delegate { this.HandleCreated -= start; thread.Start(); };
+					this.HandleCreated += start;
 				}
 			}
 			catch (Exception)
