@@ -30,18 +30,13 @@ namespace Agilent.InstrDiag.Common
     /// <summary>What an app screen asks of the host.</summary>
     public enum AppActions
     {
-        None
     }
 
     public class AppCallEventArgs : EventArgs
     {
         public AppCallEventArgs(AppActions action, object parameter)
         {
-            Action = action;
-            Parameter = parameter;
         }
-        public AppActions Action { get; private set; }
-        public object Parameter { get; private set; }
     }
 
     /// <summary>The product level the host runs at, and the level an app screen is valid for.</summary>
