@@ -1,5 +1,5 @@
 // Stand-in for the test engine's test result (the framework's Xml namespace): what a test records
-// while it runs (named values, signals, signal collections, tables, comment and progress). The
+// while it runs (named values, signals, signal collections, tables and comment). The
 // Host's runner prints it.
 using System;
 using System.Collections.Generic;
@@ -34,22 +34,19 @@ namespace Agilent.LabDeviceToolkit.Xml
         }
     }
 
-    /// <summary>A signal: y values taken at a fixed x step from an x start.</summary>
+    /// <summary>A signal: y values taken at a fixed x step.</summary>
     public class SIGNAL
     {
         private readonly List<double> y = new List<double>();
 
         public string NAME { get; set; }
-        public Color COLOR { get; set; }
         public string X_LABEL { get; set; }
         public string Y_LABEL { get; set; }
-        public double X_START { get; private set; }
         public double X_STEP { get; private set; }
         public bool X_STEPSpecified { get; private set; }
 
         public void SET_XSTEP(double start, double step)
         {
-            X_START = start;
             X_STEP = step;
             X_STEPSpecified = true;
         }
@@ -78,7 +75,7 @@ namespace Agilent.LabDeviceToolkit.Xml
     {
         public SIGNAL Add(string name, Color color)
         {
-            SIGNAL signal = new SIGNAL { NAME = name, COLOR = color };
+            SIGNAL signal = new SIGNAL { NAME = name };
             lock (this)
                 base.Add(signal);
             return signal;
@@ -91,8 +88,6 @@ namespace Agilent.LabDeviceToolkit.Xml
         public string NAME { get; set; }
         public string X_LABEL { get; set; }
         public string Y_LABEL { get; set; }
-        public double? Y_MIN { get; private set; }
-        public double? Y_MAX { get; private set; }
         public SIGNALS SIGNALS { get; } = new SIGNALS();
 
         public SIGNAL AddSignal(string name, Color color)
@@ -102,8 +97,6 @@ namespace Agilent.LabDeviceToolkit.Xml
 
         public void SET_GRAPH_YAXIS_SCALE(double min, double max)
         {
-            Y_MIN = min;
-            Y_MAX = max;
         }
     }
 
@@ -156,8 +149,6 @@ namespace Agilent.LabDeviceToolkit.Xml
     {
         public TESTSTATUS? STATUS { get; internal set; }
         public string COMMENT { get; private set; }
-        public int PROGRESS { get; private set; }
-        public int PROGRESS_MAX { get; private set; }
         public NAMEDVALUES NAMEDVALUES { get; } = new NAMEDVALUES();
         public SIGNALS SIGNALS { get; } = new SIGNALS();
         public SIGNALCOLLECTIONS SIGNALCOLLECTIONS { get; } = new SIGNALCOLLECTIONS();
@@ -167,8 +158,6 @@ namespace Agilent.LabDeviceToolkit.Xml
 
         public void SET_PROGRESS(int value, int max, int min = 0)
         {
-            PROGRESS = value - min;
-            PROGRESS_MAX = max - min;
         }
     }
 }
