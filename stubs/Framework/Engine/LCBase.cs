@@ -19,11 +19,6 @@ namespace Agilent.LabDeviceToolkit
 
     public class TestFinishEventArgs : EventArgs
     {
-        public TestFinishEventArgs(TESTSTATUS status)
-        {
-            Status = status;
-        }
-        public TESTSTATUS Status { get; private set; }
     }
 
     /// <summary>The category of a log line.</summary>
@@ -141,9 +136,9 @@ namespace Agilent.LabDeviceToolkit
             Started?.Invoke(this, new TestStartEventArgs());
         }
 
-        internal void Close(TESTSTATUS status)
+        internal void Close()
         {
-            TestFinishEventArgs args = new TestFinishEventArgs(status);
+            TestFinishEventArgs args = new TestFinishEventArgs();
             Finishing?.Invoke(this, args);
             IsRunning = false;
             Finished?.Invoke(this, args);
@@ -153,7 +148,6 @@ namespace Agilent.LabDeviceToolkit
     /// <summary>One line of a test's log.</summary>
     public class LogLine
     {
-        public DateTime Time;
         public string Text;
         public LOG_CATEGORY Category;
     }
@@ -241,7 +235,7 @@ namespace Agilent.LabDeviceToolkit.LC
         public void AddLogLine(string text, LOG_CATEGORY category)
         {
             lock (Log)
-                Log.Add(new LogLine { Time = DateTime.Now, Text = text, Category = category });
+                Log.Add(new LogLine { Text = text, Category = category });
         }
 
         /// <summary>Asks the operator (see UIMessageDialog).</summary>

@@ -32,7 +32,6 @@ namespace Agilent.LabDeviceToolkit.Automation
         /// <summary>The numbers of the tests selected in the run.</summary>
         public int[] SelectedTests
         {
-            get { return run.SelectedTests; }
             set { run.SelectedTests = value; }
         }
 
@@ -62,7 +61,7 @@ namespace Agilent.LabDeviceToolkit.Automation
                 test.TestResult.STATUS = status;
                 try
                 {
-                    test.TestAutomation.Close(status);
+                    test.TestAutomation.Close();
                     Instrument.Drain();
                     test.Automation.Raise("Releasing");
                     test.Automation.Raise("Released");
