@@ -31,7 +31,6 @@ namespace Agilent.LabDeviceToolkit.IO
         private readonly List<KeyValuePair<LC1100Module, LCEventData>> events = new List<KeyValuePair<LC1100Module, LCEventData>>();
         private readonly Dictionary<LC1100Module, int> waitFrom = new Dictionary<LC1100Module, int>();
         private readonly BlockingCollection<Action> outbox = new BlockingCollection<Action>();
-        private readonly HashSet<string> channels = new HashSet<string>();
         private int streams;
 
         public InstrumentControl(DeviceFile file)
@@ -75,9 +74,6 @@ namespace Agilent.LabDeviceToolkit.IO
         public CosyListCollection CosyLists { get { return cosyLists ?? (cosyLists = new CosyListCollection(this)); } }
         private CosyListCollection cosyLists;
 
-        /// <summary>Every command sent, as "module: command", in order.</summary>
-        public List<string> Sent { get; } = new List<string>();
-
         public event EventHandler<ComponentDataEventArgs> OnEvent;
         public event EventHandler<ComponentDataEventArgs> OnSignalData;
         public event EventHandler<ComponentDataEventArgs> OnActual;
@@ -94,8 +90,6 @@ namespace Agilent.LabDeviceToolkit.IO
             if (module == null)
                 return new LCReplyData { Type = LCReplyData.ReplyType.Error, CodeDescription = "No module to send \"" + command + "\" to" };
             command = command.Trim();
-            lock (Sent)
-                Sent.Add(module.ModuleType + ": " + command);
             lock (events)
                 waitFrom[module] = events.Count;
             LCReplyData reply = new LCReplyData();
@@ -179,15 +173,11 @@ namespace Agilent.LabDeviceToolkit.IO
 
         public bool OpenChannel(LC1100Module module, string channel)
         {
-            lock (channels)
-                channels.Add(module + "/" + channel);
             return true;
         }
 
         public void CloseChannel(LC1100Module module, string channel)
         {
-            lock (channels)
-                channels.Remove(module + "/" + channel);
         }
 
         /// <summary>The state of a module's state machine (the device file's state rules, in turn).</summary>
@@ -242,7 +232,7 @@ namespace Agilent.LabDeviceToolkit.IO
                     events.Add(new KeyValuePair<LC1100Module, LCEventData>(module, data));
                     Monitor.PulseAll(events);
                 }
-                OnEvent?.Invoke(this, new ComponentDataEventArgs(module, data));
+                OnEvent?.Invoke(this, new ComponentDataEventArgs(data));
             });
         }
 
@@ -252,7 +242,7 @@ namespace Agilent.LabDeviceToolkit.IO
             outbox.Add(() =>
             {
                 EventHandler<ComponentDataEventArgs> handler = data is LCSignalData ? OnSignalData : data is LCActualsData ? OnActual : OnTrace;
-                handler?.Invoke(this, new ComponentDataEventArgs(module, data));
+                handler?.Invoke(this, new ComponentDataEventArgs(data));
             });
         }
 
@@ -388,7 +378,7 @@ namespace Agilent.LabDeviceToolkit.IO
                 lock (lists)
                 {
                     if (!lists.TryGetValue(number, out CosyList list))
-                        lists[number] = list = new CosyList(instrument, number);
+                        lists[number] = list = new CosyList(instrument);
                     return list;
                 }
             }

@@ -53,12 +53,10 @@ namespace Agilent.LabDeviceToolkit.IO
     /// <summary>Data that a module sends, handed to the On... events.</summary>
     public class ComponentDataEventArgs : EventArgs
     {
-        public ComponentDataEventArgs(LC1100Module module, object data)
+        public ComponentDataEventArgs(object data)
         {
-            Module = module;
             Data = data;
         }
-        public LC1100Module Module { get; private set; }
         public object Data { get; private set; }
     }
 
@@ -224,12 +222,10 @@ namespace Agilent.LabDeviceToolkit.IO
     {
         private readonly InstrumentControl instrument;
 
-        internal CosyList(InstrumentControl instrument, long number)
+        internal CosyList(InstrumentControl instrument)
         {
             this.instrument = instrument;
-            Number = number;
         }
-        public long Number { get; private set; }
         public string[] Lines { get; set; } = new string[0];
 
         /// <summary>Sends each line as a command; false when the module rejects one.</summary>

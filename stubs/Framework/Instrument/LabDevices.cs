@@ -14,7 +14,6 @@ namespace Agilent.LabDeviceToolkit.Common
     public class USBValve
     {
         public bool Connected { get; private set; }
-        public bool Active { get; private set; }
 
         public bool Connect()
         {
@@ -29,12 +28,10 @@ namespace Agilent.LabDeviceToolkit.Common
 
         public void Activate()
         {
-            Active = true;
         }
 
         public void Deactivate()
         {
-            Active = false;
         }
     }
 }
@@ -69,7 +66,6 @@ namespace Agilent.TMFramework.InstrumentIO
 
         public bool AutoFlush
         {
-            get { return writer.AutoFlush; }
             set { writer.AutoFlush = value; }
         }
 
