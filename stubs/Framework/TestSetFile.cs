@@ -45,17 +45,16 @@ namespace Agilent.LabDeviceToolkit
         public Dictionary<string, string> Attributes = new Dictionary<string, string>();
     }
 
-    /// <summary>A test-set file: a name and its procedures in file order.</summary>
+    /// <summary>A test-set file: its procedures in file order.</summary>
     public class TestSetFile
     {
-        public string Name;
         public string Path;
         public List<TestSetEntry> Tests = new List<TestSetEntry>();
 
         public static TestSetFile Load(string path)
         {
             XElement root = XDocument.Load(path).Root;
-            TestSetFile file = new TestSetFile { Name = (string)root.Attribute("name"), Path = path };
+            TestSetFile file = new TestSetFile { Path = path };
             foreach (XElement t in root.Elements("Test"))
             {
                 TestSetEntry entry = new TestSetEntry
