@@ -43,11 +43,6 @@ namespace Agilent.LabDeviceToolkit.IO
             int haveMajor = parts.Length > 0 ? parts[0] : 0, haveMinor = parts.Length > 1 ? parts[1] : 0;
             return haveMajor > major || (haveMajor == major && haveMinor >= minor);
         }
-
-        public override string ToString()
-        {
-            return ModuleType + " " + SerialNumber;
-        }
     }
 
     /// <summary>Data that a module sends, handed to the On... events.</summary>
@@ -128,11 +123,6 @@ namespace Agilent.LabDeviceToolkit.IO
                 return false;
             return wanted == Code || (Code + "," + Param).StartsWith(wanted + ",", StringComparison.Ordinal)
                 || (Code + "," + Param) == wanted;
-        }
-
-        public override string ToString()
-        {
-            return (EventType + " " + Code + (Param.Length > 0 ? "," + Param : "") + " " + CodeDescription).Trim();
         }
 
         internal static double Number(string text)
