@@ -43,22 +43,15 @@ namespace Agilent.LabDeviceToolkit.IO
             int haveMajor = parts.Length > 0 ? parts[0] : 0, haveMinor = parts.Length > 1 ? parts[1] : 0;
             return haveMajor > major || (haveMajor == major && haveMinor >= minor);
         }
-
-        public override string ToString()
-        {
-            return ModuleType + " " + SerialNumber;
-        }
     }
 
     /// <summary>Data that a module sends, handed to the On... events.</summary>
     public class ComponentDataEventArgs : EventArgs
     {
-        public ComponentDataEventArgs(LC1100Module module, object data)
+        public ComponentDataEventArgs(object data)
         {
-            Module = module;
             Data = data;
         }
-        public LC1100Module Module { get; private set; }
         public object Data { get; private set; }
     }
 
@@ -130,11 +123,6 @@ namespace Agilent.LabDeviceToolkit.IO
                 return false;
             return wanted == Code || (Code + "," + Param).StartsWith(wanted + ",", StringComparison.Ordinal)
                 || (Code + "," + Param) == wanted;
-        }
-
-        public override string ToString()
-        {
-            return (EventType + " " + Code + (Param.Length > 0 ? "," + Param : "") + " " + CodeDescription).Trim();
         }
 
         internal static double Number(string text)
@@ -224,12 +212,10 @@ namespace Agilent.LabDeviceToolkit.IO
     {
         private readonly InstrumentControl instrument;
 
-        internal CosyList(InstrumentControl instrument, long number)
+        internal CosyList(InstrumentControl instrument)
         {
             this.instrument = instrument;
-            Number = number;
         }
-        public long Number { get; private set; }
         public string[] Lines { get; set; } = new string[0];
 
         /// <summary>Sends each line as a command; false when the module rejects one.</summary>
