@@ -46,6 +46,8 @@ namespace LARelayService
 			this.mstrError = "";
 			this.mCommunicationIssue = Helper.CommunicationIssue.None;
 			UpdateRelayStatusUI();
+			// rows count as visible only once the control is shown: the height is taken again then
+			this.VisibleChanged += delegate { UpdateControlHeight(); };
 
 			try
 			{
@@ -69,8 +71,6 @@ namespace LARelayService
 						}
 					}
 					mDirty = true;
-					// the rows count once the control is shown
-					this.HandleCreated += delegate { UpdateControlHeight(); };
 				}
 				else
 				{
