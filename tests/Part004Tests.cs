@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -194,6 +195,9 @@ namespace Tests
                 Thread.Sleep(20);
             }
             Assert.All(Rows(relayUI), r => Assert.True(r.Top >= 0, "a row lies outside its relay's panel"));
+            Rectangle shown = window.RectangleToScreen(window.ClientRectangle);
+            Assert.All(Rows(relayUI), r => Assert.True(r.ClientRectangle.Contains(Find<Button>(r, "btnRemove").Bounds)
+                && shown.Contains(r.RectangleToScreen(Find<Button>(r, "btnRemove").Bounds)), "a row's Remove button lies outside its row or the window"));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace LARelayService
             mRelayUI = relayUI;
             mRelayAddress = relayAddress;
             mTestConnectionInfo = "";
-            Height = 34;
+            Size = new Size(740, 34);
             txtPort.Text = port;
             txtDeviceAddress.Text = mLastDeviceAddress = deviceAddress;
             if (!int.TryParse(port, out mLastPort))
