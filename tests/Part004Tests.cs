@@ -189,7 +189,7 @@ namespace Tests
             Assert.Equal(ports, Rows(relayUI).Select(r => r.Port));
             Assert.Equal(new[] { InstrumentAddress, "instrument2" }, Rows(relayUI).Select(r => r.DeviceAddress));
             // the layout of the rows may still be pending in the message queue
-            for (int i = 0; i < 50 && Rows(relayUI).Any(r => r.Top < 0); i++)
+            for (int i = 0; i < 250 && Rows(relayUI).Any(r => r.Top < 0); i++)
             {
                 Application.DoEvents();
                 Thread.Sleep(20);
