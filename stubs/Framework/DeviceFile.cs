@@ -49,10 +49,10 @@ namespace Agilent.LabDeviceToolkit
             return file;
         }
 
-        /// <summary>The rules with this keyword, in file order.</summary>
-        public List<DeviceRule> Rules(string keyword)
+        /// <summary>The rules with these keywords, in file order.</summary>
+        public List<DeviceRule> Rules(params string[] keywords)
         {
-            return rules.FindAll(r => r.Keyword == keyword.ToLowerInvariant());
+            return rules.FindAll(r => Array.IndexOf(keywords, r.Keyword) >= 0);
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the host program's test runner: finds the test procedures in the parts'
 // assemblies, runs the named ones in order as one run against the simulated instrument of a
 // device file, and prints each one's status, comment, named values, tables and signals.
-//   Host.exe --test <class> [<class> ...] --device <file> [--testset <file>]
-// The test set defaults to the <assembly>.testset.xml beside the first procedure's assembly.
+//   Host.exe --test <class or number> [...] --device <file> [--testset <file>]
+// A class name runs its first test-set entry, a number the entry of that number. The test set
+// defaults to the <assembly>.testset.xml beside the first named class's assembly.
 // The run is unattended: operator questions take the device file's answers.
 using System;
 using System.Collections.Generic;
@@ -45,22 +46,27 @@ namespace Host
             return Path.ChangeExtension(new Uri(type.Assembly.CodeBase).LocalPath, ".testset.xml");
         }
 
-        /// <summary>Runs the procedures as one run and prints their results; the tests, in order.</summary>
+        /// <summary>Runs the procedures (class names or entry numbers) as one run and prints their results; the tests, in order.</summary>
         public static List<LCBase> Run(IList<string> classes, string deviceFile, string testSetFile, TextWriter output, bool unattended = true)
         {
+            Type first = classes.Where(c => !int.TryParse(c, out int n)).Select(Find).FirstOrDefault();
+            if (testSetFile == null && first == null)
+                throw new ArgumentException("Name a test procedure class first, or a test set with --testset");
+            TestSetFile testSet = TestSetFile.Load(testSetFile ?? DefaultTestSet(first));
             List<Type> types = new List<Type>();
+            List<TestSetEntry> entries = new List<TestSetEntry>();
             foreach (string name in classes)
             {
-                Type type = Find(name);
+                TestSetEntry entry = int.TryParse(name, out int number) ? testSet.Tests.FirstOrDefault(e => e.Number == number) : null;
+                Type type = Find(entry == null ? name : entry.Class);
                 if (type == null)
                     throw new ArgumentException("No test procedure named " + name);
+                entry = entry ?? testSet.Tests.FirstOrDefault(e => e.Class == type.Name || e.Class == type.FullName);
+                if (entry == null)
+                    throw new ArgumentException("The test set " + testSet.Path + " does not define " + type.Name);
                 types.Add(type);
+                entries.Add(entry);
             }
-            TestSetFile testSet = TestSetFile.Load(testSetFile ?? DefaultTestSet(types[0]));
-            List<TestSetEntry> entries = types.Select(t => testSet.Tests.FirstOrDefault(e => e.Class == t.Name || e.Class == t.FullName)).ToList();
-            for (int i = 0; i < types.Count; i++)
-                if (entries[i] == null)
-                    throw new ArgumentException("The test set " + testSet.Path + " does not define " + types[i].Name);
 
             DeviceFile device = DeviceFile.Load(deviceFile);
             OperatorAnswers.Set(unattended ? device.Rules("answer").Select(r => r.Rest) : null);
@@ -89,7 +95,7 @@ namespace Host
             string device = Program.Argument(args, "--device");
             if (classes.Count == 0 || device == null)
             {
-                Console.Error.WriteLine("Usage: Host.exe --test <class> [<class> ...] --device <file> [--testset <file>]");
+                Console.Error.WriteLine("Usage: Host.exe --test <class or number> [...] --device <file> [--testset <file>]");
                 return 2;
             }
             try

@@ -162,7 +162,7 @@ namespace Agilent.LabDeviceToolkit.LC
         {
             Automation = new AutomationControl();
             TestAutomation = new TestAutomationControl();
-            Procedure = new TestProcedure();
+            Procedure = new TestProcedure { Automation = TestAutomation };
             TestResult = new TESTRESULT();
             TestXML = new TESTXML();
             Values = new VALUES();
@@ -227,10 +227,27 @@ namespace Agilent.LabDeviceToolkit.LC
         public event EventHandler<ComponentDataEventArgs> OnActual;
         public event EventHandler<ComponentDataEventArgs> OnData;
 
-        private void Relay_OnEvent(object sender, ComponentDataEventArgs e) { OnEvent?.Invoke(this, e); }
-        private void Relay_OnSignalData(object sender, ComponentDataEventArgs e) { OnSignalData?.Invoke(this, e); }
-        private void Relay_OnActual(object sender, ComponentDataEventArgs e) { OnActual?.Invoke(this, e); }
-        private void Relay_OnTrace(object sender, ComponentDataEventArgs e) { OnData?.Invoke(this, e); }
+        private void Relay_OnEvent(object sender, ComponentDataEventArgs e) { Deliver(OnEvent, e); }
+        private void Relay_OnSignalData(object sender, ComponentDataEventArgs e) { Deliver(OnSignalData, e); }
+        private void Relay_OnActual(object sender, ComponentDataEventArgs e) { Deliver(OnActual, e); }
+        private void Relay_OnTrace(object sender, ComponentDataEventArgs e) { Deliver(OnData, e); }
+
+        /// <summary>Hands data to the test's handlers; an exception there ends the running test as an error.</summary>
+        private void Deliver(EventHandler<ComponentDataEventArgs> handler, ComponentDataEventArgs e)
+        {
+            try
+            {
+                handler?.Invoke(this, e);
+            }
+            catch (Exception error)
+            {
+                if (!TestAutomation.IsRunning)
+                    return;
+                TestResult.SET_COMMENT = error.GetBaseException().Message;
+                AddLogLine(error.ToString(), LOG_CATEGORY.Error);
+                TestAutomation.Abort(TESTSTATUS.ERROR);
+            }
+        }
 
         public void AddLogLine(string text, LOG_CATEGORY category)
         {

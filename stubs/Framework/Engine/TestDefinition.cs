@@ -103,7 +103,8 @@ namespace Agilent.LabDeviceToolkit.Xml
 
     /// <summary>
     /// Walks the steps of a test. PerformNextStep may be called from any thread, also from inside
-    /// a step: the engine raises Procedure_NextStep for the next step once the current call returns.
+    /// a step: it moves the current step at once (a later packet sees the new step), and the engine
+    /// then raises Procedure_NextStep for it on its own thread; past the last step the test passes.
     /// </summary>
     public class TestProcedure
     {
@@ -112,7 +113,7 @@ namespace Agilent.LabDeviceToolkit.Xml
         public event Procedure_NextStepEventHandler Procedure_NextStep;
 
         private readonly object gate = new object();
-        private int requested;
+        private readonly Queue<int> requested = new Queue<int>();
         internal AutoResetEvent Moved = new AutoResetEvent(false);
 
         public List<STEP> Steps { get; } = new List<STEP>();
@@ -124,11 +125,21 @@ namespace Agilent.LabDeviceToolkit.Xml
             get { return CurrentStepIndex < Steps.Count ? Steps[CurrentStepIndex] : null; }
         }
 
-        /// <summary>Asks for the next step.</summary>
+        /// <summary>The test's own run: once it has ended, the test takes no further step.</summary>
+        internal Agilent.LabDeviceToolkit.TestAutomationControl Automation;
+
+        /// <summary>Moves to the next step (the last step stays current when there is none).</summary>
         public void PerformNextStep()
         {
             lock (gate)
-                requested++;
+            {
+                if (Automation?.EndStatus != null)
+                    return;
+                int next = CurrentStepIndex + 1;
+                if (next < Steps.Count)
+                    CurrentStepIndex = next;
+                requested.Enqueue(next);
+            }
             Moved.Set();
         }
 
@@ -136,25 +147,24 @@ namespace Agilent.LabDeviceToolkit.Xml
         internal void Reset()
         {
             lock (gate)
-                requested = 0;
-            CurrentStepIndex = -1;
-        }
-
-        /// <summary>Takes one pending step request; false when none is pending.</summary>
-        internal bool TakeRequest()
-        {
-            lock (gate)
             {
-                if (requested == 0)
-                    return false;
-                requested--;
-                return true;
+                requested.Clear();
+                CurrentStepIndex = -1;
             }
         }
 
+        /// <summary>Takes the step that the oldest pending request moved to; null when none is pending.</summary>
+        internal int? TakeRequest()
+        {
+            lock (gate)
+                return requested.Count == 0 ? (int?)null : requested.Dequeue();
+        }
+
+        /// <summary>Makes that step current and raises Procedure_NextStep for it.</summary>
         internal void Enter(int index)
         {
-            CurrentStepIndex = index;
+            lock (gate)
+                CurrentStepIndex = index;
             Procedure_NextStep?.Invoke();
         }
     }

@@ -1,7 +1,9 @@
 // Stand-in for the host's test engine: runs test procedures one after the other as one run, each
 // with its definition from the test set (steps, limits, values), against one instrument.
 //   per test: Initializing, Activating, Activated; IsRunning and Started; Procedure_NextStep for
-//   step 0; each PerformNextStep moves one step, past the last step the test passes; Finish or
+//   step 0; each PerformNextStep moves one step at once and the engine then raises
+//   Procedure_NextStep for it, past the last step the test passes; an exception in a step or in
+//   a data handler ends the test as an error; Finish or
 //   Abort ends it; no end and no move within the time limit ends it as an error; then Finishing,
 //   Finished, Releasing, Released. Globals live for the whole run.
 using System;
@@ -94,12 +96,13 @@ namespace Agilent.LabDeviceToolkit.Automation
                 WaitHandle[] handles = { automation.Ended, procedure.Moved };
                 while (automation.EndStatus == null)
                 {
-                    if (procedure.TakeRequest())
+                    int? next = procedure.TakeRequest();
+                    if (next.HasValue)
                     {
-                        if (procedure.CurrentStepIndex + 1 >= procedure.Steps.Count)
+                        if (next.Value >= procedure.Steps.Count)
                             automation.Finish(TESTSTATUS.PASSED);
                         else
-                            procedure.Enter(procedure.CurrentStepIndex + 1);
+                            procedure.Enter(procedure.CurrentStepIndex);
                         continue;
                     }
                     if (WaitHandle.WaitAny(handles, TimeLimit) == WaitHandle.WaitTimeout)

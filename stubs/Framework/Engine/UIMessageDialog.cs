@@ -64,10 +64,13 @@ namespace Agilent.LabDeviceToolkit.Windows.Forms
             if (OperatorAnswers.Unattended)
             {
                 string answer = OperatorAnswers.NextText(text);
-                if (answer == null || answer.Equals("Cancel", StringComparison.OrdinalIgnoreCase) || !input.Accepts(answer))
+                if (answer == null || answer.Equals("Cancel", StringComparison.OrdinalIgnoreCase))
                     return null;
-                if (!answer.Equals("OK", StringComparison.OrdinalIgnoreCase))
-                    input.Value = answer;
+                if (answer.Equals("OK", StringComparison.OrdinalIgnoreCase))
+                    return input;
+                if (!input.Accepts(answer))
+                    return null;
+                input.Value = answer;
                 return input;
             }
             TextBox box = new TextBox { Text = input.Value };

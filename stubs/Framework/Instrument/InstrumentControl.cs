@@ -1,8 +1,8 @@
 // Stand-in for the instrument and its driver: a simulated instrument that answers from a device
 // file that the user writes (README, "The device file"). It holds no answer of its own: replies,
 // events, signal blocks, monitor values, trace text, diagnostic data, state machines and cosy
-// lists all come from the file. Data a command causes reaches the On... events in order, on the
-// instrument's own thread.
+// lists all come from the file. Data a command causes reaches the On... events in the file's order,
+// on the instrument's own thread; an event counts for a wait as soon as it is raised.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,30 +23,59 @@ namespace Agilent.LabDeviceToolkit.IO
             public Regex Command;
             public string Answer;
             public int Used;
+            /// <summary>"after": milliseconds after the command; "turn": only the n-th time (0: each time); "from": the sending module.</summary>
+            public int Delay;
+            public int Turn;
+            public string From;
+            public readonly Dictionary<LC1100Module, int> Sent = new Dictionary<LC1100Module, int>();
+        }
+
+        /// <summary>An event that was raised, and how many outbox items were queued before it.</summary>
+        private class RaisedEvent
+        {
+            public LC1100Module Module;
+            public LCEventData Data;
+            public long Before;
         }
 
         private readonly List<CommandRule> rules = new List<CommandRule>();
         private readonly Dictionary<string, List<DeviceRule>> states = new Dictionary<string, List<DeviceRule>>();
         private readonly Dictionary<string, int> stateUsed = new Dictionary<string, int>();
-        private readonly List<KeyValuePair<LC1100Module, LCEventData>> events = new List<KeyValuePair<LC1100Module, LCEventData>>();
+        private readonly List<RaisedEvent> events = new List<RaisedEvent>();
         private readonly Dictionary<LC1100Module, int> waitFrom = new Dictionary<LC1100Module, int>();
         private readonly BlockingCollection<Action> outbox = new BlockingCollection<Action>();
+        private readonly Thread worker;
+        private long queued, delivered;
+        /// <summary>Counts the tests' ends: streams and later data of an earlier test are dropped.</summary>
         private int streams;
 
         public InstrumentControl(DeviceFile file)
         {
             foreach (DeviceRule r in file.Rules("module"))
                 Modules.Add(new LC1100Module(r.Words[0], r.Words.Length > 1 ? r.Words[1] : "", r.Words.Length > 2 ? r.Words[2] : ""));
-            foreach (string keyword in new[] { "reply", "event", "signal", "stream", "actual", "trace", "diag" })
-                foreach (DeviceRule r in file.Rules(keyword))
+            foreach (DeviceRule line in file.Rules("reply", "event", "signal", "stream", "actual", "trace", "diag", "after"))
+            {
+                DeviceRule r = line;
+                int delay = 0;
+                if (r.Keyword == "after" && r.Words.Length > 1)
                 {
-                    int arrow = r.Rest.IndexOf("=>", StringComparison.Ordinal);
-                    if (r.Words.Length < 2 || arrow < 0)
-                        throw new FormatException("Device file: " + keyword + " " + r.Rest + " (expected: " + keyword + " <module> <command> => <answer>)");
-                    string module = r.Words[0];
-                    string command = r.Rest.Substring(module.Length, arrow - module.Length).Trim();
-                    rules.Add(new CommandRule { Keyword = keyword, Module = module, Command = Pattern(command), Answer = r.Rest.Substring(arrow + 2).Trim() });
+                    delay = int.Parse(r.Words[0], CultureInfo.InvariantCulture);
+                    r = DeviceFile.Parse(new[] { r.Rest.Substring(r.Words[0].Length) }).Rules(r.Words[1].ToLowerInvariant())[0];
                 }
+                string keyword = r.Keyword;
+                int arrow = r.Rest.IndexOf("=>", StringComparison.Ordinal);
+                if (r.Words.Length < 2 || arrow < 0)
+                    throw new FormatException("Device file: " + keyword + " " + r.Rest + " (expected: " + keyword + " <module> <command> => <answer>)");
+                string module = r.Words[0];
+                string command = r.Rest.Substring(module.Length, arrow - module.Length).Trim();
+                Match answer = Regex.Match(r.Rest.Substring(arrow + 2).Trim(), "^(?:turn\\s+(\\d+)\\s+)?(?:from\\s+(\\S+)\\s+)?(.*)$", RegexOptions.IgnoreCase);
+                rules.Add(new CommandRule
+                {
+                    Keyword = keyword, Module = module, Command = Pattern(command), Answer = answer.Groups[3].Value, Delay = delay,
+                    Turn = answer.Groups[1].Success ? int.Parse(answer.Groups[1].Value, CultureInfo.InvariantCulture) : 0,
+                    From = answer.Groups[2].Success ? answer.Groups[2].Value : null
+                });
+            }
             foreach (DeviceRule r in file.Rules("state"))
             {
                 string key = (r.Words[0] + " " + r.Words[1]).ToUpperInvariant();
@@ -59,10 +88,17 @@ namespace Agilent.LabDeviceToolkit.IO
                 CosyList list = CosyLists[long.Parse(r.Words[0], CultureInfo.InvariantCulture)];
                 list.Lines = list.Lines.Concat(new[] { r.Rest.Substring(r.Words[0].Length).Trim() }).ToArray();
             }
-            Thread worker = new Thread(() =>
+            worker = new Thread(() =>
             {
                 foreach (Action send in outbox.GetConsumingEnumerable())
+                {
                     send();
+                    lock (events)
+                    {
+                        delivered++;
+                        Monitor.PulseAll(events);
+                    }
+                }
             });
             worker.IsBackground = true;
             worker.Name = "Simulated instrument";
@@ -102,24 +138,72 @@ namespace Agilent.LabDeviceToolkit.IO
             Match raise = Regex.Match(command, "^~ev\\s+\"?([^\",]*)\"?\\s*,\\s*([^,\\s]+)\\s*(?:,(.*))?$", RegexOptions.IgnoreCase);
             if (raise.Success)
                 Raise(module, new LCEventData { EventType = raise.Groups[1].Value, Code = raise.Groups[2].Value, Param = raise.Groups[3].Value.Trim() });
-            foreach (CommandRule r in rules.Where(r => r.Keyword != "reply" && r.Keyword != "diag" && Applies(r, module, command)))
+            List<CommandRule> later = new List<CommandRule>();
+            foreach (CommandRule r in rules.Where(r => r.Keyword != "reply" && r.Keyword != "diag" && Applies(r, module, command) && InTurn(r, module)))
             {
-                if (r.Keyword == "event")
-                    Raise(module, Event(r.Answer));
-                else if (r.Keyword == "signal")
-                    Post(module, Signal(r.Answer));
-                else if (r.Keyword == "stream")
-                    Stream(module, Signal(r.Answer));
-                else if (r.Keyword == "actual")
-                {
-                    LCActualsData actuals = new LCActualsData();
-                    actuals.Lines.AddRange(Unescape(r.Answer).Split('\n'));
-                    Post(module, actuals);
-                }
-                else if (r.Keyword == "trace")
-                    Post(module, new LCUnparsedStringData { ChannelName = channel ?? "", Data = Unescape(r.Answer) });
+                if (r.Delay > 0)
+                    later.Add(r);
+                else
+                    Send(r, module, channel);
             }
+            if (later.Count > 0)
+                Later(later, module, channel);
             return reply;
+        }
+
+        /// <summary>Raises a rule's data as coming from the module (or from the rule's "from" module).</summary>
+        private void Send(CommandRule r, LC1100Module module, string channel)
+        {
+            if (r.From != null)
+                module = Modules.FirstOrDefault(m => Names(r.From, m)) ?? module;
+            if (r.Keyword == "event")
+                Raise(module, Event(r.Answer));
+            else if (r.Keyword == "signal")
+                Post(module, Signal(r.Answer));
+            else if (r.Keyword == "stream")
+                Stream(module, Signal(r.Answer));
+            else if (r.Keyword == "actual")
+            {
+                LCActualsData actuals = new LCActualsData();
+                actuals.Lines.AddRange(Unescape(r.Answer).Split('\n'));
+                Post(module, actuals);
+            }
+            else if (r.Keyword == "trace")
+                Post(module, new LCUnparsedStringData { ChannelName = channel ?? "", Data = Unescape(r.Answer) });
+        }
+
+        /// <summary>True when the rule fires this time: always, or on its turn's command to that module.</summary>
+        private static bool InTurn(CommandRule r, LC1100Module module)
+        {
+            if (r.Turn == 0)
+                return true;
+            lock (r.Sent)
+            {
+                r.Sent.TryGetValue(module, out int sent);
+                r.Sent[module] = ++sent;
+                return sent == r.Turn;
+            }
+        }
+
+        /// <summary>Raises "after" rules their milliseconds after the command, in file order; dropped when the test ends.</summary>
+        private void Later(List<CommandRule> later, LC1100Module module, string channel)
+        {
+            int started = streams;
+            Thread timer = new Thread(() =>
+            {
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                foreach (CommandRule r in later.OrderBy(r => r.Delay))
+                {
+                    long wait = r.Delay - clock.ElapsedMilliseconds;
+                    if (wait > 0)
+                        Thread.Sleep((int)wait);
+                    if (started != Volatile.Read(ref streams))
+                        return;
+                    Send(r, module, channel);
+                }
+            });
+            timer.IsBackground = true;
+            timer.Start();
         }
 
         /// <summary>Sends a command and waits (ms) for one of the events; the reply carries it.</summary>
@@ -133,7 +217,8 @@ namespace Agilent.LabDeviceToolkit.IO
 
         /// <summary>
         /// Waits (ms) for one of the events from the module, counting those that came since the
-        /// last command to it; null when none came in time.
+        /// last command to it; null when none came in time. Outside the instrument's own thread,
+        /// the data sent before the event reaches its handlers first.
         /// </summary>
         public LCEventData WaitForEvent(LC1100Module module, int timeout, bool flag, params string[] eventCodes)
         {
@@ -146,10 +231,13 @@ namespace Agilent.LabDeviceToolkit.IO
                 {
                     int from = waitFrom.TryGetValue(module, out int f) ? f : events.Count;
                     for (int i = from; i < events.Count; i++)
-                        if (events[i].Key == module && eventCodes.Any(c => events[i].Value.Matches(c)))
+                        if (events[i].Module == module && eventCodes.Any(c => events[i].Data.Matches(c)))
                         {
                             waitFrom[module] = i + 1;
-                            return events[i].Value;
+                            TimeSpan wait;
+                            while (Thread.CurrentThread != worker && delivered < events[i].Before && (wait = end - DateTime.Now) > TimeSpan.Zero)
+                                Monitor.Wait(events, wait);
+                            return events[i].Data;
                         }
                     waitFrom[module] = events.Count;
                     TimeSpan left = end - DateTime.Now;
@@ -166,7 +254,7 @@ namespace Agilent.LabDeviceToolkit.IO
             Interlocked.Increment(ref streams);
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                outbox.Add(done.Set);
+                Enqueue(done.Set);
                 done.Wait(TimeSpan.FromSeconds(10));
             }
         }
@@ -222,24 +310,31 @@ namespace Agilent.LabDeviceToolkit.IO
             return null;
         }
 
+        /// <summary>Records the event for waits at once; its handlers get it after the data sent before it.</summary>
         private void Raise(LC1100Module module, LCEventData data)
         {
             data.ModuleType = module.ModuleType;
-            outbox.Add(() =>
+            lock (events)
             {
-                lock (events)
-                {
-                    events.Add(new KeyValuePair<LC1100Module, LCEventData>(module, data));
-                    Monitor.PulseAll(events);
-                }
-                OnEvent?.Invoke(this, new ComponentDataEventArgs(data));
-            });
+                events.Add(new RaisedEvent { Module = module, Data = data, Before = queued });
+                Monitor.PulseAll(events);
+                Enqueue(() => OnEvent?.Invoke(this, new ComponentDataEventArgs(data)));
+            }
+        }
+
+        private void Enqueue(Action send)
+        {
+            lock (events)
+            {
+                queued++;
+                outbox.Add(send);
+            }
         }
 
         private void Post(LC1100Module module, LCLabDeviceData data)
         {
             data.ModuleType = module.ModuleType;
-            outbox.Add(() =>
+            Enqueue(() =>
             {
                 EventHandler<ComponentDataEventArgs> handler = data is LCSignalData ? OnSignalData : data is LCActualsData ? OnActual : OnTrace;
                 handler?.Invoke(this, new ComponentDataEventArgs(data));

@@ -17,9 +17,9 @@ namespace Agilent.LabDeviceToolkit.IO
     /// <summary>The signal numbers of a diode-array detector.</summary>
     public static class LC_DADSignalIDs
     {
-        public const int SIGNALA1 = 1;
-        public const int SIGNALA2 = 2;
-        public const int SIGNALREF = 3;
+        public const int SIGNALA1 = 0;
+        public const int SIGNALA2 = 1;
+        public const int SIGNALREF = 11;
     }
 
     /// <summary>A module of the instrument (the device file's module rules).</summary>

@@ -88,7 +88,8 @@ namespace Agilent.TMFramework.InstrumentIO
         public void Clear()
         {
             while (client.Available > 0)
-                reader.DiscardBufferedData();
+                client.GetStream().Read(new byte[client.Available], 0, client.Available);
+            reader.DiscardBufferedData();
             writer.Flush();
         }
     }
