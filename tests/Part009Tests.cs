@@ -196,5 +196,47 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
+
+        // Cooling procedures and the tray temperature sensor
+
+        /// <summary>Runs InitializeTestset, CheckAmbientTemp (it stores the ambient temperature) and the entry, as the Host's runner does; the entry's test.</summary>
+        private static LCBase RunWithAmbient(string test, string device)
+        {
+            return TestRunner.Run(new[] { "InitializeTestset", "CheckAmbientTemp", test }, device, null, new StringWriter())[2];
+        }
+
+        /// <summary>A device file of tests/data/part009 with its lines changed.</summary>
+        private static string ChangedDevice(string file, Func<string, string> change)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(change));
+            return path;
+        }
+
+        [Fact]
+        public void CoolingPrepareTestFailsOnADeadPeltierColdSide()
+        {
+            LCBase good = RunWithAmbient("CoolingPrepareTest", Path.Combine(Data, "coolingpreparetest.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal(new[] { "All cooling sys temp sensors OK", "User confirmed test cassette with capillary install OK" }, good.Log.Skip(1).Select(l => l.Text).ToArray());
+            LCBase dead = RunWithAmbient("CoolingPrepareTest", ChangedDevice("coolingpreparetest.device",
+                l => l.StartsWith("stream G7150A RAWD:SIGMON 1 => 26 ") ? "stream G7150A RAWD:SIGMON 1 => 26 100 1 Secondary -5000 -5000" : l));
+            Assert.Equal(TESTSTATUS.FAILED, dead.TestResult.STATUS);
+            Assert.Equal("Temp sensor peltier cold not OK", dead.TestResult.COMMENT);
+        }
+
+        [Fact]
+        public void CoolingCoolDownRecordsTheDropAndItsTimeAndFailsOnTooLittleDrop()
+        {
+            LCBase good = RunWithAmbient("CoolingCoolDown", Path.Combine(Data, "coolingcooldown.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Contains(good.Log, l => l.Text == "Cassette temp cool down value OK");
+            Assert.Equal(new[] { "23.50 True", "500.00 True", "11.00 True" }, good.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+            LCBase weak = RunWithAmbient("CoolingCoolDown", ChangedDevice("coolingcooldown.device",
+                l => l.StartsWith("signal G7150A RAWD:SIGMON 1 => 25 ") ? "signal G7150A RAWD:SIGMON 1 => 25 100000 100 2300 2250 2200 2150 2100 2050" : l));
+            Assert.Equal(TESTSTATUS.FAILED, weak.TestResult.STATUS);
+            Assert.Equal("Timeout cooling down cassette", weak.TestResult.COMMENT);
+            Assert.Equal(new[] { "23.50 True", "1100.00 False", "3.00 False" }, weak.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+        }
     }
 }
