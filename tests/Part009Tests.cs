@@ -226,6 +226,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CoolingBringToAmbientWaitsForEvent00129AndEndsInItsTimeoutWhenTooSlow()
+        {
+            foreach (string entry in new[] { "CoolingBringToAmbient", "25" })
+            {
+                LCBase good = RunWithAmbient(entry, Path.Combine(Data, "coolingbringtoambient.device"));
+                Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+                Assert.Equal(new[] { "Waiting cassette ambient", "Cassette temp reached ambient", "Start condition cooling test reached" }, good.Log.Skip(1).Select(l => l.Text).ToArray());
+                SIGNALS signals = good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS;
+                Assert.Equal(new[] { 23.5, 22.8, 24.2 }, signals.Select(s => Math.Round(s.GetSignalDataY().Last(), 6)).ToArray());
+                Assert.Equal(10.0, signals[1].X_STEP);
+            }
+            LCBase slow = RunWithAmbient("25", ChangedDevice("coolingbringtoambient.device", l => l.Replace("=> 26 10000 100 1800", "=> 26 400000 100 1800")));
+            Assert.Equal(TESTSTATUS.ERROR, slow.TestResult.STATUS);
+            Assert.Equal("Timeout starting cooling test", slow.TestResult.COMMENT);
+            LCBase stray = RunWithAmbient("25", ChangedDevice("coolingbringtoambient.device", l => l.Replace("EV 00129", "EV 00100").Replace("timeout 10", "timeout 1")));
+            Assert.Equal(TESTSTATUS.ERROR, stray.TestResult.STATUS);
+            Assert.DoesNotContain(stray.Log, l => l.Text == "Cassette temp reached ambient");
+        }
+
+        [Fact]
         public void CoolingCoolDownRecordsTheDropAndItsTimeAndFailsOnTooLittleDrop()
         {
             LCBase good = RunWithAmbient("CoolingCoolDown", Path.Combine(Data, "coolingcooldown.device"));

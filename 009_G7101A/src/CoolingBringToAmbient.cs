@@ -58,10 +58,9 @@ namespace G7101A
             if(_CassetteTempReachedAmbient) return;
             LCEventData data = e.Data as LCEventData;
 
-            // The condition is an OR, so any event of type "EV" is treated like code 00129.
-            // Cassette temperature control is then switched off and evaluation of the signal data
-            // begins.
-            if(data.EventType.ToUpper() == "EV" || data.Code == "00129")
+            // Only the EV event 00129 counts: cassette temperature control is then switched off
+            // and evaluation of the signal data begins.
+            if(data.EventType.ToUpper() == "EV" && data.Code == "00129")
             {
                 Debug.WriteLine("00129 received");
                  SetTestInformation(Strings.CassetteTempReachedAmbient);
