@@ -258,5 +258,22 @@ namespace Tests
             Assert.Equal("Timeout cooling down cassette", weak.TestResult.COMMENT);
             Assert.Equal(new[] { "23.50 True", "1100.00 False", "3.00 False" }, weak.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
         }
+
+        [Fact]
+        public void CoolingHeatUpRecordsTheTemperatureAndTimeUnderTheSidesLabels()
+        {
+            LCBase good = RunWithAmbient("CoolingHeatUp", Path.Combine(Data, "coolingheatup.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Contains(good.Log, l => l.Text == "Cassette temp heat up value OK");
+            Assert.Equal(new[] { "500.00 True", "56.00 True" }, good.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+            SIGNALS signals = good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS;
+            Assert.Equal(new[] { "Actual cassette temperature 56", "Actual peltier cold side temp 18", "Actual peltier hot side temp 68" },
+                signals.Select(s => s.NAME + " " + Math.Round(s.GetSignalDataY().Last(), 6)).ToArray());
+            LCBase slow = RunWithAmbient("CoolingHeatUp", ChangedDevice("coolingheatup.device",
+                l => l.StartsWith("signal G7150A RAWD:SIGMON 1 => 25 ") ? "signal G7150A RAWD:SIGMON 1 => 25 100000 100 2500 2800 3100 3400 3700 4000" : l));
+            Assert.Equal(TESTSTATUS.FAILED, slow.TestResult.STATUS);
+            Assert.Equal("Timeout heating up cassette", slow.TestResult.COMMENT);
+            Assert.Equal(new[] { "1100.00 False", "40.00 False" }, slow.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+        }
     }
 }

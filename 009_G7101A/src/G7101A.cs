@@ -753,13 +753,12 @@ namespace G7101A
 
                             _SigColHeatUp.X_LABEL = Resources.Strings.TimeInSeconds;
                             _SigColHeatUp.Y_LABEL = Resources.Strings.TempInDegC;
-                            // The signals are added as cassette, hot side, cold side, but 26 is
-                            // mapped to index 1 and 27 to index 2 below, so labels and data come
-                            // from the shown mapping, not the names.
+                            // The signals are added as cassette, cold side, hot side: 25, 26 and 27
+                            // are mapped to indexes 0, 1 and 2 below.
                             _SigColHeatUp.SET_GRAPH_YAXIS_SCALE(-10, +100);
                             _SigColHeatUp.AddSignal(Resources.Strings.ActualCassetteTemperature, System.Drawing.Color.Green);
-                            _SigColHeatUp.AddSignal(Resources.Strings.ActualPeltierHotSideTemp, System.Drawing.Color.Red);
                             _SigColHeatUp.AddSignal(Resources.Strings.ActualPeltierColdSideTemp, System.Drawing.Color.Blue);
+                            _SigColHeatUp.AddSignal(Resources.Strings.ActualPeltierHotSideTemp, System.Drawing.Color.Red);
                         }
                         else
                         {
