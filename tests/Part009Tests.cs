@@ -275,5 +275,20 @@ namespace Tests
             Assert.Equal("Timeout heating up cassette", slow.TestResult.COMMENT);
             Assert.Equal(new[] { "1100.00 False", "40.00 False" }, slow.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
         }
+
+        [Fact]
+        public void TrayTempSensorRecordsTheTrayTemperatureAndItsDeviationFromAmbient()
+        {
+            LCBase good = RunWithAmbient("TrayTempSensor", Path.Combine(Data, "traytempsensor.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Contains(good.Log, l => l.Text == "Dev ambient tray temp OK");
+            Assert.Equal(new[] { "25.00 True", "1.50 True" }, good.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+            double[] tray = good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS.Single().GetSignalDataY();
+            Assert.Equal(new[] { 10, 25, 25.1 }, new[] { tray.Length, Math.Round(tray[0], 6), Math.Round(tray.Max(), 6) });
+            LCBase warm = RunWithAmbient("TrayTempSensor", ChangedDevice("traytempsensor.device", l => l.Replace(" 25", " 27").Replace(" 249", " 269")));
+            Assert.Equal(TESTSTATUS.FAILED, warm.TestResult.STATUS);
+            Assert.Equal("Dev ambient tray temp not OK", warm.TestResult.COMMENT);
+            Assert.Equal(new[] { "27.00 False", "3.50 False" }, warm.TestResult.NAMEDVALUES.Select(v => v.VALUE + " " + v.ISVALID).ToArray());
+        }
     }
 }

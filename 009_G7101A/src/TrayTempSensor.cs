@@ -84,11 +84,10 @@ using G7101A.Resources;
                         signal.Scale = 1/ signal.Scale;
                     }
                     
-                    // Until the X step is set, the scale is inverted back and the step is taken
-                    // from the interval in milliseconds, for example 500 ms gives 0.5 s per point.
+                    // Until the X step is set, the step is taken from the interval in
+                    // milliseconds, for example 500 ms gives 0.5 s per point.
                     if (!_SigColTrayTempSensor.SIGNALS[0].X_STEPSpecified)
                     {
-                         signal.Scale = 1 / signal.Scale;
                          _SigColTrayTempSensor.SIGNALS[0].SET_XSTEP( 0.0,signal.Interval/1000.0); 
                     }
                     
