@@ -196,5 +196,169 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
+
+        // Part 009: the reproducibility procedures and the shipment preparation run to their verdicts
+
+        private static readonly System.Globalization.CultureInfo Invariant = System.Globalization.CultureInfo.InvariantCulture;
+
+        /// <summary>Runs InitializeTestset, FillTray (the vials) and the class, as the Host's runner does; the class's test.</summary>
+        private static LCBase RunAfterFillTray(string test, string device, string testSet = null)
+        {
+            return TestRunner.Run(new[] { "InitializeTestset", "FillTray", test }, device, testSet, new StringWriter())[2];
+        }
+
+        /// <summary>A device file of tests/data/part009 with each line that starts with the text changed.</summary>
+        private static string Changed(string file, string start, Func<string, string> change)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(l => l.StartsWith(start) ? change(l) : l));
+            return path;
+        }
+
+        [Fact]
+        public void ReproPrepareSwitchesPressureControlOnOrEndsInTheRefusal()
+        {
+            LCBase test = Run("ReproPrepare", Path.Combine(Data, "reproprepare.device"))[1];
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Equal("System pressure and vacuum ready", test.Log.Last().Text);
+            test = Run("ReproPrepare", Changed("reproprepare.device", "reply G7150A prsc 1", l => "reply G7150A prsc 1 => ERROR 15512 Pressure control not available"))[1];
+            Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
+            Assert.Equal("Pressure control not available (EE15512)", test.TestResult.COMMENT);
+        }
+
+        [Fact]
+        public void CapillaryConditioningRunsItsListToTheEndOrEndsInARefusedStart()
+        {
+            LCBase test = RunAfterFillTray("ReproCapillaryConditioning", Path.Combine(Data, "reprocapillaryconditioning.device"));
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text == "Flushing capillary with destilled water completed");
+            Assert.Contains(test.Log, l => l.Text == "Conditioning of the capillary completed");
+            test = RunAfterFillTray("ReproCapillaryConditioning", Changed("reprocapillaryconditioning.device", "reply G7150A STRS 2901", l => l + " ERROR 15500 Analysis already in progress"));
+            Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
+            Assert.Equal("Analysis already in progress", test.TestResult.COMMENT);
+        }
+
+        [Theory]
+        [InlineData("OK", "FLSH 60,3,4 => EV 00300,299", TESTSTATUS.PASSED, "FlushSystem: Finished flushing capillary")]
+        [InlineData("45", "FLSH 45,3,4 => EV 00300,299", TESTSTATUS.PASSED, "FlushSystem: Finished flushing capillary")]
+        [InlineData("Cancel", "FLSH 60,3,4 => EV 00300,299", TESTSTATUS.PASSED, "Operator skipped 'FlushCapillary'")]
+        [InlineData("OK", "FLSH 60,3,4 => EE 15969", TESTSTATUS.ABORTED, "Vial missing. Check if inlet [3] and outlet [4] vial are available!")]
+        public void FlushCapillaryFlushesForTheKeptOrEnteredTimeUnlessSkippedOrAVialIsMissing(string answer, string flush, TESTSTATUS status, string log)
+        {
+            string device = Changed("reproflushcapillary.device", "after 300 event G7150A FLSH", l => "after 300 event G7150A " + flush);
+            File.WriteAllLines(device, File.ReadAllLines(device).Select(l => l == "answer OK" ? "answer " + answer : l));
+            LCBase test = Run("ReproFlushCapillary", device)[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Equal(log, test.Log.Last().Text);
+        }
+
+        [Fact]
+        public void PreInjectionRecordsTheDetectorDataOfEachRunOrTimesOut()
+        {
+            LCBase test = RunAfterFillTray("ReproPreInjection", Path.Combine(Data, "repropreinjection.device"));
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Equal("Analysis_1: Postconditioning finished", test.Log.Last().Text);
+            string data = File.ReadAllLines(Path.Combine(Data, "repropreinjection.device")).Last(l => l.StartsWith("signal"));
+            double[] expected = data.Split(' ').Skip(9).Select(v => double.Parse(v, Invariant) * 500 / 1048576).ToArray();
+            Assert.Equal(new[] { expected, expected }, test.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS.Select(s => s.GetSignalDataY()));
+            string testSet = TestSet("ReproPreInjection", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "TestTimeOut").Value = "0.02");
+            test = RunAfterFillTray("ReproPreInjection", Changed("repropreinjection.device", "event G7150A STRT => ES 00111", l => "# the run does not end"), testSet);
+            Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
+            Assert.Equal("Timeout occured during test run", test.TestResult.COMMENT);
+        }
+
+        [Fact]
+        public void ReplenishAndVoltageHoldsTheVoltageWithinItsDeviationOrFails()
+        {
+            LCBase test = RunAfterFillTray("ReproReplenishAndVoltage", Path.Combine(Data, "reproreplenishandvoltage.device"));
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            Assert.Equal(new[] { "Replenishment check completed", "Preconditioning flush completed", "Applying positive voltage completed",
+                "Applying negative voltage completed", "Postrun completed", "All voltages OK" }, test.Log.Skip(3).Select(l => l.Text));
+            Assert.Equal(1200, test.TestResult.SIGNALCOLLECTIONS.Single(c => c.NAME == "HV module data").SIGNALS[0].GetSignalDataY().Length);
+            test = RunAfterFillTray("ReproReplenishAndVoltage", Changed("reproreplenishandvoltage.device", "signal G7150A STRT => 0 100 1 30.2", l => l.Replace("30.2", "29.2")));
+            Assert.Equal(TESTSTATUS.FAILED, test.TestResult.STATUS);
+            Assert.Equal("Deviation positive voltage not OK", test.TestResult.COMMENT);
+            Assert.Equal("0.80", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Positive voltage deviation").VALUE);
+        }
+
+        [Theory]
+        [InlineData(1.0, TESTSTATUS.PASSED)]
+        [InlineData(0.5, TESTSTATUS.FAILED)]
+        public void ReproTestComparesTheRSDsOfSixPeaksWithTheirLimits(double thirdPeak, TESTSTATUS status)
+        {
+            string device = Changed("reprotest.device", "signal G7150A STRT => turn 3 ", l => string.Join(" ", l.Split(' ').Select((w, i) => i < 11 ? w : (double.Parse(w, Invariant) * thirdPeak).ToString(Invariant))));
+            LCBase test = RunAfterFillTray("ReproTest", device);
+            Assert.Equal(status, test.TestResult.STATUS);
+            List<double> areas = new List<double>(), apexes = new List<double>();
+            foreach (string line in File.ReadAllLines(device).Where(l => l.StartsWith("signal G7150A STRT => turn ")))
+            {
+                areas.Add(PeakArea(line.Split(' ').Skip(11).Select(v => double.Parse(v, Invariant) * 500 / 1048576).ToArray(), 0.1, out int apex));
+                apexes.Add(apex);
+                Assert.Equal(areas.Last().ToString("0.00", Invariant), test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Peak area " + areas.Count).VALUE);
+                Assert.Equal((apex * 0.1).ToString("0.00", Invariant), test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Peak migration time " + areas.Count).VALUE);
+            }
+            Assert.Equal(6, areas.Count);
+            double[] corrected = areas.Select((a, i) => a / apexes[i]).ToArray();
+            NAMEDVALUE rsdArea = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "RSD of peak area");
+            Assert.Equal((Stdev(corrected) / corrected.Average() * 100).ToString("0.00", Invariant), rsdArea.VALUE);
+            Assert.Equal(status == TESTSTATUS.PASSED, rsdArea.ISVALID);
+            Assert.Equal("0.00", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "RSD of migration time").VALUE);
+        }
+
+        /// <summary>
+        /// A run's peak area as ReproTest finds it: the signal from its lowest point, a mean over six
+        /// points, the one peak above 1 mAU, its start and end where the slope is back within three
+        /// standard deviations and the signal below 1 mAU, and the area there above its lowest point
+        /// (Simpson's rule; the procedure passes the point count as the value after the end).
+        /// </summary>
+        private static double PeakArea(double[] y, double dt, out int apex)
+        {
+            double min = y.Min();
+            y = y.Select(v => v - min).ToArray();
+            for (int i = 0; i < y.Length - 5; i++)
+                y[i] = y.Skip(i).Take(6).Average();
+            apex = Array.IndexOf(y, y.Max());
+            double[] slope = y.Select((v, i) => ((i == y.Length - 1 ? y.Length - 1 : y[i + 1]) - (i == 0 ? 0 : y[i - 1])) / (2 * dt)).ToArray();
+            double limit = 3 * Stdev(slope) + slope.Average();
+            int start = apex, end = apex;
+            for (int i = apex - 1; i > 0; i--)
+                if (slope[i] < limit && y[i] < 1)
+                {
+                    start = i + 1;
+                    break;
+                }
+            for (int i = apex + 1; i < y.Length; i++)
+                if (Math.Abs(slope[i]) < limit && y[i] < 1)
+                {
+                    end = i - 1;
+                    break;
+                }
+            double[] gate = y.Skip(start).Take(end - start).ToArray();
+            double floor = gate.Min();
+            gate = gate.Select(v => v - floor).ToArray();
+            return gate.Select((v, i) => ((i == 0 ? 0 : gate[i - 1]) + 4 * v + (i == gate.Length - 1 ? gate.Length : gate[i + 1])) * dt / 6).Sum();
+        }
+
+        private static double Stdev(double[] values)
+        {
+            return Math.Sqrt(values.Sum(v => (v - values.Average()) * (v - values.Average())) / (values.Length - 1));
+        }
+
+        [Fact]
+        public void ShipmentPrepareLogsTheTestSetsTextsOrFailsOnARefusedStart()
+        {
+            LCBase test = Run("ShipmentPrepare", Path.Combine(Data, "shipmentprepare.device"))[1];
+            Assert.Equal(TESTSTATUS.PASSED, test.TestResult.STATUS);
+            XElement entry = XDocument.Load(TestRunner.DefaultTestSet(typeof(G7101A.ShipmentPrepare))).Root.Elements("Test").Single(t => (string)t.Attribute("class") == "ShipmentPrepare");
+            string[] texts = entry.Elements("Value").Where(v => ((string)v.Attribute("name")).StartsWith("LogString") || (string)v.Attribute("name") == "ResultString").Select(v => v.Value).ToArray();
+            Assert.Equal(4, texts.Length);
+            Assert.Equal(texts, test.Log.Where(l => l.Category == Agilent.LabDeviceToolkit.LOG_CATEGORY.EBWChangeLog).Select(l => l.Text));
+            Assert.Equal(texts.Last(), test.TestResult.COMMENT);
+            string refused = Changed("shipmentprepare.device", "reply G7150A strs 4201", l => l + " ERROR 15500 Analysis already in progress");
+            File.WriteAllLines(refused, File.ReadAllLines(refused).Where(l => !l.StartsWith("event G7150A strs 4201")));
+            test = Run("ShipmentPrepare", refused)[1];
+            Assert.Equal(TESTSTATUS.FAILED, test.TestResult.STATUS);
+            Assert.Equal("Failed to start Analysis.", test.TestResult.COMMENT);
+        }
     }
 }
