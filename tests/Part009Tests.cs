@@ -196,5 +196,54 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
+
+        // Detector procedures and high-voltage supply procedures
+
+        /// <summary>Runs the procedures (class names or entry numbers) as one run; the last one's test.</summary>
+        private static LCBase RunInOrder(string device, string testSet, params string[] tests)
+        {
+            return TestRunner.Run(tests, device, testSet, new StringWriter()).Last();
+        }
+
+        /// <summary>A device file of tests/data/part009 with its lines changed.</summary>
+        private static string DeviceFile(string name, Func<string, string> change = null)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, name)).Select(change ?? (l => l)));
+            return path;
+        }
+
+        [Theory]
+        [InlineData("210 -629 420 -105", TESTSTATUS.PASSED, "Baseline deflection mech shock OK", "0.30", true)]
+        [InlineData("210 -12000 420 -105", TESTSTATUS.ERROR, "Baseline deflection mech shock not OK", "5.72", false)]
+        public void CassetteInsertionMeasuresTheBaselineDeflection(string points, TESTSTATUS status, string message, string deflection, bool valid)
+        {
+            string device = DeviceFile("DetectorCassetteInsertion.device", l => l.Replace("210 -629 420 -105", points));
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "DetectorCassetteInsertion");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured baseline deflection");
+            Assert.Equal(deflection, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+        }
+
+        [Theory]
+        [InlineData("45", "2505", TESTSTATUS.PASSED, "Noise drift temp stab OK", "0.10", true)]
+        [InlineData("45", "2560", TESTSTATUS.FAILED, "DAD temp min max diff not OK", "0.60", false)]
+        [InlineData("44", "2505", TESTSTATUS.PASSED, "Noise drift temp stab OK", "0.10", true)]
+        [InlineData("44", "2560", TESTSTATUS.FAILED, "DAD temp min max diff not OK", "0.60", false)]
+        public void NoiseDriftTemperatureChecksTheDetectorTemperature(string entry, string temperature, TESTSTATUS status, string message, string range, bool valid)
+        {
+            string device = DeviceFile("DetectorNoiseDriftTemperature.device", l => l.StartsWith("signal G1315C strs 2802 => 11") ? "signal G1315C strs 2802 => 11 120000 100 2500 " + temperature + " 2510 2505 2500" : l);
+            LCBase test = RunInOrder(device, null, "InitializeTestset", entry);
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            Assert.Equal("650", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Elapsed d2warmup time").VALUE);
+            Assert.Equal(new[] { "0.01", "0.00", "0.01", "0.00" }, new[] { "Signal1Drift", "Signal1Noise", "Signal2Drift", "Signal2Noise" }.Select(n => test.TestResult.NAMEDVALUES.Single(v => v.NAME == n).VALUE).ToArray());
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Temperature range");
+            Assert.Equal(range, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+            Assert.Equal(5, test.TestResult.SIGNALS.Single(s => s.NAME == "Detector temperature").GetSignalDataY().Length);
+        }
     }
 }

@@ -58,6 +58,7 @@ namespace G7101A
         private int sig2Counter = 0;
 
         private SIGNALCOLLECTION _SigColDetectorNoiseDrift;
+        private SIGNAL _DetectorTemperature;
 
         private int _peakWidthBeforeTestExecution = 4; // this is the default value
         #endregion
@@ -233,9 +234,9 @@ namespace G7101A
                     {
                         lcSignal.Scale = 4.76837158203125E-04;
                     }
-                // Signal 11 is also monitored, but only signals 0 and 1 go on to the calculators
-                // and the chart. If its scale comes in above 1 it is turned into its reciprocal,
-                // so a reported 4 becomes 0.25.
+                // Signal 11, the detector's temperature, does not go to the calculators. If its
+                // scale comes in above 1 it is turned into its reciprocal, so a reported 4 becomes
+                // 0.25.
                 if (lcSignal.SignalID == 11)
                     if (lcSignal.Scale > 1)
                     {
@@ -282,6 +283,20 @@ namespace G7101A
                             _ASTMSignalB.AddData(arrYValues);
 
                             sig2Counter += arrYValues.Length;
+                        }
+
+                        break;
+
+                    case 11:
+                        lock (this)
+                        {
+                            // The temperature is kept for the test run only; its max - min is
+                            // checked with the noise and drift.
+                            if (Procedure.CurrentStepIndex != (int)ProcedureSteps.NoiseDriftTempCheck)
+                                break;
+                            if (!_DetectorTemperature.X_STEPSpecified)
+                                _DetectorTemperature.SET_XSTEP(0, lcSignal.Interval/1000);
+                            _DetectorTemperature.AddDataPointsY(arrYValues);
                         }
 
                         break;
@@ -476,6 +491,10 @@ namespace G7101A
 
                     double testTime = ConvertStringToDouble(Values["TimeForNoiseDriftTest"].VALUEVAL) * 60;
 
+                    _DetectorTemperature = TestResult.SIGNALS.Add(Strings.DetectorTemperature, System.Drawing.Color.Red);
+                    _DetectorTemperature.X_LABEL = Strings.TimeInSeconds;
+                    _DetectorTemperature.Y_LABEL = Strings.TempInDegC;
+
                     reply = Instrument.SendCommand(DetectorModule, "COSY:DEL 2802");
                     reply = Instrument.SendCommand(DetectorModule, "COSY:NEW 2802");
 
@@ -572,6 +591,11 @@ namespace G7101A
 
             if (_NoiseAResultAvailable && _DriftAResultAvailable && _NoiseBResultAvailable && _DriftBResultAvailable)
             {
+                double[] temperature = _DetectorTemperature.GetSignalDataY();
+                double temperatureRange = temperature.Max() - temperature.Min();
+                bool temperatureStable = Limits.GetLimitRange("MaxDADTempMinMaxDiff").CompareTo(temperatureRange) == 0;
+                AddNamedValue(Strings.TemperatureRange, ConvertDoubleToString(temperatureRange), Strings.DegreeCelsius, temperatureStable, "DADTempMinMaxDiff", Limits.GetLimitRange("MaxDADTempMinMaxDiff"));
+
                 // CompareTo returning 0 means the value lies inside the limit range. Any other
                 // result counts as out of limits.
                 if (Limits.GetLimitRange("MaxDriftSig1").CompareTo(_ASTMSignalA.CurrentDrift) != 0)
@@ -593,6 +617,10 @@ namespace G7101A
                 {
                     _valueNoise2.SET_ISVALID = false;
                     AbortTest(Strings.NoiseSig2NotOK, TESTSTATUS.FAILED);
+                }
+                else if (!temperatureStable)
+                {
+                    AbortTest(Strings.DADTempMinMaxDiffNotOK, TESTSTATUS.FAILED);
                 }
                 else
                 {

@@ -59,6 +59,7 @@ namespace G7101A
         int sig2Counter = 0;
 
         SIGNALCOLLECTION _SigColDetectorNoiseDrift;
+        SIGNAL _DetectorTemperature;
 
         public DetectorNoiseDriftTemperatureLabAdvisor()
         {
@@ -285,6 +286,18 @@ namespace G7101A
                                 sig2Counter += pointsAsDouble.Length;
                             }
                             break;
+
+                        case LC_DADSignalIDs.SIGNALREF:
+                            {
+                                // The detector's temperature is kept for the test run only; its
+                                // max - min is checked with the noise and drift.
+                                if (Procedure.CurrentStepIndex != (int)ProcedureSteps.NoiseDriftTempCheck)
+                                    break;
+                                if (!_DetectorTemperature.X_STEPSpecified)
+                                    _DetectorTemperature.SET_XSTEP(0, signalData.Interval / 1000.0);
+                                _DetectorTemperature.AddDataPointsY(pointsAsDouble);
+                            }
+                            break;
                     }
                 }
             }
@@ -378,7 +391,7 @@ namespace G7101A
 
                     // show D_ON time
                     LCReplyData reply = Instrument.SendCommand(DetectorModule, "act:cnt? \"D_ON\"");
-                    if (reply.Type == LCReplyData.ReplyType.AcceptedCommand)
+                    if (reply.Type == LCReplyData.ReplyType.Data)
                     {
                         string[] replyParts = reply.Reply.Split(new char[] { ',' });
                         // The reply must contain at least three comma-separated fields. The third
@@ -532,6 +545,10 @@ namespace G7101A
                     // 1200 s.
                     double testTimeout = ConvertStringToDouble(Values["TimeForNoiseDriftTest"].VALUEVAL) * 60;
 
+                    _DetectorTemperature = TestResult.SIGNALS.Add(Resources.Strings.DetectorTemperature, Color.Red);
+                    _DetectorTemperature.X_LABEL = Resources.Strings.TimeInSeconds;
+                    _DetectorTemperature.Y_LABEL = Resources.Strings.TempInDegC;
+
                     reply = Instrument.SendCommand(DetectorModule, "COSY:DEL 2802");
                     reply = Instrument.SendCommand(DetectorModule, "COSY:NEW 2802");
 
@@ -628,8 +645,15 @@ namespace G7101A
             // values exist before SET_ISVALID is used below.
             if (_NoiseAResultAvailable && _DriftAResultAvailable && _NoiseBResultAvailable && _DriftBResultAvailable)
             {
-                // The limits are checked in a fixed order: drift 1, noise 1, drift 2, noise 2. The
-                // first failure aborts with its own message, and the later values are not marked.
+                double[] temperature = _DetectorTemperature.GetSignalDataY();
+                double temperatureRange = Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(temperature) - Agilent.LabDeviceToolkit.Analysis.Math.MinArray(temperature);
+                bool temperatureStable = (Limits.GetLimitRange("MaxDADTempMinMaxDiff").CompareTo(temperatureRange) == 0);
+                AddNamedValue(Resources.Strings.TemperatureRange, ConvertDoubleToString(temperatureRange), Resources.Strings.DegreeCelsius, temperatureStable,
+                              "DADTempMinMaxDiff", Limits.GetLimitRange("MaxDADTempMinMaxDiff"));
+
+                // The limits are checked in a fixed order: drift 1, noise 1, drift 2, noise 2 and
+                // the temperature. The first failure aborts with its own message, and the later
+                // values are not marked.
                 if (Limits.GetLimitRange("MaxDriftSig1").CompareTo(_ASTMSignalA.CurrentDrift) != 0)
                 {
                     _valueDrift1.SET_ISVALID = false;
@@ -652,6 +676,11 @@ namespace G7101A
                 {
                     _valueNoise2.SET_ISVALID = false;
                     AbortTest(Resources.Strings.NoiseSig2NotOK, TESTSTATUS.FAILED);
+                    return;
+                }
+                else if (!temperatureStable)
+                {
+                    AbortTest(Resources.Strings.DADTempMinMaxDiffNotOK, TESTSTATUS.FAILED);
                     return;
                 }
                 else
