@@ -245,5 +245,86 @@ namespace Tests
             Assert.Equal(valid, value.ISVALID);
             Assert.Equal(5, test.TestResult.SIGNALS.Single(s => s.NAME == "Detector temperature").GetSignalDataY().Length);
         }
+
+        [Theory]
+        [InlineData("300", TESTSTATUS.PASSED, "All monitored values are within the limits", "300.14", true)]
+        [InlineData("320", TESTSTATUS.FAILED, "Current out of limits", "320.14", false)]
+        public void HVSupplyCurrentJudgesTheInstrumentsCurrent(string current, TESTSTATUS status, string message, string mean, bool valid)
+        {
+            string device = DeviceFile("HVSupplyCurrent.device", l => l.StartsWith("signal G7150A STRS 3901 => 1 ") ? l.Replace(" 299", " " + (int.Parse(current) - 1)).Replace(" 300", " " + current).Replace(" 301", " " + (int.Parse(current) + 1)) : l);
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "37");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            Assert.Equal("1.50", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time").VALUE);
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean current");
+            Assert.Equal(mean, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+        }
+
+        [Theory]
+        [InlineData("1000 0 0 6000", TESTSTATUS.PASSED, "All monitored values are within the limits", "1.50", true)]
+        [InlineData("1000 0 0 2000 4000 6000", TESTSTATUS.FAILED, "Rise time out of limit", "4.50", false)]
+        public void HVSupplyPowerJudgesTheInstrumentsPower(string rise, TESTSTATUS status, string message, string riseTime, bool valid)
+        {
+            string device = DeviceFile("HVSupplyPower30kV.device", l => l.Replace("1000 0 0 6000", rise));
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "41");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time");
+            Assert.Equal(riseTime, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+            if (valid)
+                Assert.Equal("6.00", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean power").VALUE);
+        }
+
+        [Theory]
+        [InlineData(true, TESTSTATUS.PASSED, "All monitored values are within the limits")]
+        [InlineData(false, TESTSTATUS.FAILED, "Failed to open channel to multimeter")]
+        public void HVSupplyPowerTakesTheMultimetersReadings(bool meterOn, TESTSTATUS status, string message)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            List<string> commands = new List<string>();
+            Thread meter = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    StreamReader reader = new StreamReader(client.GetStream());
+                    StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+                    int reads = 0;
+                    for (string command; (command = reader.ReadLine()) != null; commands.Add(command))
+                        if (command == "*IDN?")
+                            writer.WriteLine("Agilent Technologies,34410A,MY00000001,2.35");
+                        else if (command == "SYSTEM:ERROR?")
+                            writer.WriteLine("+0,\"No error\"");
+                        else if (command == "READ?")
+                            writer.WriteLine(++reads >= 2 && reads <= 9 ? "0.01662,0.01664,0.01666,0.01664,0.01664" : "0,0,0,0,0");
+                }
+            });
+            meter.IsBackground = true;
+            if (meterOn)
+                meter.Start();
+            else
+                listener.Stop();
+            string testSet = TestSet("HVSupplyPower", t =>
+            {
+                t.Elements("Value").Single(v => (string)v.Attribute("name") == "TimeToTest").Value = "1";
+                t.Add(new XElement("Value", new XAttribute("name", "MultimeterPort"), "TCPIP::127.0.0.1::" + port + "::SOCKET"));
+            });
+            LCBase test = RunInOrder(DeviceFile("HVSupplyPower15kV.device"), testSet, "InitializeTestset", "FillTray", "38");
+            listener.Stop();
+            if (meterOn)
+                meter.Join(TimeSpan.FromSeconds(10));
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            if (meterOn)
+            {
+                Assert.Equal(new[] { "*RST", "*IDN?", "SYSTEM:ERROR?", "CONF:VOLT:DC", "Sample:COUNT 100", "VOLT:NPLCYCLES 1", "READ?" }, commands.Take(7).ToArray());
+                Assert.Equal("3.05", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean power").VALUE);
+                Assert.Equal("0.01", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured power stability").VALUE);
+                Assert.True(test.TestResult.SIGNALS.Single(s => s.NAME == "External power").GetSignalDataY().Length >= 30);
+            }
+        }
     }
 }

@@ -270,8 +270,8 @@ namespace G7101A
                         if (EvaluateSignal(_ExternalData) && EvaluateLeakCurrent(_LeakCurrent, _privateData))
                         {
                             //Test is PASSED
-                            TestAutomation.Finish(TESTSTATUS.PASSED);
                             SetTestInformation(Resources.Strings.AllMonitoredValuesAreWithinTheLimits);
+                            TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
                     }
                     else
@@ -279,8 +279,8 @@ namespace G7101A
                         if (EvaluateSignal(_privateData) && EvaluateLeakCurrent(_LeakCurrent, _privateData))
                         {
                             //Test is PASSED
-                            TestAutomation.Finish(TESTSTATUS.PASSED);
                             SetTestInformation(Resources.Strings.AllMonitoredValuesAreWithinTheLimits);
+                            TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
                     }
                     break;

@@ -291,8 +291,8 @@ namespace G7101A
                         // window is always taken from the internal power signal.
                         if (EvaluateSignal(_ExternalData) && EvaluateLeakCurrent(_LeakCurrent, _privateData))
                         {
-                            this.TestAutomation.Finish(TESTSTATUS.PASSED);
                             SetTestInformation(Strings.AllMonitoredValuesAreWithinTheLimits);
+                            this.TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
 
                     }
@@ -300,8 +300,8 @@ namespace G7101A
                     {
                         if (EvaluateSignal(_privateData) && EvaluateLeakCurrent(_LeakCurrent, _privateData))
                         {
-                            this.TestAutomation.Finish(TESTSTATUS.PASSED);
                             SetTestInformation(Strings.AllMonitoredValuesAreWithinTheLimits);
+                            this.TestAutomation.Finish(TESTSTATUS.PASSED);
                         }
 
                     }

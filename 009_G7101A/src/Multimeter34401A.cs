@@ -27,6 +27,7 @@ namespace G7101A
             double[] TPoints = _DataPoints.ToArray();
             _NoOfValues += TPoints.GetLength(0);
             _TimeCounter += _RaiseEventTimer.Interval;
+            if (_NoOfValues == 0) return;
             lock (this)
             {
                 _DataPoints.Clear();
