@@ -582,7 +582,8 @@ namespace G7101A
 
         /// <summary>
         /// Runs only when all four results come from after the test time. The checks are done in a
-        /// fixed order and abort on the first failure, so only one failing value is marked invalid.
+        /// fixed order and abort on the first failure, so only one failing noise or drift value is
+        /// marked invalid; the temperature range is marked by its own limit.
         /// </summary>
         private void EvaluateResults()
         {

@@ -653,7 +653,7 @@ namespace G7101A
 
                 // The limits are checked in a fixed order: drift 1, noise 1, drift 2, noise 2 and
                 // the temperature. The first failure aborts with its own message, and the later
-                // values are not marked.
+                // noise and drift values are not marked.
                 if (Limits.GetLimitRange("MaxDriftSig1").CompareTo(_ASTMSignalA.CurrentDrift) != 0)
                 {
                     _valueDrift1.SET_ISVALID = false;
