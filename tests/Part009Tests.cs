@@ -454,5 +454,135 @@ namespace Tests
             Assert.Equal(TESTSTATUS.FAILED, test.TestResult.STATUS);
             Assert.Equal("Failed to start Analysis.", test.TestResult.COMMENT);
         }
+
+        // Detector procedures and high-voltage supply procedures
+
+        /// <summary>Runs the procedures (class names or entry numbers) as one run; the last one's test.</summary>
+        private static LCBase RunInOrder(string device, string testSet, params string[] tests)
+        {
+            return TestRunner.Run(tests, device, testSet, new StringWriter()).Last();
+        }
+
+        /// <summary>A device file of tests/data/part009 with its lines changed.</summary>
+        private static string DeviceFile(string name, Func<string, string> change = null)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, name)).Select(change ?? (l => l)));
+            return path;
+        }
+
+        [Theory]
+        [InlineData("210 -629 420 -105", TESTSTATUS.PASSED, "Baseline deflection mech shock OK", "0.30", true)]
+        [InlineData("210 -12000 420 -105", TESTSTATUS.ERROR, "Baseline deflection mech shock not OK", "5.72", false)]
+        public void CassetteInsertionMeasuresTheBaselineDeflection(string points, TESTSTATUS status, string message, string deflection, bool valid)
+        {
+            string device = DeviceFile("detectorcassetteinsertion.device", l => l.Replace("210 -629 420 -105", points));
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "DetectorCassetteInsertion");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured baseline deflection");
+            Assert.Equal(deflection, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+        }
+
+        [Theory]
+        [InlineData("45", "2505", TESTSTATUS.PASSED, "Noise drift temp stab OK", "0.10", true)]
+        [InlineData("45", "2560", TESTSTATUS.FAILED, "DAD temp min max diff not OK", "0.60", false)]
+        [InlineData("44", "2505", TESTSTATUS.PASSED, "Noise drift temp stab OK", "0.10", true)]
+        [InlineData("44", "2560", TESTSTATUS.FAILED, "DAD temp min max diff not OK", "0.60", false)]
+        public void NoiseDriftTemperatureChecksTheDetectorTemperature(string entry, string temperature, TESTSTATUS status, string message, string range, bool valid)
+        {
+            string device = DeviceFile("detectornoisedrifttemperature.device", l => l.StartsWith("signal G1315C strs 2802 => 11") ? "signal G1315C strs 2802 => 11 120000 100 2500 " + temperature + " 2510 2505 2500" : l);
+            LCBase test = RunInOrder(device, null, "InitializeTestset", entry);
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            Assert.Equal("650", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Elapsed d2warmup time").VALUE);
+            Assert.Equal(new[] { "0.01", "0.00", "0.01", "0.00" }, new[] { "Signal1Drift", "Signal1Noise", "Signal2Drift", "Signal2Noise" }.Select(n => test.TestResult.NAMEDVALUES.Single(v => v.NAME == n).VALUE).ToArray());
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Temperature range");
+            Assert.Equal(range, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+            Assert.Equal(5, test.TestResult.SIGNALS.Single(s => s.NAME == "Detector temperature").GetSignalDataY().Length);
+        }
+
+        [Theory]
+        [InlineData("300", TESTSTATUS.PASSED, "All monitored values are within the limits", "300.14", true)]
+        [InlineData("320", TESTSTATUS.FAILED, "Current out of limits", "320.14", false)]
+        public void HVSupplyCurrentJudgesTheInstrumentsCurrent(string current, TESTSTATUS status, string message, string mean, bool valid)
+        {
+            string device = DeviceFile("hvsupplycurrent.device", l => l.StartsWith("signal G7150A STRS 3901 => 1 ") ? l.Replace(" 299", " " + (int.Parse(current) - 1)).Replace(" 300", " " + current).Replace(" 301", " " + (int.Parse(current) + 1)) : l);
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "37");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            Assert.Equal("1.50", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time").VALUE);
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean current");
+            Assert.Equal(mean, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+        }
+
+        [Theory]
+        [InlineData("1000 0 0 6000", TESTSTATUS.PASSED, "All monitored values are within the limits", "1.50", true)]
+        [InlineData("1000 0 0 2000 4000 6000", TESTSTATUS.FAILED, "Rise time out of limit", "4.50", false)]
+        public void HVSupplyPowerJudgesTheInstrumentsPower(string rise, TESTSTATUS status, string message, string riseTime, bool valid)
+        {
+            string device = DeviceFile("hvsupplypower30kv.device", l => l.Replace("1000 0 0 6000", rise));
+            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "41");
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time");
+            Assert.Equal(riseTime, value.VALUE);
+            Assert.Equal(valid, value.ISVALID);
+            if (valid)
+                Assert.Equal("6.00", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean power").VALUE);
+        }
+
+        [Theory]
+        [InlineData(true, TESTSTATUS.PASSED, "All monitored values are within the limits")]
+        [InlineData(false, TESTSTATUS.FAILED, "Failed to open channel to multimeter")]
+        public void HVSupplyPowerTakesTheMultimetersReadings(bool meterOn, TESTSTATUS status, string message)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            List<string> commands = new List<string>();
+            Thread meter = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    StreamReader reader = new StreamReader(client.GetStream());
+                    StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+                    int reads = 0;
+                    for (string command; (command = reader.ReadLine()) != null; commands.Add(command))
+                        if (command == "*IDN?")
+                            writer.WriteLine("Agilent Technologies,34410A,MY00000001,2.35");
+                        else if (command == "SYSTEM:ERROR?")
+                            writer.WriteLine("+0,\"No error\"");
+                        else if (command == "READ?")
+                            writer.WriteLine(++reads >= 2 && reads <= 9 ? "0.01662,0.01664,0.01666,0.01664,0.01664" : "0,0,0,0,0");
+                }
+            });
+            meter.IsBackground = true;
+            if (meterOn)
+                meter.Start();
+            else
+                listener.Stop();
+            string testSet = TestSet("HVSupplyPower", t =>
+            {
+                t.Elements("Value").Single(v => (string)v.Attribute("name") == "TimeToTest").Value = "1";
+                t.Add(new XElement("Value", new XAttribute("name", "MultimeterPort"), "TCPIP::127.0.0.1::" + port + "::SOCKET"));
+            });
+            LCBase test = RunInOrder(DeviceFile("hvsupplypower15kv.device"), testSet, "InitializeTestset", "FillTray", "38");
+            listener.Stop();
+            if (meterOn)
+                meter.Join(TimeSpan.FromSeconds(10));
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            if (meterOn)
+            {
+                Assert.Equal(new[] { "*RST", "*IDN?", "SYSTEM:ERROR?", "CONF:VOLT:DC", "Sample:COUNT 100", "VOLT:NPLCYCLES 1", "READ?" }, commands.Take(7).ToArray());
+                Assert.Equal("3.05", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean power").VALUE);
+                Assert.Equal("0.01", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured power stability").VALUE);
+                Assert.True(test.TestResult.SIGNALS.Single(s => s.NAME == "External power").GetSignalDataY().Length >= 30);
+            }
+        }
     }
 }
