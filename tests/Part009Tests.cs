@@ -196,5 +196,40 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
+
+        // Part 009: the injection/replenishment pressure (IRP) procedures run to their verdicts
+
+        /// <summary>Runs InitializeTestset, CheckAmbientTemp, FillTray and the test-set entry, as the Host does; the entry's test.</summary>
+        private static LCBase RunIrp(string entry, string device, string testSet = null)
+        {
+            return TestRunner.Run(new[] { "InitializeTestset", "CheckAmbientTemp", "FillTray", entry }, device, testSet, new StringWriter())[3];
+        }
+
+        /// <summary>The procedure's device file with its lines changed (or lines added).</summary>
+        private static string IrpDevice(string file, Func<string, string> change, params string[] added)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(change).Concat(added));
+            return path;
+        }
+
+        private static string[] IrpValues(LCBase test)
+        {
+            return test.TestResult.NAMEDVALUES.Select(v => v.VALUE).ToArray();
+        }
+
+        [Fact]
+        public void IrpRiseAndFallRecordsTheCheckedStartPressureAndFailsOnOneOutOfRange()
+        {
+            LCBase good = RunIrp("21", Path.Combine(Data, "irpriseandfall.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("Inj press reached switch off press drop ambient OK", good.Log.Last().Text);
+            Assert.Equal(new[] { "0", "50.00", "-50", "95.00", "49.98", "0.02", "148.00" }, IrpValues(good));
+            LCBase bad = RunIrp("21", IrpDevice("irpriseandfall.device", l => l.StartsWith("after 200 signal G7150A Valve:Switch 6,1 => 14 250 1 48") ? l.Replace("49.98", "56") : l));
+            Assert.Equal(TESTSTATUS.FAILED, bad.TestResult.STATUS);
+            Assert.Equal("Inj press not valid for tightness test", bad.TestResult.COMMENT);
+            Assert.Equal("56.00", bad.TestResult.NAMEDVALUES.Last().VALUE);
+            Assert.False(bad.TestResult.NAMEDVALUES.Last().ISVALID);
+        }
     }
 }

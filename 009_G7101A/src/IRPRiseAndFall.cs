@@ -344,9 +344,8 @@ namespace G7101A
 
                                     if (Limits.GetLimitRange("InjectionPressure").CompareTo(_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[_LowerBoundIndex - 1]) != 0)
                                     {
-                                        // The starting pressure is reported as minP of the window
-                                        // that applied before it was reset.
-                                        AddNamedValue(Resources.Strings.InjPressStartTightnessTest, ConvertDoubleToString(minP), "mbar", false);
+                                        // The starting pressure reported is the sample that was checked.
+                                        AddNamedValue(Resources.Strings.InjPressStartTightnessTest, ConvertDoubleToString(_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[_LowerBoundIndex - 1]), "mbar", false);
                                         trouble = new string[] { "rise valve leaky or defective", "fall valve leaky or defective", "Chamber of air valve block leaky", "flush bypass valve leaky or defective", "ambient valve leaky", "tube 4 plugged or leaky", "Sensor EMS#4 defective", "junction valve leaky or defective" };
                                         SetTroubleShootingInfo(trouble);
                                         AbortTest(Resources.Strings.InjPressNotValidForTightnessTest, TESTSTATUS.FAILED);
@@ -354,7 +353,7 @@ namespace G7101A
                                     else
                                     {
                                     
-                                        AddNamedValue(Resources.Strings.InjPressStartTightnessTest, ConvertDoubleToString(minP), "mbar", true);
+                                        AddNamedValue(Resources.Strings.InjPressStartTightnessTest, ConvertDoubleToString(_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[_LowerBoundIndex - 1]), "mbar", true);
                                         SetTestInformation(Resources.Strings.InjPressValidForTightnessTest);
 
                                     }
