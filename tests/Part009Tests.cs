@@ -231,5 +231,27 @@ namespace Tests
             Assert.Equal("56.00", bad.TestResult.NAMEDVALUES.Last().VALUE);
             Assert.False(bad.TestResult.NAMEDVALUES.Last().ISVALID);
         }
+
+        [Theory]
+        [InlineData("NO", false, TESTSTATUS.PASSED)]
+        [InlineData("YES", false, TESTSTATUS.PASSED)]
+        [InlineData("NO", true, TESTSTATUS.FAILED)]
+        public void IrpHighPressureRunsThroughItsValvePositionsAndALeakFails(string moduleTest, bool leak, TESTSTATUS status)
+        {
+            string device = IrpDevice("irphighpressure.device", l => leak && l.Contains("hprs_pressure -2 => turn 1 ") ? l.Replace(" 11994", " 11800") : l);
+            string testSet = TestSet("IRPHighPressure", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "IsModuleTest").Value = moduleTest);
+            LCBase test = RunIrp("13", device, testSet);
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Equal(moduleTest == "NO", test.Log.Any(l => l.Text == "Instrument is ready"));
+            if (leak)
+            {
+                Assert.Equal("Leak is higher than the limit", test.TestResult.COMMENT);
+                Assert.Equal(new[] { "12000.00", "3.33" }, IrpValues(test));
+                return;
+            }
+            Assert.Equal("Dev calc measure press OK", test.Log.Last().Text);
+            Assert.Equal(new[] { "12000.00", "0.10", "12000.00", "0.10", "12000.00", "0.10", "12000.00", "0.10", "12000.00", "0.10", "1710.00", "1710.00", "10.00" }, IrpValues(test));
+            Assert.Equal(8, test.TestResult.NAMEDVALUES.Count(v => v.EXTENDED_INFO != null));
+        }
     }
 }

@@ -580,7 +580,7 @@ namespace G7101A
                     // Block until the signal handler has created the collection, because line 639
                     // reads its length. Only this first tightness step waits; later steps rely on
                     // it already existing.
-                    while (_SigColIRPHighPressure == null || _SigColIRPHighPressure.SIGNALS[0].GetSignalDataY() == null)
+                    while (LockedSigColIRPHighPressure == null || LockedSigColIRPHighPressure.SIGNALS[0].GetSignalDataY() == null)
                     {
                         System.Threading.Thread.Sleep(10);
                     }
