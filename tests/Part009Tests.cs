@@ -219,6 +219,47 @@ namespace Tests
         }
 
         [Fact]
+        public void IrpLevelSensingPassesOnItsVacuumsAndFillDropAndFailsOnALevelVacuumOutOfLimits()
+        {
+            LCBase good = RunIrp("7", Path.Combine(Data, "irplevelsensing.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("Sys press reached switch off press drop fill OK", good.Log.Last().Text);
+            Assert.Equal(new[] { "-350.00", "-5.00", "160.00" }, IrpValues(good));
+            LCBase bad = RunIrp("7", IrpDevice("irplevelsensing.device", l => l.Replace("-350", "-200")));
+            Assert.Equal(TESTSTATUS.FAILED, bad.TestResult.STATUS);
+            Assert.Equal("Replenish level sensor vacuum out of limits", bad.TestResult.COMMENT);
+            Assert.False(bad.TestResult.NAMEDVALUES.Single(v => v.VALUE == "-200.00").ISVALID);
+        }
+
+        [Fact]
+        public void IrpPrepareSystemCleansTheTubesAndErrsWhenThePressureDoesNotStart()
+        {
+            LCBase good = RunIrp("12", Path.Combine(Data, "irppreparesystem.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("All bottles empty and without press vac", good.Log.Last().Text);
+            Assert.Equal(new[] { 0.0, 500, 1000 }, good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS[0].GetSignalDataY());
+            LCBase bad = RunIrp("12", IrpDevice("irppreparesystem.device", l => l, "reply G7150A prsc 1 => ERROR 17 Pressure control not available"));
+            Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
+            Assert.Equal("Cleaning tubes error", bad.TestResult.COMMENT);
+        }
+
+        [Fact]
+        public void IrpPressureSystemMeasuresBuildUpLeakAndDropsAndALeakFails()
+        {
+            LCBase good = RunIrp("10", Path.Combine(Data, "irppressuresystem.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("Sys press reached switch off press drop ambient OK", good.Log.Last().Text);
+            Assert.Equal(new[] { "5.00", "3.00", "4.00", "1000.00", "1000.00", "0.10", "159.00", "4.00", "1000.00", "1000.00", "0.10", "159.00" }, IrpValues(good));
+            Assert.Equal(new[] { "TimeToCreateSysPressure", "LeakUpToFlushValve", "PressureDropFlushValve", "LeakPressureSystem", "PressureDropAmbientValve" },
+                good.TestResult.NAMEDVALUES.Where(v => v.EXTENDED_INFO != null).Select(v => v.EXTENDED_INFO).ToArray());
+            LCBase bad = RunIrp("10", IrpDevice("irppressuresystem.device", l => l.StartsWith("after 200 signal G7150A PRSC 2") ? l.Replace(" 994", " 850") : l));
+            Assert.Equal(TESTSTATUS.ABORTED, bad.TestResult.STATUS);
+            Assert.Equal("Leak is higher than the limit", bad.TestResult.COMMENT);
+            NAMEDVALUE leak = bad.TestResult.NAMEDVALUES.Last();
+            Assert.Equal(new object[] { "2.50", false, "LeakUpToFlushValve" }, new object[] { leak.VALUE, leak.ISVALID, leak.EXTENDED_INFO });
+        }
+
+        [Fact]
         public void IrpRiseAndFallRecordsTheCheckedStartPressureAndFailsOnOneOutOfRange()
         {
             LCBase good = RunIrp("21", Path.Combine(Data, "irpriseandfall.device"));
@@ -230,6 +271,32 @@ namespace Tests
             Assert.Equal("Inj press not valid for tightness test", bad.TestResult.COMMENT);
             Assert.Equal("56.00", bad.TestResult.NAMEDVALUES.Last().VALUE);
             Assert.False(bad.TestResult.NAMEDVALUES.Last().ISVALID);
+        }
+
+        [Fact]
+        public void IrpSensorCalibrationEndsOnItsEventAndErrsWhenTheStartIsRefused()
+        {
+            LCBase good = RunIrp("14", Path.Combine(Data, "irpsensorcalibration.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("Sensor calibration finished", good.Log.Last().Text);
+            Assert.Equal(5, good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS.Count(s => s.GetSignalDataY().Length == 3));
+            LCBase bad = RunIrp("14", IrpDevice("irpsensorcalibration.device", l => l, "reply G7150A POFS => ERROR 17 Sensor offset out of range"));
+            Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
+            Assert.Equal("Error starting sensor calibration: ERROR 17 Sensor offset out of range", bad.TestResult.COMMENT);
+        }
+
+        [Fact]
+        public void IrpVacuumSystemMeasuresBuildUpLeakAndDropAndASlowDropFails()
+        {
+            LCBase good = RunIrp("20", Path.Combine(Data, "irpvacuumsystem.device"));
+            Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
+            Assert.Equal("Vac reached switch off vac drop OK", good.Log.Last().Text);
+            Assert.Equal(new[] { "-10.00", "3.00", "4.00", "-950.00", "-1000.00", "0.10", "159.00" }, IrpValues(good));
+            LCBase bad = RunIrp("20", IrpDevice("irpvacuumsystem.device", l => l.StartsWith("after 200 signal G7150A valve:switch 4,1")
+                ? "after 200 signal G7150A valve:switch 4,1 => 12 1000 1 -900 -800 -700 -600 -500 -400 -300 -200 -100 -40" : l));
+            Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
+            Assert.Equal("Vac reached switch off vac drop not OK", bad.TestResult.COMMENT);
+            Assert.Equal("86.73", bad.TestResult.NAMEDVALUES.Last().VALUE);
         }
 
         [Theory]
