@@ -196,5 +196,70 @@ namespace Tests
             Assert.Equal(TESTSTATUS.ERROR, test.TestResult.STATUS);
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
+
+        // The tray, lifter and electrode alignment procedures run to their verdicts; the Host shows a procedure's own panel
+
+        /// <summary>A device file of tests/data/part009 with the line that starts with a text replaced (no text: a line added).</summary>
+        private static string Changed(string file, string start, string line)
+        {
+            string path = Path.GetTempFileName();
+            string[] lines = File.ReadAllLines(Path.Combine(Data, file));
+            File.WriteAllLines(path, start == null ? lines.Concat(new[] { line }) : lines.Select(l => l.StartsWith(start) ? line : l));
+            return path;
+        }
+
+        /// <summary>Runs the entry after InitializeTestset and checks its status, message and recorded values.</summary>
+        private static LCBase RunsTo(string entry, string device, TESTSTATUS status, string message, params string[] values)
+        {
+            LCBase test = Run(entry, device)[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            if (status != TESTSTATUS.PASSED)
+                Assert.Equal(message, test.TestResult.COMMENT);
+            Assert.Equal(values, test.TestResult.NAMEDVALUES.Select(v => v.VALUE).ToArray());
+            return test;
+        }
+
+        [Theory]
+        [InlineData(null, null, TESTSTATUS.PASSED, "Ref pin pos dev counter clockw OK", new[] { "2.00", "2.00" })]
+        [InlineData("trace G7150A call ClosedLoopMove(\"Tray\",1200,0,1,2,10,1) => turn 2 Tray object detected at: 15004", "trace G7150A call ClosedLoopMove(\"Tray\",1200,0,1,2,10,1) => turn 2 Tray object detected at: 14904 width:60",
+            TESTSTATUS.FAILED, "Ref pin pos dev clockw not OK", new[] { "-48.00" })]
+        [InlineData(null, "state G7150A VialHandler 15092 not initialized", TESTSTATUS.ABORTED, "Timeout init vialhandler", new[] { "2.00" })]
+        public void TrayBeltSlipComparesThePinReadingsBeforeAndAfterTheMove(string start, string line, TESTSTATUS status, string message, string[] values)
+        {
+            RunsTo("8", line == null ? Path.Combine(Data, "traybeltslip.device") : Changed("traybeltslip.device", start, line), status, message, values);
+        }
+
+        [Theory]
+        [InlineData(null, null, TESTSTATUS.PASSED, "Lift finger clearance OK", new[] { "0.90" })]
+        [InlineData("diag G7150A DIAG:LIST \"OffsetInlt\"", "diag G7150A DIAG:LIST \"OffsetInlt\" => OffsetInlt, 0.1, 3.2", TESTSTATUS.FAILED, "Lift finger clearance not OK", new[] { "1.70" })]
+        [InlineData("diag G7150A DIAG:LIST \"OffsetOutl\"", "", TESTSTATUS.ABORTED, "Timeout get lift finger clearance outlet", new string[0])]
+        [InlineData("diag G7150A DIAG:LIST \"OffsetRepl\"", "", TESTSTATUS.ABORTED, "Timeout get lift finger clearance replenish", new string[0])]
+        public void TrayBeltTensionTakesTheMeanClearanceOfTheLiftFingers(string start, string line, TESTSTATUS status, string message, string[] values)
+        {
+            RunsTo("9", line == null ? Path.Combine(Data, "traybelttension.device") : Changed("traybelttension.device", start, line), status, message, values);
+        }
+
+        [Theory]
+        [InlineData(null, TESTSTATUS.PASSED, "High current move OK", new[] { "0.00", "-3.00", "2.00", "-3.00" })]
+        [InlineData("trace G7150A call ClosedLoopMove(\"Tray\",10000,0,1,2,0,0) => EndOfMove Enc:20060, Flags: 0", TESTSTATUS.FAILED, "Low current move not OK", new[] { "-60.00" })]
+        public void TrayEaseOfMoveFailsWhenTheTrayMovesWithTheCurrentOff(string line, TESTSTATUS status, string message, string[] values)
+        {
+            RunsTo("11", line == null ? Path.Combine(Data, "trayeaseofmove.device") : Changed("trayeaseofmove.device", "trace G7150A call ClosedLoopMove(\"Tray\",10000,0,1,2,0,0)", line), status, message, values);
+        }
+
+        [Theory]
+        [InlineData(true, TESTSTATUS.PASSED, "Filling of tray completed")]
+        [InlineData(false, TESTSTATUS.ABORTED, "Aborted by user while filling tray")]
+        public void FillTrayAsksForTheVialsOfTheRunsTestsUntilTheyAreInTheTray(bool filled, TESTSTATUS status, string message)
+        {
+            string device = filled ? Path.Combine(Data, "filltray.device") : Changed("filltray.device", "answer OK", "");
+            LCBase test = TestRunner.Run(new[] { "InitializeTestset", "FillTray", "5" }, device, null, new StringWriter())[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            string asked = Agilent.LabDeviceToolkit.Windows.Forms.OperatorAnswers.Transcript.Single();
+            Assert.Contains("48\t   Standard vial for outlet lifter", asked);
+            Assert.EndsWith(filled ? "-> OK" : "-> (no answer)", asked);
+        }
     }
 }

@@ -441,7 +441,10 @@ namespace G7101A
                         return false;
                     }
                 }
-                return true;
+                else
+                {
+                    return true;
+                }
             }
         }
 
@@ -518,7 +521,7 @@ namespace G7101A
                     replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetOutl\"");
                     if (CheckForTimeout(replyData))
                     {
-                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.ABORTED);
+                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceOutlet, TESTSTATUS.ABORTED);
                         return;
                     }
                     diagData = replyData.AdditionalLabDeviceData as LCDiagData;
@@ -527,7 +530,7 @@ namespace G7101A
                     replyData = Instrument.SendCommand(CEModule, "DIAG:LIST \"OffsetRepl\"");
                     if (CheckForTimeout(replyData))
                     {
-                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceInlet, TESTSTATUS.ABORTED);
+                        AbortTest(Resources.Strings.TimeoutGetLiftFingerClearanceReplenish, TESTSTATUS.ABORTED);
                         return;
                     }
                     diagData = replyData.AdditionalLabDeviceData as LCDiagData;
