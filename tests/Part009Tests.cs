@@ -261,5 +261,39 @@ namespace Tests
             Assert.Contains("48\t   Standard vial for outlet lifter", asked);
             Assert.EndsWith(filled ? "-> OK" : "-> (no answer)", asked);
         }
+
+        [Theory]
+        [InlineData("200 205 195 200 200", TESTSTATUS.PASSED, "All lifter current values OK", "5.00")]
+        [InlineData("200 205 95 200 200", TESTSTATUS.ABORTED, "Dev mot current up move not OK", "-85.00")]
+        public void LifterMovementChecksRangeAndMotorCurrentsOfEachLifter(string upCurrents, TESTSTATUS status, string message, string deviation)
+        {
+            string device = Path.GetTempFileName();
+            File.WriteAllLines(device, File.ReadAllLines(Path.Combine(Data, "liftermovementandpositioning.device")).Select(l => l.Replace(" 200 205 195 200 200 ", " " + upCurrents + " ")));
+            LCBase test = Run("15", device)[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            Assert.Contains(test.Log, l => l.Text.StartsWith(message));
+            NAMEDVALUE[] values = test.TestResult.NAMEDVALUES.ToArray();
+            Assert.Equal(new[] { "60000.00", status == TESTSTATUS.PASSED ? "200.00" : "180.00", "251.00", deviation }, values.Take(4).Select(v => v.VALUE).ToArray());
+            Assert.Equal(status == TESTSTATUS.PASSED ? 63 : 4, values.Length);
+            Assert.Equal(status == TESTSTATUS.PASSED ? 15 : 4, values.Select(v => v.EXTENDED_INFO).Distinct().Count());
+        }
+
+        [Theory]
+        [InlineData("30004", TESTSTATUS.PASSED, "Encoder dev within limit", new[] { "6.00", "0.00", "0.00" })]
+        [InlineData("30080", TESTSTATUS.FAILED, "Encoder dev not within limit", new[] { "82.00" })]
+        public void LifterEndstopDeviationIsTheScatterOfTheLastEndStops(string eighth, TESTSTATUS status, string message, string[] values)
+        {
+            RunsTo("17", Changed("lifterendstopdeviation.device", "trace G7150A call ClosedLoopMove(\"Inlet\",30000,0,1,60,70,0) => turn 8 ",
+                "trace G7150A call ClosedLoopMove(\"Inlet\",30000,0,1,60,70,0) => turn 8 EndOfMove Enc:" + eighth + ", Flags: 0"), status, message, values);
+        }
+
+        [Theory]
+        [InlineData("-0.1", TESTSTATUS.PASSED, "Lift finger deviation in limit", new[] { "0.10", "-0.10", "0.20" })]
+        [InlineData("-0.5", TESTSTATUS.FAILED, "Lift finger deviation out of limit", new[] { "0.10", "-0.50" })]
+        public void LifterInstallationAccuracyChecksEachLiftFingersCentre(string outlet, TESTSTATUS status, string message, string[] values)
+        {
+            LCBase test = RunsTo("18", Changed("lifterinstallationaccuracy.device", "diag G7150A DIAG:LIST \"OffsetOutl\"", "diag G7150A DIAG:LIST \"OffsetOutl\" => OffsetOutl, " + outlet + ", 0.9"), status, message, values);
+            Assert.Equal(new[] { "InletLiftFingerCenterDeviation", "OutletLiftFingerCenterDeviation", "ReplenishLiftFingerCenterDeviation" }.Take(values.Length), test.TestResult.NAMEDVALUES.Select(v => v.EXTENDED_INFO));
+        }
     }
 }

@@ -510,8 +510,8 @@ namespace G7101A
 
 					Double val1, val2;
 
-					//start of if (MinArray(meanUpList.ToArray()) - meanUp > MaxArray(meanUpList.ToArray()) - meanUp)
-					if (Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanUpList.ToArray()) - meanUp > Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(meanUpList.ToArray()) - meanUp)
+					//start of if (meanUp - MinArray(meanUpList.ToArray()) > MaxArray(meanUpList.ToArray()) - meanUp)
+					if (meanUp - Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanUpList.ToArray()) > Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(meanUpList.ToArray()) - meanUp)
 					{
 						val1 = Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanUpList.ToArray()) - meanUp;
 					}
@@ -520,8 +520,8 @@ namespace G7101A
 						val1 = Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(meanUpList.ToArray()) - meanUp;
 					}
 
-					//start of if (MinArray(meanDownList.ToArray()) - meanDown > MaxArray(meanDownList.ToArray()) - meanDown)
-					if (Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanDownList.ToArray()) - meanDown > Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(meanDownList.ToArray()) - meanDown)
+					//start of if (meanDown - MinArray(meanDownList.ToArray()) > MaxArray(meanDownList.ToArray()) - meanDown)
+					if (meanDown - Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanDownList.ToArray()) > Agilent.LabDeviceToolkit.Analysis.Math.MaxArray(meanDownList.ToArray()) - meanDown)
 					{
 						val2 = Agilent.LabDeviceToolkit.Analysis.Math.MinArray(meanDownList.ToArray()) - meanDown;
 					}
