@@ -295,5 +295,21 @@ namespace Tests
             LCBase test = RunsTo("18", Changed("lifterinstallationaccuracy.device", "diag G7150A DIAG:LIST \"OffsetOutl\"", "diag G7150A DIAG:LIST \"OffsetOutl\" => OffsetOutl, " + outlet + ", 0.9"), status, message, values);
             Assert.Equal(new[] { "InletLiftFingerCenterDeviation", "OutletLiftFingerCenterDeviation", "ReplenishLiftFingerCenterDeviation" }.Take(values.Length), test.TestResult.NAMEDVALUES.Select(v => v.EXTENDED_INFO));
         }
+
+        [Theory]
+        [InlineData("15110 open", TESTSTATUS.PASSED)]
+        [InlineData("15111 closed", TESTSTATUS.ERROR)]
+        public void TheAlignmentPanelIsWorkedThroughTheAnswersWhileTheDoorIsOpen(string door, TESTSTATUS status)
+        {
+            string device = Changed("electrodereplneedlealignment.device", "state G7150A TrayDoor", "state G7150A TrayDoor " + door);
+            File.AppendAllLines(device, new[] { "timeout 2" });
+            LCBase test = Run("19", device)[1];
+            Assert.Equal(status, test.TestResult.STATUS);
+            string[] pressed = { "Panel button -> Move to alignment position", "Panel button -> Check lifter alignment", "Panel button -> Alignment finished",
+                "Please make sure the front cover is installed and press OK! -> OK" };
+            Assert.Equal(status == TESTSTATUS.PASSED ? pressed : new string[0], Agilent.LabDeviceToolkit.Windows.Forms.OperatorAnswers.Transcript);
+            if (status != TESTSTATUS.PASSED)
+                Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
+        }
     }
 }

@@ -181,6 +181,7 @@ namespace G7101A
             // 
             this.alignmentChecker.WorkerSupportsCancellation = true;
             this.alignmentChecker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker_DoWork);
+            this.alignmentChecker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this._alignmentChecker_RunWorkerCompleted);
             // 
             // lblFrontCover
             // 

@@ -4,7 +4,8 @@
 //   Host.exe --test <class or number> [...] --device <file> [--testset <file>]
 // A class name runs its first test-set entry, a number the entry of that number. The test set
 // defaults to the <assembly>.testset.xml beside the first named class's assembly.
-// The run is unattended: operator questions take the device file's answers.
+// The run is unattended: operator questions take the device file's answers. A procedure with its
+// own panel (ICustomUI) shows it in a window while it runs (PanelWindow.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,7 @@ using Agilent.LabDeviceToolkit;
 using Agilent.LabDeviceToolkit.Automation;
 using Agilent.LabDeviceToolkit.IO;
 using Agilent.LabDeviceToolkit.LC;
+using Agilent.LabDeviceToolkit.UIControls;
 using Agilent.LabDeviceToolkit.Windows.Forms;
 using Agilent.LabDeviceToolkit.Xml;
 
@@ -78,9 +80,11 @@ namespace Host
             List<LCBase> tests = new List<LCBase>();
             for (int i = 0; i < types.Count; i++)
             {
-                LCBase test = (LCBase)Activator.CreateInstance(types[i]);
+                PanelWindow panel = typeof(ICustomUI).IsAssignableFrom(types[i]) ? new PanelWindow(types[i], unattended) : null;
+                LCBase test = panel != null ? panel.Test : (LCBase)Activator.CreateInstance(types[i]);
                 TestEngine.Define(test, entries[i]);
                 engine.Run(test);
+                panel?.Dispose();
                 tests.Add(test);
                 Print(output, entries[i], test);
             }
@@ -112,7 +116,8 @@ namespace Host
 
         /// <summary>
         /// From the Host's window: asks for a device file and runs InitializeTestset and the
-        /// procedure in a window that shows the results; the operator answers real dialogs.
+        /// procedure in a window that shows the results; the operator answers real dialogs (and
+        /// works a procedure's own panel in its window).
         /// </summary>
         public static void RunInWindow(Type type, IWin32Window owner)
         {

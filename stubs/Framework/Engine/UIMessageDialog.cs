@@ -163,6 +163,13 @@ namespace Agilent.LabDeviceToolkit.Windows.Forms
             }
         }
 
+        /// <summary>The next answer when it is a wanted one (it is then taken), else null and it stays.</summary>
+        public static string NextTextIf(string question, Predicate<string> wanted)
+        {
+            lock (answers)
+                return answers.Count > 0 && wanted(answers.Peek()) ? NextText(question) : null;
+        }
+
         internal static DialogResult Next(string question, UIMessageDialog.Buttons buttons)
         {
             string answer = NextText(question);
