@@ -28,9 +28,7 @@ namespace Tests
         /// <summary>The shipped device file with some lines added.</summary>
         private static string Device(params string[] lines)
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, "instrument.device")).Concat(lines));
-            return path;
+            return ChangedDevice("instrument.device", l => l, lines);
         }
 
         /// <summary>The shipped test set with one test's definition changed.</summary>
@@ -40,6 +38,20 @@ namespace Tests
             change(doc.Root.Elements("Test").First(t => (string)t.Attribute("class") == test));
             string path = Path.GetTempFileName();
             doc.Save(path);
+            return path;
+        }
+
+        /// <summary>Runs the procedures (class names or entry numbers) as one run, as the Host's runner does; the last one's test.</summary>
+        private static LCBase RunInOrder(string device, string testSet, params string[] tests)
+        {
+            return TestRunner.Run(tests, device, testSet, new StringWriter()).Last();
+        }
+
+        /// <summary>A device file of tests/data/part009 with its lines changed and lines added.</summary>
+        private static string ChangedDevice(string file, Func<string, string> change, params string[] added)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(change).Concat(added));
             return path;
         }
 
@@ -202,15 +214,7 @@ namespace Tests
         /// <summary>Runs InitializeTestset, CheckAmbientTemp (it stores the ambient temperature) and the entry, as the Host's runner does; the entry's test.</summary>
         private static LCBase RunWithAmbient(string test, string device)
         {
-            return TestRunner.Run(new[] { "InitializeTestset", "CheckAmbientTemp", test }, device, null, new StringWriter())[2];
-        }
-
-        /// <summary>A device file of tests/data/part009 with its lines changed.</summary>
-        private static string ChangedDevice(string file, Func<string, string> change)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(change));
-            return path;
+            return RunInOrder(device, null, "InitializeTestset", "CheckAmbientTemp", test);
         }
 
         [Fact]
@@ -298,15 +302,13 @@ namespace Tests
         /// <summary>Runs InitializeTestset, FillTray (the vials) and the class, as the Host's runner does; the class's test.</summary>
         private static LCBase RunAfterFillTray(string test, string device, string testSet = null)
         {
-            return TestRunner.Run(new[] { "InitializeTestset", "FillTray", test }, device, testSet, new StringWriter())[2];
+            return RunInOrder(device, testSet, "InitializeTestset", "FillTray", test);
         }
 
         /// <summary>A device file of tests/data/part009 with each line that starts with the text changed.</summary>
         private static string Changed(string file, string start, Func<string, string> change)
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(l => l.StartsWith(start) ? change(l) : l));
-            return path;
+            return ChangedDevice(file, l => l.StartsWith(start) ? change(l) : l);
         }
 
         [Fact]
@@ -457,26 +459,12 @@ namespace Tests
 
         // Detector procedures and high-voltage supply procedures
 
-        /// <summary>Runs the procedures (class names or entry numbers) as one run; the last one's test.</summary>
-        private static LCBase RunInOrder(string device, string testSet, params string[] tests)
-        {
-            return TestRunner.Run(tests, device, testSet, new StringWriter()).Last();
-        }
-
-        /// <summary>A device file of tests/data/part009 with its lines changed.</summary>
-        private static string DeviceFile(string name, Func<string, string> change = null)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, name)).Select(change ?? (l => l)));
-            return path;
-        }
-
         [Theory]
         [InlineData("210 -629 420 -105", TESTSTATUS.PASSED, "Baseline deflection mech shock OK", "0.30", true)]
         [InlineData("210 -12000 420 -105", TESTSTATUS.ERROR, "Baseline deflection mech shock not OK", "5.72", false)]
         public void CassetteInsertionMeasuresTheBaselineDeflection(string points, TESTSTATUS status, string message, string deflection, bool valid)
         {
-            string device = DeviceFile("detectorcassetteinsertion.device", l => l.Replace("210 -629 420 -105", points));
+            string device = ChangedDevice("detectorcassetteinsertion.device", l => l.Replace("210 -629 420 -105", points));
             LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "DetectorCassetteInsertion");
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
@@ -492,7 +480,7 @@ namespace Tests
         [InlineData("44", "2560", TESTSTATUS.FAILED, "DAD temp min max diff not OK", "0.60", false)]
         public void NoiseDriftTemperatureChecksTheDetectorTemperature(string entry, string temperature, TESTSTATUS status, string message, string range, bool valid)
         {
-            string device = DeviceFile("detectornoisedrifttemperature.device", l => l.StartsWith("signal G1315C strs 2802 => 11") ? "signal G1315C strs 2802 => 11 120000 100 2500 " + temperature + " 2510 2505 2500" : l);
+            string device = ChangedDevice("detectornoisedrifttemperature.device", l => l.StartsWith("signal G1315C strs 2802 => 11") ? "signal G1315C strs 2802 => 11 120000 100 2500 " + temperature + " 2510 2505 2500" : l);
             LCBase test = RunInOrder(device, null, "InitializeTestset", entry);
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
@@ -509,7 +497,7 @@ namespace Tests
         [InlineData("320", TESTSTATUS.FAILED, "Current out of limits", "320.14", false)]
         public void HVSupplyCurrentJudgesTheInstrumentsCurrent(string current, TESTSTATUS status, string message, string mean, bool valid)
         {
-            string device = DeviceFile("hvsupplycurrent.device", l => l.StartsWith("signal G7150A STRS 3901 => 1 ") ? l.Replace(" 299", " " + (int.Parse(current) - 1)).Replace(" 300", " " + current).Replace(" 301", " " + (int.Parse(current) + 1)) : l);
+            string device = ChangedDevice("hvsupplycurrent.device", l => l.StartsWith("signal G7150A STRS 3901 => 1 ") ? l.Replace(" 299", " " + (int.Parse(current) - 1)).Replace(" 300", " " + current).Replace(" 301", " " + (int.Parse(current) + 1)) : l);
             LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "37");
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
@@ -524,7 +512,7 @@ namespace Tests
         [InlineData("1000 0 0 2000 4000 6000", TESTSTATUS.FAILED, "Rise time out of limit", "4.50", false)]
         public void HVSupplyPowerJudgesTheInstrumentsPower(string rise, TESTSTATUS status, string message, string riseTime, bool valid)
         {
-            string device = DeviceFile("hvsupplypower30kv.device", l => l.Replace("1000 0 0 6000", rise));
+            string device = ChangedDevice("hvsupplypower30kv.device", l => l.Replace("1000 0 0 6000", rise));
             LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "41");
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
@@ -570,7 +558,7 @@ namespace Tests
                 t.Elements("Value").Single(v => (string)v.Attribute("name") == "TimeToTest").Value = "1";
                 t.Add(new XElement("Value", new XAttribute("name", "MultimeterPort"), "TCPIP::127.0.0.1::" + port + "::SOCKET"));
             });
-            LCBase test = RunInOrder(DeviceFile("hvsupplypower15kv.device"), testSet, "InitializeTestset", "FillTray", "38");
+            LCBase test = RunInOrder(Path.Combine(Data, "hvsupplypower15kv.device"), testSet, "InitializeTestset", "FillTray", "38");
             listener.Stop();
             if (meterOn)
                 meter.Join(TimeSpan.FromSeconds(10));
@@ -590,15 +578,7 @@ namespace Tests
         /// <summary>Runs InitializeTestset, CheckAmbientTemp, FillTray and the test-set entry, as the Host does; the entry's test.</summary>
         private static LCBase RunIrp(string entry, string device, string testSet = null)
         {
-            return TestRunner.Run(new[] { "InitializeTestset", "CheckAmbientTemp", "FillTray", entry }, device, testSet, new StringWriter())[3];
-        }
-
-        /// <summary>The procedure's device file with its lines changed (or lines added).</summary>
-        private static string IrpDevice(string file, Func<string, string> change, params string[] added)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, File.ReadAllLines(Path.Combine(Data, file)).Select(change).Concat(added));
-            return path;
+            return RunInOrder(device, testSet, "InitializeTestset", "CheckAmbientTemp", "FillTray", entry);
         }
 
         private static string[] IrpValues(LCBase test)
@@ -613,7 +593,7 @@ namespace Tests
             Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
             Assert.Equal("Sys press reached switch off press drop fill OK", good.Log.Last().Text);
             Assert.Equal(new[] { "-350.00", "-5.00", "160.00" }, IrpValues(good));
-            LCBase bad = RunIrp("7", IrpDevice("irplevelsensing.device", l => l.Replace("-350", "-200")));
+            LCBase bad = RunIrp("7", ChangedDevice("irplevelsensing.device", l => l.Replace("-350", "-200")));
             Assert.Equal(TESTSTATUS.FAILED, bad.TestResult.STATUS);
             Assert.Equal("Replenish level sensor vacuum out of limits", bad.TestResult.COMMENT);
             Assert.False(bad.TestResult.NAMEDVALUES.Single(v => v.VALUE == "-200.00").ISVALID);
@@ -626,7 +606,7 @@ namespace Tests
             Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
             Assert.Equal("All bottles empty and without press vac", good.Log.Last().Text);
             Assert.Equal(new[] { 0.0, 500, 1000 }, good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS[0].GetSignalDataY());
-            LCBase bad = RunIrp("12", IrpDevice("irppreparesystem.device", l => l, "reply G7150A prsc 1 => ERROR 17 Pressure control not available"));
+            LCBase bad = RunIrp("12", ChangedDevice("irppreparesystem.device", l => l, "reply G7150A prsc 1 => ERROR 17 Pressure control not available"));
             Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
             Assert.Equal("Cleaning tubes error", bad.TestResult.COMMENT);
         }
@@ -640,7 +620,7 @@ namespace Tests
             Assert.Equal(new[] { "5.00", "3.00", "4.00", "1000.00", "1000.00", "0.10", "159.00", "4.00", "1000.00", "1000.00", "0.10", "159.00" }, IrpValues(good));
             Assert.Equal(new[] { "TimeToCreateSysPressure", "LeakUpToFlushValve", "PressureDropFlushValve", "LeakPressureSystem", "PressureDropAmbientValve" },
                 good.TestResult.NAMEDVALUES.Where(v => v.EXTENDED_INFO != null).Select(v => v.EXTENDED_INFO).ToArray());
-            LCBase bad = RunIrp("10", IrpDevice("irppressuresystem.device", l => l.StartsWith("after 200 signal G7150A PRSC 2") ? l.Replace(" 994", " 850") : l));
+            LCBase bad = RunIrp("10", ChangedDevice("irppressuresystem.device", l => l.StartsWith("after 200 signal G7150A PRSC 2") ? l.Replace(" 994", " 850") : l));
             Assert.Equal(TESTSTATUS.ABORTED, bad.TestResult.STATUS);
             Assert.Equal("Leak is higher than the limit", bad.TestResult.COMMENT);
             NAMEDVALUE leak = bad.TestResult.NAMEDVALUES.Last();
@@ -654,7 +634,7 @@ namespace Tests
             Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
             Assert.Equal("Inj press reached switch off press drop ambient OK", good.Log.Last().Text);
             Assert.Equal(new[] { "0", "50.00", "-50", "95.00", "49.98", "0.02", "148.00" }, IrpValues(good));
-            LCBase bad = RunIrp("21", IrpDevice("irpriseandfall.device", l => l.StartsWith("after 200 signal G7150A Valve:Switch 6,1 => 14 250 1 48") ? l.Replace("49.98", "56") : l));
+            LCBase bad = RunIrp("21", ChangedDevice("irpriseandfall.device", l => l.StartsWith("after 200 signal G7150A Valve:Switch 6,1 => 14 250 1 48") ? l.Replace("49.98", "56") : l));
             Assert.Equal(TESTSTATUS.FAILED, bad.TestResult.STATUS);
             Assert.Equal("Inj press not valid for tightness test", bad.TestResult.COMMENT);
             Assert.Equal("56.00", bad.TestResult.NAMEDVALUES.Last().VALUE);
@@ -668,7 +648,7 @@ namespace Tests
             Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
             Assert.Equal("Sensor calibration finished", good.Log.Last().Text);
             Assert.Equal(5, good.TestResult.SIGNALCOLLECTIONS.Single().SIGNALS.Count(s => s.GetSignalDataY().Length == 3));
-            LCBase bad = RunIrp("14", IrpDevice("irpsensorcalibration.device", l => l, "reply G7150A POFS => ERROR 17 Sensor offset out of range"));
+            LCBase bad = RunIrp("14", ChangedDevice("irpsensorcalibration.device", l => l, "reply G7150A POFS => ERROR 17 Sensor offset out of range"));
             Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
             Assert.Equal("Error starting sensor calibration: ERROR 17 Sensor offset out of range", bad.TestResult.COMMENT);
         }
@@ -680,7 +660,7 @@ namespace Tests
             Assert.Equal(TESTSTATUS.PASSED, good.TestResult.STATUS);
             Assert.Equal("Vac reached switch off vac drop OK", good.Log.Last().Text);
             Assert.Equal(new[] { "-10.00", "3.00", "4.00", "-950.00", "-1000.00", "0.10", "159.00" }, IrpValues(good));
-            LCBase bad = RunIrp("20", IrpDevice("irpvacuumsystem.device", l => l.StartsWith("after 200 signal G7150A valve:switch 4,1")
+            LCBase bad = RunIrp("20", ChangedDevice("irpvacuumsystem.device", l => l.StartsWith("after 200 signal G7150A valve:switch 4,1")
                 ? "after 200 signal G7150A valve:switch 4,1 => 12 1000 1 -900 -800 -700 -600 -500 -400 -300 -200 -100 -40" : l));
             Assert.Equal(TESTSTATUS.ERROR, bad.TestResult.STATUS);
             Assert.Equal("Vac reached switch off vac drop not OK", bad.TestResult.COMMENT);
@@ -693,7 +673,7 @@ namespace Tests
         [InlineData("NO", true, TESTSTATUS.FAILED)]
         public void IrpHighPressureRunsThroughItsValvePositionsAndALeakFails(string moduleTest, bool leak, TESTSTATUS status)
         {
-            string device = IrpDevice("irphighpressure.device", l => leak && l.Contains("hprs_pressure -2 => turn 1 ") ? l.Replace(" 11994", " 11800") : l);
+            string device = ChangedDevice("irphighpressure.device", l => leak && l.Contains("hprs_pressure -2 => turn 1 ") ? l.Replace(" 11994", " 11800") : l);
             string testSet = TestSet("IRPHighPressure", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "IsModuleTest").Value = moduleTest);
             LCBase test = RunIrp("13", device, testSet);
             Assert.Equal(status, test.TestResult.STATUS);
@@ -714,10 +694,7 @@ namespace Tests
         /// <summary>A device file of tests/data/part009 with the line that starts with a text replaced (no text: a line added).</summary>
         private static string Changed(string file, string start, string line)
         {
-            string path = Path.GetTempFileName();
-            string[] lines = File.ReadAllLines(Path.Combine(Data, file));
-            File.WriteAllLines(path, start == null ? lines.Concat(new[] { line }) : lines.Select(l => l.StartsWith(start) ? line : l));
-            return path;
+            return start == null ? ChangedDevice(file, l => l, line) : Changed(file, start, l => line);
         }
 
         /// <summary>Runs the entry after InitializeTestset and checks its status, message and recorded values.</summary>
