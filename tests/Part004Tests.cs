@@ -188,12 +188,6 @@ namespace Tests
             Assert.Equal("Relay service connected", relayUI.RelayStatus);
             Assert.Equal(ports, Rows(relayUI).Select(r => r.Port));
             Assert.Equal(new[] { InstrumentAddress, "instrument2" }, Rows(relayUI).Select(r => r.DeviceAddress));
-            // the layout of the rows may still be pending in the message queue
-            for (int i = 0; i < 250 && Rows(relayUI).Any(r => r.Top < 0); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
             Assert.All(Rows(relayUI), r => Assert.True(r.Top >= 0, "a row lies outside its relay's panel"));
             Rectangle shown = window.RectangleToScreen(window.ClientRectangle);
             Assert.All(Rows(relayUI), r => Assert.True(r.ClientRectangle.Contains(Find<Button>(r, "btnRemove").Bounds)

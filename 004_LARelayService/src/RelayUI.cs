@@ -76,10 +76,11 @@ namespace LARelayService
 				{
 					// no relays or port to ip conversions found
 					Thread thread = new Thread(new ThreadStart(UpdateUIFromRelay));
-					// read once the control has its handle, so that the rows are added on the UI thread
+					// read once the control is created (Load), so that Invoke adds the rows on the UI thread: under Mono,
+					// HandleCreated comes before the control knows its thread, and a quick read then added them on its own
 					EventHandler start = null;
-					start = delegate { this.HandleCreated -= start; thread.Start(); };
-					this.HandleCreated += start;
+					start = delegate { this.Load -= start; thread.Start(); };
+					this.Load += start;
 				}
 			}
 			catch (Exception)
