@@ -209,7 +209,7 @@ namespace Tests
             Assert.Contains("neither ended nor moved", test.TestResult.COMMENT);
         }
 
-        // Cooling procedures and the tray temperature sensor
+        // Cooling procedures and the tray temperature sensor (rest on entries by number, `after` and `stream`)
 
         /// <summary>Runs InitializeTestset, CheckAmbientTemp (it stores the ambient temperature) and the entry, as the Host's runner does; the entry's test.</summary>
         private static LCBase RunWithAmbient(string test, string device)
@@ -296,6 +296,7 @@ namespace Tests
         }
 
         // Part 009: the reproducibility procedures and the shipment preparation run to their verdicts
+        // (rest on the file's order, `turn`, `from`, the unattended OK and entries by number)
 
         private static readonly System.Globalization.CultureInfo Invariant = System.Globalization.CultureInfo.InvariantCulture;
 
@@ -457,7 +458,8 @@ namespace Tests
             Assert.Equal("Failed to start Analysis.", test.TestResult.COMMENT);
         }
 
-        // Detector procedures and high-voltage supply procedures
+        // Detector procedures and high-voltage supply procedures (rest on `after`, waits inside handlers,
+        // the detector's signal numbers, the multimeter's Clear and entries by number)
 
         [Theory]
         [InlineData("210 -629 420 -105", TESTSTATUS.PASSED, "Baseline deflection mech shock OK", "0.30", true)]
@@ -573,7 +575,8 @@ namespace Tests
             }
         }
 
-        // Part 009: the injection/replenishment pressure (IRP) procedures run to their verdicts
+        // Part 009: the injection/replenishment pressure (IRP) procedures run to their verdicts (rest on
+        // `after`, `turn`, waits inside handlers, step changes seen at once and entries by number)
 
         /// <summary>Runs InitializeTestset, CheckAmbientTemp, FillTray and the test-set entry, as the Host does; the entry's test.</summary>
         private static LCBase RunIrp(string entry, string device, string testSet = null)
@@ -690,6 +693,7 @@ namespace Tests
         }
 
         // The tray, lifter and electrode alignment procedures run to their verdicts; the Host shows a procedure's own panel
+        // (rest on `turn` and entries by number)
 
         /// <summary>A device file of tests/data/part009 with the line that starts with a text replaced (no text: a line added).</summary>
         private static string Changed(string file, string start, string line)
