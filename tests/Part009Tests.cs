@@ -451,9 +451,7 @@ namespace Tests
             Assert.Equal(4, texts.Length);
             Assert.Equal(texts, test.Log.Where(l => l.Category == Agilent.LabDeviceToolkit.LOG_CATEGORY.EBWChangeLog).Select(l => l.Text));
             Assert.Equal(texts.Last(), test.TestResult.COMMENT);
-            string refused = Changed("shipmentprepare.device", "reply G7150A strs 4201", l => l + " ERROR 15500 Analysis already in progress");
-            File.WriteAllLines(refused, File.ReadAllLines(refused).Where(l => !l.StartsWith("event G7150A strs 4201")));
-            test = Run("ShipmentPrepare", refused)[1];
+            test = Run("ShipmentPrepare", Changed("shipmentprepare.device", "reply G7150A strs 4201", l => l + " ERROR 15500 Analysis already in progress"))[1];
             Assert.Equal(TESTSTATUS.FAILED, test.TestResult.STATUS);
             Assert.Equal("Failed to start Analysis.", test.TestResult.COMMENT);
         }

@@ -135,6 +135,8 @@ namespace Agilent.LabDeviceToolkit.IO
             CommandRule diag = Next("diag", module, command);
             if (diag != null)
                 reply.AdditionalLabDeviceData = Diag(module, diag.Answer);
+            if (reply.Type == LCReplyData.ReplyType.Error)
+                return reply;
             Match raise = Regex.Match(command, "^~ev\\s+\"?([^\",]*)\"?\\s*,\\s*([^,\\s]+)\\s*(?:,(.*))?$", RegexOptions.IgnoreCase);
             if (raise.Success)
                 Raise(module, new LCEventData { EventType = raise.Groups[1].Value, Code = raise.Groups[2].Value, Param = raise.Groups[3].Value.Trim() });
