@@ -175,10 +175,11 @@ namespace Agilent.InstrDiag.CommonApps
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
             LinkData data = cmbLinks.SelectedItem as LinkData;
-            // The Uri constructor accepts only absolute URLs. A relative line in the links file
-            // throws here.
-            Uri uriResult = new Uri(data.LinkURL);
-            browserCtrl.Url = uriResult;
+            // Only absolute URLs are accepted. A blank or relative line in the links file is
+            // not loaded.
+            Uri uriResult;
+            if (Uri.TryCreate(data.LinkURL, UriKind.Absolute, out uriResult))
+                browserCtrl.Url = uriResult;
         }
 
         private void picBack_Click(object sender, EventArgs e)
