@@ -67,7 +67,7 @@ namespace Agilent.InstrDiag.CommonApps
             relaxBoard = new RelaxBoard(null, new Logger(log), relaxRules, img);
             // The board is sized to the panel's bounds rather than docked, so panelGame_Resize has
             // to keep it in step.
-            relaxBoard.Bounds = panelGame.Bounds;
+            relaxBoard.Bounds = panelGame.ClientRectangle;
             panelGame.Controls.Add(relaxBoard);
         }
 
@@ -126,7 +126,7 @@ namespace Agilent.InstrDiag.CommonApps
         {
             if (relaxBoard != null)
             {
-                relaxBoard.Bounds = panelGame.Bounds;
+                relaxBoard.Bounds = panelGame.ClientRectangle;
             }
         }
         /// <summary>
