@@ -399,17 +399,12 @@ namespace Agilent.InstrDiag.DiagInfoApp
 
             if (alphaSorting.Count > 0)
             {
-                // Items are ordered by group title, then by position inside the group. If either
-                // item has no group, the comparison returns 0, so ungrouped items get no defined
-                // order against other items.
+                // Items are ordered by group title, then by position inside the group. Items
+                // without a group are treated as having an empty title, so they come first.
                 alphaSorting.Sort((m1, m2) => {
-                    int compareResult = 0;
-                    if (!string.IsNullOrEmpty(m1.Group) && !string.IsNullOrEmpty(m2.Group))
-                    {
-                        compareResult = m1.Group.CompareTo(m2.Group);
-                        if (compareResult == 0)
-                            compareResult = m1.GroupPos.CompareTo(m2.GroupPos);
-                    }
+                    int compareResult = string.Compare(m1.Group ?? string.Empty, m2.Group ?? string.Empty);
+                    if (compareResult == 0)
+                        compareResult = m1.GroupPos.CompareTo(m2.GroupPos);
                     return compareResult;
                 });
 
