@@ -290,7 +290,13 @@ namespace Agilent.InstrDiag.UIControls
             this.SuspendLayout();
 
             //remove existing controls
+            Control[] oldControls = new Control[flowLayout.Controls.Count];
+            flowLayout.Controls.CopyTo(oldControls, 0);
             flowLayout.Controls.Clear();
+            foreach (Control oldControl in oldControls)
+            {
+                oldControl.Dispose();
+            }
 
             //if there is header then add it
             if (!string.IsNullOrEmpty(_headerText))
@@ -909,6 +915,7 @@ namespace Agilent.InstrDiag.UIControls
 
             #region INotifyPropertyChanged Members
 
+            [field: NonSerialized]
             public event PropertyChangedEventHandler PropertyChanged;
 
             protected void RaisePropertyChanged(string propertyName)
