@@ -243,7 +243,7 @@ namespace Agilent.InstrDiag.UIControls
             double imageScale = smallView ? 0.45 : 0.75;
             // The image size follows the device image's own pixel size: at 96 DPI a 200x100 image
             // is drawn at 90x45 in small view and 150x75 in standard view.
-            imageScale *= CreateGraphics().DpiX / 96.0;
+            imageScale *= e.Graphics.DpiX / 96.0;
             // DeviceImage is used without a null check, so the caller must only reach this method
             // when dataSource is set; OnPaint does check that.
             Image modImage = dataSource.DeviceImage;
@@ -330,7 +330,10 @@ namespace Agilent.InstrDiag.UIControls
         {
             // DPI scaling uses DpiX for both axes and truncates toward zero, so at 120 DPI a value
             // of 5 becomes 6.
-            return (int)(value * CreateGraphics().DpiX / 96.0);
+            using (Graphics graphics = CreateGraphics())
+            {
+                return (int)(value * graphics.DpiX / 96.0);
+            }
         }
 		
         /*********************************************************
@@ -349,7 +352,8 @@ namespace Agilent.InstrDiag.UIControls
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
             //Fill the background with the control's BackColor
-			g.FillRectangle(new SolidBrush(BackColor), e.ClipRectangle);
+			using (SolidBrush backBrush = new SolidBrush(BackColor))
+				g.FillRectangle(backBrush, e.ClipRectangle);
 
             // The info section fills whatever width is left after its start, so it follows resizes
             // and SmallView changes without other bookkeeping.
@@ -423,13 +427,14 @@ namespace Agilent.InstrDiag.UIControls
             if (smallView)
             {
                 // The border is drawn last so it lies on top of the text and the image.
-                Pen borderPen = new Pen(new SolidBrush(BorderColor));
+                Pen borderPen = new Pen(BorderColor);
                 //Draw the border around the module
                 Rectangle borderBound = new Rectangle(0, 0, Width - 1, Height - 1);
                 g.DrawRectangle(borderPen, borderBound);
                 // The vertical divider between the image and info sections runs at the info
                 // section's left edge.
                 g.DrawLine(borderPen, infoSectionBox.Location, new Point(infoSectionBox.Location.X + 1, Height));
+                borderPen.Dispose();
             }
 		}
 	}
