@@ -138,7 +138,7 @@ namespace Agilent.InstrDiag.UIControls
 			if (smallView)
 			{
 				// Show a border for further distingtion from the parent forms background
-				Pen borderPen = new Pen(new SolidBrush(BorderColor));
+				Pen borderPen = new Pen(BorderColor);
 				e.Graphics.DrawLine(borderPen, new Point(0, 0), new Point(this.Width, 0));			// Top
 				e.Graphics.DrawLine(borderPen, new Point(0, this.Height - 1), new Point(this.Width, this.Height - 1));	// Bottom
 				e.Graphics.DrawLine(borderPen, new Point(0, 0), new Point(0, this.Height));			// Left
@@ -157,6 +157,7 @@ namespace Agilent.InstrDiag.UIControls
 						new Point((int)Math.Round(e.Graphics.DpiX/96f*101f), 0),
 						new Point((int)Math.Round(e.Graphics.DpiX/96f*101f), this.Height));
 				}
+				borderPen.Dispose();
 			}
 		}
 		
