@@ -164,7 +164,10 @@ namespace Agilent.InstrDiag.UIControls
                         Bitmap bitMap = BackgroundImage as Bitmap;
                         // Magenta pixels become see-through. This changes the BackgroundImage
                         // bitmap itself, and it is applied again on every paint.
-                        bitMap.MakeTransparent(Color.Magenta);                        
+                        if (bitMap != null)
+                        {
+                            bitMap.MakeTransparent(Color.Magenta);
+                        }
                         g.DrawImage(this.BackgroundImage, 0, 0, this.Width, this.Height);
                     }
                     string displayTxt ;
