@@ -545,7 +545,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			//flow ramp after release (default 10)
 			SystemCommon.InstrumentCommand(this, mPump, "FRUP 10", "Flow ramp not set");
 			//watchdog for highpressurelimit using maxpressure + 50bar
-			SystemCommon.InstrumentCommand(this, mPump, "HIPR " + Convert.ToString(mMaxPressure + 50), "High pressure limit not set");
+			SystemCommon.InstrumentCommand(this, mPump, "HIPR " + Convert.ToString(mMaxPressure + 50, System.Globalization.CultureInfo.InvariantCulture), "High pressure limit not set");
 			//set bcmp
 			SystemCommon.InstrumentCommand(this, mPump, "BCMP 0", "Column composition not set");
 			//set purge composition
@@ -553,7 +553,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			//set purgeflow
 			SystemCommon.InstrumentCommand(this, mPump, "PFLW 0", "Purge flow not set");
 			//start keep pressure mode
-			SystemCommon.InstrumentCommand(this, mPump, "BKPR:STRT " + mMaxPressure.ToString() + ",5,600", "Could not start keep pressure mode");
+			SystemCommon.InstrumentCommand(this, mPump, "BKPR:STRT " + mMaxPressure.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",5,600", "Could not start keep pressure mode");
 
 			// The event is reset before the phase is set, so a Set from the signal thread cannot
 			// be lost.
@@ -576,7 +576,7 @@ namespace Agilent.LabDeviceToolkit.LC.Systems
 			mNeededFlow = PluginData.ResultValues["ResultingFlowValue"].Value = Analysis.Math.Mean(mFlowValues.ToArray());
 
 			//release keepPressureMode
-			SystemCommon.InstrumentCommand(this, mPump, "FLOW " + mNeededFlow.ToString("0.000"), "Could not set flow");
+			SystemCommon.InstrumentCommand(this, mPump, "FLOW " + mNeededFlow.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture), "Could not set flow");
 			SystemCommon.InstrumentCommand(this, mPump, "BKPR:STOP", "Could not stop keep pressure mode");
 
 			//Turn keepPressureMode off and Flow Value with pressure value constant for a given time in ms;
