@@ -520,11 +520,11 @@ namespace Agilent.LabDeviceToolkit.LC.Systems {
                 }
 
                 Dictionary<string, double> resultValues = new Dictionary<string, double>();
-                // Each leak is the difference of two mean flows. For example, Mainpass 1.20 and
+                // Each leak is derived from the mean flows. For example, Mainpass 1.20 and
                 // Blocked 0.90 give a needle seat leak of 0.30.
                 resultValues.Add(Strings.LeakTestALSRVMeteringLeak, mMeanFlowValues[LeakTypes.Blocked.ToString()] - mMeanFlowValues[LeakTypes.Bypass.ToString()]);
                 resultValues.Add(Strings.LeakTestALSRVNeedleSeatLeak, mMeanFlowValues[LeakTypes.Mainpass.ToString()] - mMeanFlowValues[LeakTypes.Blocked.ToString()]);
-                resultValues.Add(Strings.LeakTestALSRVRotorSealLeak, mMeanFlowValues[LeakTypes.Blocked.ToString()] - mMeanFlowValues[LeakTypes.Bypass.ToString()]);
+                resultValues.Add(Strings.LeakTestALSRVRotorSealLeak, mMeanFlowValues[LeakTypes.Bypass.ToString()]);
 
                 NAMEDVALUE nValue;
                 foreach (KeyValuePair<string, double> resultValue in resultValues) {
