@@ -66,6 +66,9 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
          this.mNumViewPts = src.mNumViewPts;
          this.mViewFirstIdx = src.mViewFirstIdx;
          this.mViewLastIdx = src.mViewLastIdx;
+         this.mMinX = src.mMinX;
+         this.mMaxX = src.mMaxX;
+         this.IsEquidistantData = src.IsEquidistantData;
       }
 
       public int Count
