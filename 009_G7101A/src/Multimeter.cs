@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
+using System.Globalization;
 
 
 namespace G7101A
@@ -162,9 +163,12 @@ namespace G7101A
         {
             double[] arrPts;
 
-            // The copy is taken outside the lock while GetData may still be adding. A value
-            // appended between ToArray and Clear is discarded.
-            arrPts = _DataPoints.ToArray();
+            // The copy is taken under the lock, and only the copied values are removed later, so
+            // values appended by GetData in between are kept for the next batch.
+            lock (this)
+            {
+                arrPts = _DataPoints.ToArray();
+            }
             _NoOfValues += arrPts.Length;
             _TimeCounter += _RaiseEventTimer.Interval;
 
@@ -174,7 +178,7 @@ namespace G7101A
 
             lock (this)
             {
-                _DataPoints.Clear();
+                _DataPoints.RemoveRange(0, arrPts.Length);
             }
 
             double Interval = _TimeCounter / (double)_NoOfValues;
@@ -220,8 +224,7 @@ namespace G7101A
                     WatchDog = 0;
                     bool OK = false;
                     int errcnt = 0;
-                    // Up to 5 write attempts. The fifth failure throws on this background thread,
-                    // where it is not caught.
+                    // Up to 5 write attempts. The fifth failure is logged and ends the measurement.
                     do
                     {
                         OK = false;
@@ -235,8 +238,11 @@ namespace G7101A
                             OK = true;
                             errcnt++;
                             if (errcnt >= 5)
-                                throw new Exception(
-                                    "Tried to send the 'READ?' command to the instrument 5 times without success", e);
+                            {
+                                LogError("Tried to send the 'READ?' command to the instrument 5 times without success: " + e.Message);
+                                _MeasureInProgress = false;
+                                OK = false;
+                            }
                         }
 
                     } while (OK);
@@ -258,7 +264,7 @@ namespace G7101A
                     foreach (string strval in arrVal)
                     {
                         // Fields that do not parse are skipped without being logged.
-                        if (double.TryParse(strval, out tempval))
+                        if (double.TryParse(strval, NumberStyles.Float, CultureInfo.InvariantCulture, out tempval))
                         {
                             lock (this)
                             {
@@ -284,8 +290,11 @@ namespace G7101A
                             OK = true;
                             errcnt++;
                             if (errcnt >= 5)
-                                throw new Exception(
-                                    "Tried to send the 'READ?' command to the instrument 5 times without success", e);
+                            {
+                                LogError("Tried to send the 'READ?' command to the instrument 5 times without success: " + e.Message);
+                                _MeasureInProgress = false;
+                                OK = false;
+                            }
                         }
                     } while (OK);
                     
