@@ -85,6 +85,7 @@ namespace G7101A
         
         void TestAutomation_Finished(object sender, TestFinishEventArgs e)
         {            
+            _TimeOutTimer.Stop();
             // Stop the cosy lists and remove the raw data monitoring
             Instrument.SendCommand(CEModule, "ABRT");
             Instrument.SendCommand(CEModule, "COSY:STOP 3101");
