@@ -362,6 +362,7 @@ namespace G7101A
                     _ReadyToStartPostRun = false;
                     _SigColVoltAndCurrent = null;
                     _SigColInj = null;
+                    _SigColRepl = null;
                     _EvaluateVoltageSignal = false;
                     _VoltSignChangeIndex = 0;
 
