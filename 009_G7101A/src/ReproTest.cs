@@ -609,6 +609,7 @@ namespace G7101A
                         // All per-run state is cleared here so a restarted test does not mix
                         // values from an earlier run into the RSDs.
                         _SigColReproTest = null;
+                        _TableRows = null;
                         _CorrectedPeakArea.Clear();
                         _MigrationTime.Clear();
 
