@@ -141,6 +141,7 @@ namespace Agilent.InstrDiag.CommonApps
             y + size - size3);
                 }
             }
+            pen.Dispose();
             if (sokobanVisible || printing) // when printing, sokoban is always drawn
             {
                 // The triangle points in the last move's direction. Its tip is d past the cell
@@ -163,6 +164,7 @@ namespace Agilent.InstrDiag.CommonApps
                 path.AddLine(x2, y2, x3, y3);
                 path.AddLine(x3, y3, x1, y1);
                 g.FillPath(Brushes.Red, path);
+                path.Dispose();
             }
         }
     }
