@@ -457,13 +457,13 @@ namespace Agilent.LabDeviceToolkit.LC.Systems {
             SystemCommon.InstrumentCommand(this, mPump, "FRUP 1", "Flow ramp not set");
             // The high pressure limit is set 50 above the target, e.g. a target of 400 gives HIPR
             // 450.
-            SystemCommon.InstrumentCommand(this, mPump, "HIPR " + Convert.ToString(mMaxPressure + 50), "High pressure limit not set");
+            SystemCommon.InstrumentCommand(this, mPump, "HIPR " + Convert.ToString(mMaxPressure + 50, System.Globalization.CultureInfo.InvariantCulture), "High pressure limit not set");
             SystemCommon.InstrumentCommand(this, mPump, "BCMP 0", "Column composition not set");
             SystemCommon.InstrumentCommand(this, mPump, "PCMP 0", "Purge composition not set");
             SystemCommon.InstrumentCommand(this, mPump, "PFLW 0", "Purge flow not set");
             // Keep-pressure mode holds the pump at mMaxPressure. It must be running before the
             // pressure check phase starts.
-            SystemCommon.InstrumentCommand(this, mPump, "BKPR:STRT " + mMaxPressure.ToString() + ",0.05,600", "Could not start keep pressure mode");
+            SystemCommon.InstrumentCommand(this, mPump, "BKPR:STRT " + mMaxPressure.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",0.05,600", "Could not start keep pressure mode");
 
             // The handle is reset before the phase is set. Any Set from the signal handler then
             // belongs to this run, not to an earlier wait.

@@ -257,7 +257,7 @@ namespace G7101A
                     // The cassette setpoint is the ambient value kept in the automation's global
                     // information. The cast assumes that value is stored as a double.
                     _AmbientTemp = (double)Automation.GetGlobalInformation("AmbientTemperature");
-                    Instrument.SendCommand(CEModule, "CASSETTETEMPERATURE " + _AmbientTemp.ToString());
+                    Instrument.SendCommand(CEModule, "CASSETTETEMPERATURE " + _AmbientTemp.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     Instrument.SendCommand(CEModule, "CASSETTETEMPERATURECONTROL 1");
                     Instrument.SendCommand(CEModule, "CassetteTemperatureEnableAnalysis 0");
                     
