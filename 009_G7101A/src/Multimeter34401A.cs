@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Timers;
 
@@ -23,14 +24,19 @@ namespace G7101A
 
         protected override void _RaiseEventTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // Samples added between ToArray and Clear are dropped, because only Clear is locked.
-            double[] TPoints = _DataPoints.ToArray();
+            // The copy is taken under the lock, and only the copied values are removed later, so
+            // samples added in between are kept for the next batch.
+            double[] TPoints;
+            lock (this)
+            {
+                TPoints = _DataPoints.ToArray();
+            }
             _NoOfValues += TPoints.GetLength(0);
             _TimeCounter += _RaiseEventTimer.Interval;
             if (_NoOfValues == 0) return;
             lock (this)
             {
-                _DataPoints.Clear();
+                _DataPoints.RemoveRange(0, TPoints.Length);
             }
             // This is the average sample interval since the start: total elapsed timer time
             // divided by total samples. For example, 3000 ms over 300 values gives 10 ms.
@@ -84,9 +90,10 @@ namespace G7101A
                           SendTries += 1;
                           if (SendTries >= 5)
                           {
-                              // After 5 failed writes this throws on the reader thread, where
-                              // nothing here catches it.
-                              throw new Exception("Tried to send the 'READ?' command to the instrument 5 times without success", ex);
+                              // After 5 failed writes the failure is logged and the measurement ends.
+                              LogError("Tried to send the 'READ?' command to the instrument 5 times without success: " + ex.Message);
+                              _MeasureInProgress = false;
+                              SendFailed = false;
                           }
                       }
                   }
@@ -120,7 +127,7 @@ namespace G7101A
 
                   foreach (string actData in dataArray)
                   {
-                      if (Double.TryParse(actData, out Tdouble))
+                      if (Double.TryParse(actData, NumberStyles.Float, CultureInfo.InvariantCulture, out Tdouble))
                       {
                           lock (this)
                           {
