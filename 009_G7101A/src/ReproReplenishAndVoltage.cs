@@ -330,6 +330,7 @@ namespace G7101A
         /// <param name="e">passes finish event data</param>
         private void TestAutomation_Finished(object sender, TestFinishEventArgs e)
         {
+            _TimeOutTimer.Stop();
             // stop signal transmission
             Instrument.SendCommand(CEModule, "RAWD:SIGMON 0");
             Instrument.SendCommand(CEModule, "RAWD:CSIGMON:REM");

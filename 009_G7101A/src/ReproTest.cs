@@ -102,6 +102,7 @@ namespace G7101A
         // Signal to stop method    
         void TestAutomation_Finished(object sender, TestFinishEventArgs e)
         {
+            _TimeOutTimer.Stop();
             // now create the table and write all entries in
 
             CreateTableAndWriteEntries();
