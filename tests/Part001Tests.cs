@@ -76,6 +76,11 @@ namespace Tests
             // Mono has no web engine: its WebBrowser keeps no Url. Where one is, it follows the pick.
             Uri url = Field<WebBrowser>(portal, "browserCtrl").Url;
             Assert.True(url == null || url.ToString() == "http://localhost/b.html");
+            // A blank line is an entry of its own; picked at the start, it loads nothing.
+            File.WriteAllLines(Path.Combine(data, "NoteViewerLinks.txt"), new[] { "" });
+            links = Field<ComboBox>(Create("Service Portal"), "cmbLinks");
+            Assert.Equal(6, links.Items.Count);
+            Assert.Equal(0, links.SelectedIndex);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Agilent.LabDeviceToolkit.LC;
@@ -39,6 +40,22 @@ namespace Tests
             NAMEDVALUE value = run.TestResult.NAMEDVALUES.Single(v => v.NAME == "ResultingFlowValue");
             Assert.Equal(flow, double.Parse(value.VALUE, System.Globalization.CultureInfo.InvariantCulture), 1);
             Assert.Equal(status == TESTSTATUS.PASSED, value.ISVALID);
+        }
+
+        [Fact]
+        public void TheFlowIsSentWithADotUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                LCBase run = Run("BlockageTest", Device(null, "reply G4220A FLOW *,* => ERROR 5 no comma"));
+                Assert.Equal(TESTSTATUS.PASSED, run.TestResult.STATUS);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Theory]
