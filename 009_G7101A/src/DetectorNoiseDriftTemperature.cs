@@ -421,7 +421,7 @@ namespace G7101A
                     // The limit is given in minutes and COSY:WAIT takes seconds, so an upper limit
                     // of 30 gives a 1800 s wait.
                     double warmupTime = Limits.GetLimitRange("InitializeTestTimeout").UPPERLIMIT * 60;
-                    reply = reply = Instrument.SendCommand(DetectorModule, "PKWD?");
+                    reply = Instrument.SendCommand(DetectorModule, "PKWD?");
                     // The current peak width is saved so that the finish handler can restore it.
                     // If the query fails, the default of 4 is kept.
                     if (reply.IsAcceptedCommand)

@@ -459,7 +459,7 @@ namespace G7101A
                     double initializeTimeoutInSeconds = Limits.GetLimitRange("InitializeTestTimeout").UPPERLIMIT * 60;
 
                     //READ PEAKWIDTH
-                    reply = reply = Instrument.SendCommand(DetectorModule, "PKWD?");
+                    reply = Instrument.SendCommand(DetectorModule, "PKWD?");
                     if (reply.IsAcceptedCommand)
                     {
                         // The current peak width is saved so TestAutomation_Finished can restore
