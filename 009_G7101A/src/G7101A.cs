@@ -506,12 +506,12 @@ namespace G7101A
             this.Automation.Initializing += new System.EventHandler(Automation_Initializing);
 
             // Register to the Signal Data so we can record the temperature signals.
-            this.OnSignalData += new EventHandler<ComponentDataEventArgs>(CoolingPrepareTest_OnSignalData);
+            this.OnSignalData += new EventHandler<ComponentDataEventArgs>(CoolingCoolDown_OnSignalData);
         }
         #endregion
 
         #region Methods
-        void CoolingPrepareTest_OnSignalData(object sender, ComponentDataEventArgs e)
+        void CoolingCoolDown_OnSignalData(object sender, ComponentDataEventArgs e)
         {
             LCSignalData rawData = e.Data as LCSignalData;
 

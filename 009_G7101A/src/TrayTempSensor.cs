@@ -32,14 +32,14 @@ using G7101A.Resources;
                 IsTest = true;
                 TestAutomation.Finished += this.TestAutomation_Finished;
                 this.Automation.Initializing += this.Automation_Initializing;
-                OnSignalData += this.CoolingPrepareTest_OnSignalData;
+                OnSignalData += this.TrayTempSensor_OnSignalData;
             }
             /// <summary>
             ///  Receives the signal data
             /// </summary>
             /// <param name="sender">Event sender</param>
             /// <param name="e">Event data</param>
-            private void CoolingPrepareTest_OnSignalData(object sender, ComponentDataEventArgs e)
+            private void TrayTempSensor_OnSignalData(object sender, ComponentDataEventArgs e)
             {
                 LCSignalData signal = e.Data as LCSignalData;
 
