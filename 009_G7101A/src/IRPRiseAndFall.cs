@@ -87,7 +87,7 @@ namespace G7101A
             double injVacOrPressure = 0;
             double maxP = 0;
             double minP = 0;
-            double avgP = 0;
+            double crossingTime = 0;
             string[] trouble = null;
             LIMITRANGE lRangeP = null;
             double PressureSlopeRate;
@@ -434,14 +434,14 @@ namespace G7101A
                                     // signal.
                                     IndexInjPressUpperLimit = GetThresholdIndex(Limits.GetLimitRange("InjectionPressure").LOWERLIMIT, SubArray(_SigColRiseAndFall.SIGNALS[0].GetSignalDataY(), _LowerBoundIndex, _SigColRiseAndFall.SIGNALS[0].GetSignalDataY().GetLength(0) - 1), true) + _LowerBoundIndex;
                                     IndexInjPressLowerLimit = GetThresholdIndex(ConvertStringToDouble(Values["PressureDropSwitchOffValue"].VALUEVAL), SubArray(_SigColRiseAndFall.SIGNALS[0].GetSignalDataY(), _LowerBoundIndex, _SigColRiseAndFall.SIGNALS[0].GetSignalDataY().GetLength(0) - 1), true) + _LowerBoundIndex;
-                                    // Despite its name, avgP holds the time between the two
-                                    // crossings in seconds. For example, 30 samples at 0.1 s gives
+                                    // crossingTime holds the time between the two crossings in
+                                    // seconds. For example, 30 samples at 0.1 s gives
                                     // 3 s.
-                                    avgP = ((IndexInjPressLowerLimit - IndexInjPressUpperLimit) * _SigColRiseAndFall.SIGNALS[0].X_STEP);
+                                    crossingTime = ((IndexInjPressLowerLimit - IndexInjPressUpperLimit) * _SigColRiseAndFall.SIGNALS[0].X_STEP);
                                     // The drop rate is the pressure difference between the
                                     // crossings divided by that time. For example, 40 mbar over 3
                                     // s gives 13.3 mbar/s.
-                                    PressureSlopeRate = System.Math.Abs((_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressUpperLimit] - _SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressLowerLimit]) / avgP);
+                                    PressureSlopeRate = System.Math.Abs((_SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressUpperLimit] - _SigColRiseAndFall.SIGNALS[0].GetSignalDataY()[IndexInjPressLowerLimit]) / crossingTime);
                                     if (Limits.GetLimitRange("AllowedPressureDropRate").CompareTo(PressureSlopeRate) == 0)
                                     {
                                         AddNamedValue(Resources.Strings.InjectionPressureDropRate, ConvertDoubleToString(PressureSlopeRate), Resources.Strings.MbarPerSecond, true, "PressureDropInjectionSystem", Limits.GetLimitRange("AllowedPressureDropRate"));

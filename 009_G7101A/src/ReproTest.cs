@@ -634,9 +634,8 @@ namespace G7101A
                         // test_time_out is in method steps minutes -> we've ms
                         _TimeOutTimer.Interval = 60000 * ConvertStringToDouble(this.Values["TestTimeOut"].VALUEVAL);
 
-                        // Despite its name, this value is also minutes times 60000, i.e.
-                        // milliseconds.
-                        int prepareTimeOutInS = (int)(60000 * ConvertStringToDouble(this.Values["PrepareTimeOut"].VALUEVAL));
+                        // Also minutes times 60000, i.e. milliseconds.
+                        int prepareTimeOutInMs = (int)(60000 * ConvertStringToDouble(this.Values["PrepareTimeOut"].VALUEVAL));
 
                         if (!Instrument.OpenChannel(DetectorModule, "RDSIGMON"))
                         {
@@ -695,7 +694,7 @@ namespace G7101A
                         Instrument.CosyLists[3201].Download(CEModule);
                         // Preparation waits for event 300 with parameter 3299, the CE preparation
                         // finished code, or for the timeout.
-                        LCReplyData reply = SendWaitEvent(CEModule, "COSY:STRT 3201", prepareTimeOutInS, "00300,3299");
+                        LCReplyData reply = SendWaitEvent(CEModule, "COSY:STRT 3201", prepareTimeOutInMs, "00300,3299");
 
                         if (this.CheckForTimeout(reply))
                         {
@@ -715,7 +714,7 @@ namespace G7101A
                             Instrument.CosyLists[3202].Download(DetectorModule);
                             // Detector preparation runs only after CE preparation succeeds and
                             // waits for parameter 3298.
-                            reply = SendWaitEvent(DetectorModule, "COSY:STRT 3202", prepareTimeOutInS, "00300,3298");
+                            reply = SendWaitEvent(DetectorModule, "COSY:STRT 3202", prepareTimeOutInMs, "00300,3298");
 
                             if (this.CheckForTimeout(reply))
                             {
