@@ -459,18 +459,24 @@ namespace Tests
         // Detector procedures and high-voltage supply procedures (rest on `after`, waits inside handlers,
         // the detector's signal numbers, the multimeter's Clear and entries by number)
 
+        /// <summary>Checks the value that the test recorded under the name, and whether it is within its limit.</summary>
+        private static void AssertValue(LCBase test, string name, string value, bool valid)
+        {
+            NAMEDVALUE recorded = test.TestResult.NAMEDVALUES.Single(v => v.NAME == name);
+            Assert.Equal(value, recorded.VALUE);
+            Assert.Equal(valid, recorded.ISVALID);
+        }
+
         [Theory]
         [InlineData("210 -629 420 -105", TESTSTATUS.PASSED, "Baseline deflection mech shock OK", "0.30", true)]
         [InlineData("210 -12000 420 -105", TESTSTATUS.ERROR, "Baseline deflection mech shock not OK", "5.72", false)]
         public void CassetteInsertionMeasuresTheBaselineDeflection(string points, TESTSTATUS status, string message, string deflection, bool valid)
         {
             string device = ChangedDevice("detectorcassetteinsertion.device", l => l.Replace("210 -629 420 -105", points));
-            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "DetectorCassetteInsertion");
+            LCBase test = RunAfterFillTray("DetectorCassetteInsertion", device);
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
-            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured baseline deflection");
-            Assert.Equal(deflection, value.VALUE);
-            Assert.Equal(valid, value.ISVALID);
+            AssertValue(test, "Measured baseline deflection", deflection, valid);
         }
 
         [Theory]
@@ -486,9 +492,7 @@ namespace Tests
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
             Assert.Equal("650", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Elapsed d2warmup time").VALUE);
             Assert.Equal(new[] { "0.01", "0.00", "0.01", "0.00" }, new[] { "Signal1Drift", "Signal1Noise", "Signal2Drift", "Signal2Noise" }.Select(n => test.TestResult.NAMEDVALUES.Single(v => v.NAME == n).VALUE).ToArray());
-            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Temperature range");
-            Assert.Equal(range, value.VALUE);
-            Assert.Equal(valid, value.ISVALID);
+            AssertValue(test, "Temperature range", range, valid);
             Assert.Equal(5, test.TestResult.SIGNALS.Single(s => s.NAME == "Detector temperature").GetSignalDataY().Length);
         }
 
@@ -498,13 +502,11 @@ namespace Tests
         public void HVSupplyCurrentJudgesTheInstrumentsCurrent(string current, TESTSTATUS status, string message, string mean, bool valid)
         {
             string device = ChangedDevice("hvsupplycurrent.device", l => l.StartsWith("signal G7150A STRS 3901 => 1 ") ? l.Replace(" 299", " " + (int.Parse(current) - 1)).Replace(" 300", " " + current).Replace(" 301", " " + (int.Parse(current) + 1)) : l);
-            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "37");
+            LCBase test = RunAfterFillTray("37", device);
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
             Assert.Equal("1.50", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time").VALUE);
-            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean current");
-            Assert.Equal(mean, value.VALUE);
-            Assert.Equal(valid, value.ISVALID);
+            AssertValue(test, "Measured mean current", mean, valid);
         }
 
         [Theory]
@@ -513,12 +515,10 @@ namespace Tests
         public void HVSupplyPowerJudgesTheInstrumentsPower(string rise, TESTSTATUS status, string message, string riseTime, bool valid)
         {
             string device = ChangedDevice("hvsupplypower30kv.device", l => l.Replace("1000 0 0 6000", rise));
-            LCBase test = RunInOrder(device, null, "InitializeTestset", "FillTray", "41");
+            LCBase test = RunAfterFillTray("41", device);
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Contains(test.Log, l => l.Text.StartsWith(message));
-            NAMEDVALUE value = test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Calculated rise time");
-            Assert.Equal(riseTime, value.VALUE);
-            Assert.Equal(valid, value.ISVALID);
+            AssertValue(test, "Calculated rise time", riseTime, valid);
             if (valid)
                 Assert.Equal("6.00", test.TestResult.NAMEDVALUES.Single(v => v.NAME == "Measured mean power").VALUE);
         }
@@ -558,7 +558,7 @@ namespace Tests
                 t.Elements("Value").Single(v => (string)v.Attribute("name") == "TimeToTest").Value = "1";
                 t.Add(new XElement("Value", new XAttribute("name", "MultimeterPort"), "TCPIP::127.0.0.1::" + port + "::SOCKET"));
             });
-            LCBase test = RunInOrder(Path.Combine(Data, "hvsupplypower15kv.device"), testSet, "InitializeTestset", "FillTray", "38");
+            LCBase test = RunAfterFillTray("38", Path.Combine(Data, "hvsupplypower15kv.device"), testSet);
             listener.Stop();
             if (meterOn)
                 meter.Join(TimeSpan.FromSeconds(10));
