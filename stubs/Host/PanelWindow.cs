@@ -83,8 +83,8 @@ namespace Host
         {
             foreach (Control c in control.Controls)
             {
-                if (c is Button)
-                    yield return (Button)c;
+                if (c is Button button)
+                    yield return button;
                 foreach (Button b in Buttons(c))
                     yield return b;
             }

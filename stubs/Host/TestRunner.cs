@@ -51,7 +51,7 @@ namespace Host
         /// <summary>Runs the procedures (class names or entry numbers) as one run and prints their results; the tests, in order.</summary>
         public static List<LCBase> Run(IList<string> classes, string deviceFile, string testSetFile, TextWriter output, bool unattended = true)
         {
-            Type first = classes.Where(c => !int.TryParse(c, out int n)).Select(Find).FirstOrDefault();
+            Type first = classes.Where(c => !int.TryParse(c, out _)).Select(Find).FirstOrDefault();
             if (testSetFile == null && first == null)
                 throw new ArgumentException("Name a test procedure class first, or a test set with --testset");
             TestSetFile testSet = TestSetFile.Load(testSetFile ?? DefaultTestSet(first));
