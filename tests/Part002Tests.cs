@@ -155,6 +155,20 @@ namespace Tests
         }
 
         [Fact]
+        public void FilesWithoutAStopTimeOrAWholeResultAreSkippedAndTheOthersImported()
+        {
+            string result = Encoding.UTF8.GetString(Result("Flow Test", "Passed", "2010-05-04 08:00:00"));
+            Import(Archive("skipped",
+                Entry(Pump + "1.res", Encoding.UTF8.GetBytes(result.Replace("<TESTSTOPTIME>2010-05-04 08:00:00</TESTSTOPTIME>", ""))),
+                Entry(Pump + "2.res", Encoding.UTF8.GetBytes(result.Replace("</TESTSET>", ""))),
+                Entry(Pump + "3.res", new byte[] { 1, 2, 3 }),
+                Entry(Pump + "4.res", Result("Leak Test", "Passed", "2010-05-03 10:15:30")),
+                Entry(Pump + "5.res", Encoding.UTF8.GetBytes(result.Replace("<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"utf-8\"?>")))));
+
+            Assert.Equal(new[] { "Flow Test", "Leak Test" }, Record("G1311A-DE12345678").Results.Select(r => r.Title).OrderBy(t => t));
+        }
+
+        [Fact]
         public void ShorterDeviceRecordReplacesTheOldOneWhole()
         {
             string data = Path.Combine(AppSet.GetAppPath(), "Data");

@@ -286,20 +286,26 @@ namespace Agilent.InstrDiag.DataMigration
                     }
 
                     // Keeps only the text from the XML declaration through the closing TESTSET
-                    // tag, dropping anything before or after it.
-                    int start = fileText.IndexOf("<?xml version=\"1.0\"?>");
+                    // tag, dropping anything before or after it. A file without either holds no
+                    // whole result and is skipped.
+                    int start = fileText.IndexOf("<?xml ");
+                    int end = fileText.IndexOf("</TESTSET>");
+                    if (start == -1 || end == -1)
+                    {
+                        continue;
+                    }
                     // 10 is the length of "</TESTSET>", so the closing tag is kept. A tag at index
                     // 500 gives end 510.
-                    int end = fileText.IndexOf("</TESTSET>") + 10;
+                    end += 10;
                     fileText = fileText.Substring(start, end - start);
 
                     int indStart = fileText.IndexOf("<TESTSTOPTIME>");
                     int indEnd = fileText.IndexOf("</TESTSTOPTIME>");
-                    // A file without a stop time ends the scan of this device folder without an
-                    // error. The remaining files in the folder are not read.
+                    // A file without a stop time is skipped without an error; the remaining files
+                    // in the folder are still read.
                     if (indStart == -1)
                     {
-                        return true;
+                        continue;
                     }
 
                     // 14 is the length of "<TESTSTOPTIME>". With the opening tag at 100 and the
