@@ -156,11 +156,16 @@ namespace Tests
             ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(fileDialog)).PerformClick();
         }
 
-        /// <summary>A server that greets every client with this line and nothing else.</summary>
-        private static TcpListener Greeter(string greeting)
+        /// <summary>
+        /// A server that greets every client with this line and the prompt, then answers each line
+        /// it is sent with the prompt after it (no answers: it sends nothing more); a client stays
+        /// connected until it leaves.
+        /// </summary>
+        private static TcpListener Greeter(string greeting, string prompt = ">", Func<string, string> answer = null)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            List<TcpClient> clients = new List<TcpClient>();
             new Thread(() =>
             {
                 try
@@ -168,11 +173,20 @@ namespace Tests
                     while (true)
                     {
                         TcpClient client = listener.AcceptTcpClient();
-                        byte[] bytes = Encoding.ASCII.GetBytes(greeting + "\r\n>");
-                        client.GetStream().Write(bytes, 0, bytes.Length);
+                        clients.Add(client);
+                        NetworkStream stream = client.GetStream();
+                        byte[] bytes = Encoding.ASCII.GetBytes(greeting + "\r\n" + prompt);
+                        stream.Write(bytes, 0, bytes.Length);
+                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                        for (string line; answer != null && (line = reader.ReadLine()) != null; )
+                        {
+                            bytes = Encoding.ASCII.GetBytes(answer(line) + "\r\n>");
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
                     }
                 }
                 catch (SocketException) { }
+                catch (IOException) { }
             }) { IsBackground = true }.Start();
             return listener;
         }
@@ -234,6 +248,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ConnectReportsAServiceThatNeverEndsItsGreeting()
+        {
+            TcpListener greeter = Greeter("Welcome to some other service", "");
+            using (AddRelayDialog dialog = new AddRelayDialog(new List<string>()))
+            {
+                dialog.Show();
+                Find<TextBox>(dialog, "txtRelayAddress").Text = "localhost:" + ((IPEndPoint)greeter.LocalEndpoint).Port;
+                Click(dialog, "btnConnect");
+                Assert.StartsWith("Communication with the relay service failed", Find<TextBox>(dialog, "txtInfo").Text);
+            }
+            greeter.Stop();
+        }
+
+        [Fact]
         public void ConnectReportsNoHostAndNoPort()
         {
             using (AddRelayDialog dialog = new AddRelayDialog(new List<string>()))
@@ -274,6 +302,27 @@ namespace Tests
             Click(relayUI, "btnDelete");
             window.Close();
             Assert.Empty(File.ReadAllLines(Path.Combine(data, "LARelayServiceApp.txt")));
+        }
+
+        [Fact]
+        public void UpdateReportsARelayWhoseReplyIsNoConfiguration()
+        {
+            string configuration = relay.Answer("\\");
+            bool updated = false;
+            TcpListener greeter = Greeter(RelayServer.ServiceName + " " + RelayServer.Revision + " on other", ">", line =>
+            {
+                updated |= line.StartsWith("R!");
+                return line == "\\" && updated ? Convert.ToBase64String(Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?><Unknown />")) : configuration;
+            });
+            File.WriteAllLines(Path.Combine(data, "LARelayServiceApp.txt"), new[] { "localhost:" + ((IPEndPoint)greeter.LocalEndpoint).Port });
+            RelayUI relayUI = Relays(Open()).Single();
+            Click(relayUI, "btnAddConnection");
+            Find<TextBox>(Rows(relayUI).Single(), "txtDeviceAddress").Text = InstrumentAddress;
+            Click(relayUI, "btnUpdate");
+            string status = UIController.Instance.StatusText;
+            Click(relayUI, "btnDelete");
+            greeter.Stop();
+            Assert.Contains("The relay cannot be updated: Communication with the relay service failed", status);
         }
 
         [Theory]

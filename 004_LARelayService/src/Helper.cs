@@ -94,6 +94,9 @@ namespace LARelayService
             try
             {
                 TcpClient client = new TcpClient();
+                // A reply that never ends with '>' ends the read after 10 s, as in the expert
+                // dialog, instead of blocking.
+                client.ReceiveTimeout = 10000;
                 int port = 23;
                 // A port is taken only from an "address:port" form with exactly one colon and a
                 // numeric port. Otherwise the whole string is used as the host and port 23 is
@@ -207,7 +210,8 @@ namespace LARelayService
                 retVal += System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 // A read ends once the accumulated text, ignoring trailing whitespace, ends with
                 // '>'; a zero-byte read means the peer closed and also ends the loop. Any reply
-                // that never ends with '>' and stays open blocks here.
+                // that never ends with '>' and stays open blocks here until the client's receive
+                // timeout.
                 if (retVal.Trim().EndsWith(">"))
                 {
                     break;

@@ -663,10 +663,14 @@ namespace LARelayService
 						}
 					}
 				}
-				this.mDirty = false;
+				if (mCommunicationIssue == Helper.CommunicationIssue.None)
+					this.mDirty = false;
 			}
 			catch (Exception)
 			{
+				// a reply that is no configuration is reported as a failed communication
+				mCommunicationIssue = Helper.CommunicationIssue.Exception;
+				mstrUserInfo = Properties.Resources.CommunicationException;
 			}
 		}
 
