@@ -95,6 +95,12 @@ namespace Tests
             Assert.False(CSVHandling.ImportValuesFromCSVLines(bad, 1, out double[] numbers, out error));
             Assert.Contains("2.Value", error);
             Assert.False(CSVHandling.ImportValuesFromCSVLines(bad, 2, out string line, out error));
+
+            // a failed append leaves the file as it was, and no backup
+            string kept = Write("kept.csv", "x", "1");
+            Assert.False(CSVHandling.ExportValuesToCSVColumns(kept, new string[0], true, out error));
+            Assert.Equal(new[] { "x", "1" }, File.ReadAllLines(kept));
+            Assert.False(File.Exists(Path.Combine(dir, "kept_Back.csv")));
         }
 
         [Fact]

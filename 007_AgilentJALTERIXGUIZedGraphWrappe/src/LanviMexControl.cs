@@ -814,6 +814,7 @@ namespace Agilent.JALTERIX.GUI.ZedGraphWrapper
                     }
 
                     pane.XAxis.Scale.PickScale(pane, g, pane.CalcScaleFactor());
+                    g.Dispose();
                     this.Invalidate();
                 }
             }

@@ -377,8 +377,8 @@ namespace Agilent.JALTERIX.Utilities.Csv
         /// Writes one CSV line per entry of data. With append false, or when no file existed, the
         /// file is simply overwritten. With append true, the old content is copied to
         /// "&lt;name&gt;_Back&lt;ext&gt;" next to the target, and the target is rebuilt from that
-        /// copy with the new values added as extra columns on the right. The backup is deleted only
-        /// after a successful rewrite.
+        /// copy with the new values added as extra columns on the right. The backup is deleted at
+        /// the end; when the rewrite fails, the target first gets its old content back from it.
         /// </summary>
         public static bool ExportValuesToCSVColumns(string fileName, string[] data, bool append, out string errorMessage)
         {
@@ -469,6 +469,18 @@ namespace Agilent.JALTERIX.Utilities.Csv
             }
             catch (Exception ex)
             {
+                // Nothing stays open, and a target that was rewritten gets its old content back
+                // from the backup.
+                if (null != sr)
+                    sr.Close();
+                if (null != sw)
+                {
+                    sw.Close();
+                    if (File.Exists(backupFileName))
+                        File.Copy(backupFileName, fileName, true);
+                }
+                if (File.Exists(backupFileName))
+                    File.Delete(backupFileName);
                 errorMessage = ex.ToString();
                 return false;
             }
