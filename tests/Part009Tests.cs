@@ -340,11 +340,13 @@ namespace Tests
         [InlineData("45", "FLSH 45,3,4 => EV 00300,299", TESTSTATUS.PASSED, "FlushSystem: Finished flushing capillary")]
         [InlineData("Cancel", "FLSH 60,3,4 => EV 00300,299", TESTSTATUS.PASSED, "Operator skipped 'FlushCapillary'")]
         [InlineData("OK", "FLSH 60,3,4 => EE 15969", TESTSTATUS.ABORTED, "Vial missing. Check if inlet [3] and outlet [4] vial are available!")]
-        public void FlushCapillaryFlushesForTheKeptOrEnteredTimeUnlessSkippedOrAVialIsMissing(string answer, string flush, TESTSTATUS status, string log)
+        [InlineData("Cancel", "FLSH 60,3,4 => EV 00300,299", TESTSTATUS.ABORTED, "XML values misconfigured", "sixty")]
+        public void FlushCapillaryFlushesForTheKeptOrEnteredTimeUnlessSkippedOrAVialIsMissing(string answer, string flush, TESTSTATUS status, string log, string flushTime = "60")
         {
             string device = Changed("reproflushcapillary.device", "after 300 event G7150A FLSH", l => "after 300 event G7150A " + flush);
             File.WriteAllLines(device, File.ReadAllLines(device).Select(l => l == "answer OK" ? "answer " + answer : l));
-            LCBase test = Run("ReproFlushCapillary", device)[1];
+            string testSet = TestSet("ReproFlushCapillary", t => t.Elements("Value").Single(v => (string)v.Attribute("name") == "FlushTime").Value = flushTime);
+            LCBase test = Run("ReproFlushCapillary", device, testSet)[1];
             Assert.Equal(status, test.TestResult.STATUS);
             Assert.Equal(log, test.Log.Last().Text);
         }

@@ -769,6 +769,7 @@ namespace G7101A
                         if (eventData.Code != "15091")
                         {
                             AbortTest(Resources.Strings.TimeoutInitVialhandler, TESTSTATUS.ABORTED);
+                            return;
                         }
 
                         Procedure.PerformNextStep();

@@ -82,13 +82,13 @@ namespace G7101A
                 _SigPressure.X_LABEL = Strings.TimeInSeconds;
                 _SigPressure.Y_LABEL = Strings.PressureInMbar;
                 _SigPressure.SET_XSTEP(0, (double)loTempSig.Interval / 1000);
+            }
 
-                // A scale above 1 is inverted to a factor below 1 before the scaled points are
-                // read. This happens only on the first packet.
-                if (loTempSig.Scale > 1)
-                {
-                    loTempSig.Scale = (1 / loTempSig.Scale);
-                }
+            // A scale above 1 is inverted to a factor below 1 before the scaled points are read,
+            // for every packet.
+            if (loTempSig.Scale > 1)
+            {
+                loTempSig.Scale = (1 / loTempSig.Scale);
             }
             _SigPressure.AddDataPointsY(loTempSig.ScaledDataPoints);
             // _EvalSignal holds the samples of the current step only, because Procedure_NextStep

@@ -110,6 +110,10 @@ namespace G7101A
 			{
 				if (currentStepIndex == (int)ProcedureSteps.InitializeSystem)
 				{
+					// Points from before the pressure control is set, when the list is created,
+					// are not judged.
+					if (_initPressureCheck == null)
+						return;
 					//lets take a look at startup pressure, since the TOF might be heavily poluted
 					_initPressureCheck.AddRange(lData.ScaledDataPoints);
 					// More than 100 startup samples are collected before the last value is judged,
@@ -132,6 +136,7 @@ namespace G7101A
 							else
 							{
 								base.AbortTest(Resources.Strings.UserCanceledRequestForExternalPressure, TESTSTATUS.ABORTED);
+								return;
 							}
 						}
 						
@@ -255,6 +260,7 @@ namespace G7101A
 					_EvaluateSignal = false;
 					
 					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.FAILED);
+					return;
 				}
 
 				// Stability is checked with window arguments 15 and 100 from _LowerBoundIndex. The
@@ -363,7 +369,7 @@ namespace G7101A
 					_EvaluateSignal = false;
 					//abort test
 					AbortTest(Strings.TimeoutCreateExtPress, TESTSTATUS.FAILED);
-
+					return;
 				}
 
 				_StableSystem = this.CheckStableValue(HighPressSignalCollection.SIGNALS[0].GetSignalDataY(), 15, 100, _LowerBoundIndex);
@@ -531,6 +537,7 @@ namespace G7101A
                         // Reset under the lock, so the signal handler rebuilds the collection and
                         // does not evaluate until a step enables it.
                         _SigColIRPHighPressure = null;
+                        _initPressureCheck = null;
                         _LowerBoundIndex = 0;
                         _StableSystem = false;
                         _EvaluateSignal = false;

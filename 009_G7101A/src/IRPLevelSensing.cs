@@ -291,6 +291,7 @@ namespace G7101A
                                 AddNamedValue(Strings.ElapsedTimeWaitForStableSysPress, ConvertDoubleToString(neededTime), Strings.Seconds, false);
                                 _EvaluateSignal = false;
                                 AbortTest(Strings.TimeoutWaitingForStableSysPress, TESTSTATUS.ERROR);
+                                return;
                             }
 
                             // The pressure stability check uses 1 here, where the vacuum checks

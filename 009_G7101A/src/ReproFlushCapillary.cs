@@ -58,7 +58,7 @@ namespace G7101A
         private void TestAutomation_Finished(object sender, TestFinishEventArgs e)
         {
             Instrument.SendCommand(CEModule, "stop");
-            Instrument.SendCommand(DetectorModule, "Cosy:stop 200");
+            Instrument.SendCommand(CEModule, "Cosy:stop 200");
         }
 
         /// <summary>
@@ -71,12 +71,12 @@ namespace G7101A
                 //Flush System
                 case (int)ProcedureSteps.FlushSystem:
 
-                    // When the XML values fail, abort is requested, but the code continues on to
-                    // show the dialog.
+                    // When the XML values fail, the test is aborted before the dialog is shown.
                     if (!ReadXMLValues())
                     {
                         AddLogLine("XML values misconfigured", LOG_CATEGORY.Error);
                         TestAutomation.Abort(TESTSTATUS.ABORTED);
+                        return;
                     }
 
                     // Show input box to enter flush time or use standard value.
@@ -187,7 +187,7 @@ namespace G7101A
                 // The run and the cosy list are stopped before finishing, as in the finished
                 // handler.
                 Instrument.SendCommand(CEModule, "stop");
-                Instrument.SendCommand(DetectorModule, "Cosy:stop 200");
+                Instrument.SendCommand(CEModule, "Cosy:stop 200");
 
                 AddLogLine("Vial missing. Check if inlet [" + mInletvial.ToString() + "] and outlet [" + mOutletVial.ToString() + "] vial are available!", LOG_CATEGORY.Error);
                 this.TestAutomation.Finish(TESTSTATUS.ABORTED);
